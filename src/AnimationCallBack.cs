@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class AnimationCallBack : MonoBehaviour {
+
+	public void CallBack () {
+		this.SendMessageUpwards("AnimationCallBack");
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+// foot effect
+public class FootEffect : MonoBehaviour {
+
+	public GameObject effect;		// effect object
+
+	public GameObject GetEffect () {
+		return effect;
+	}
+}

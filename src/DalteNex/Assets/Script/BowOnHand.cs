@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[AddComponentMenu("weapon bullet/BowOnHand")]
+public class BowOnHand : WeaponOnHand
+{
+}

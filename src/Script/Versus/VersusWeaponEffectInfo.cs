@@ -1,0 +1,8 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class VersusWeaponEffectInfo {
+    public Transform attackEffectOnTargetPrefab;
+    public Bullet arrowModelPrefab;
+}
