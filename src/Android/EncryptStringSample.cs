@@ -51,7 +51,7 @@ namespace EncryptStringSample
 			MemoryStream _memoryStream1 = new MemoryStream(cipherTextBytes);
 			CryptoStream _cryptoStream1 = new CryptoStream(_memoryStream1, decryptor1, CryptoStreamMode.Read);
 			byte[] plainTextBytes = new byte[cipherTextBytes.Length];
-			int decryptedByteCount = _cryptoStream1.Read(plainTextBytes, 0, plainTextBytes.Length);
+			int decryptedByteCount = _cryptoStream1.ReadAtLeast(plainTextBytes, plainTextBytes.Length, false);
 			_memoryStream1.Close();
 			_cryptoStream1.Close();
 			return Encoding.UTF8.GetString(plainTextBytes, 0, decryptedByteCount);

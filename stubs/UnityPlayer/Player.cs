@@ -1,0 +1,59 @@
+// Stand-in for the Unity player: runs frames and turns typed commands into input.
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+
+public static class Player
+{
+	public static string RepoRoot { get; } = FindRoot();
+
+	static string FindRoot()
+	{
+		for (DirectoryInfo d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
+			if (File.Exists(Path.Combine(d.FullName, "src", "Game.csproj"))) return d.FullName;
+		throw new DirectoryNotFoundException("src/Game.csproj not found above " + AppContext.BaseDirectory);
+	}
+
+	// A fresh start at the first scene, as when the app is launched.
+	public static void Start(string saveDir = null, string onlineUrl = null)
+	{
+		EngineHost.Reset();
+		EngineHost.ResourcesRoot = Path.Combine(RepoRoot, "src", "Resources");
+		EngineHost.PersistentDataPath = saveDir ?? Path.Combine(Path.GetTempPath(), "ThreeKingdomSOK");
+		Scenes.Register();
+		Application.LoadLevel(Scenes.First);
+		EngineHost.Frame();
+	}
+
+	public static string Run(string line)
+	{
+		string[] w = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		if (w.Length == 0) return "";
+		switch (w[0])
+		{
+			case "frames":
+				EngineHost.Frames(w.Length > 1 ? int.Parse(w[1]) : 1);
+				return "frame " + Time.frameCount;
+			case "key":
+				if (w.Length < 2 || !Enum.TryParse(w[1], true, out KeyCode key)) return "usage: key NAME (e.g. Escape)";
+				EngineHost.PressKey(key);
+				EngineHost.Frames(2);
+				return "pressed " + key;
+			case "screen":
+				return Screen();
+			default:
+				return "commands: frames N | click GROUP COMPONENT [ITEM] | key NAME | screen | quit";
+		}
+	}
+
+	static string Screen()
+	{
+		StringBuilder sb = new StringBuilder();
+		sb.AppendLine("scene: " + Application.loadedLevelName);
+		string[] texts = EngineHost.LastDraws.Where(d => !string.IsNullOrEmpty(d.Text)).Select(d => d.Text.Replace("\n", " / ")).ToArray();
+		sb.Append("text: " + string.Join(" | ", texts));
+		return sb.ToString();
+	}
+}
