@@ -168,7 +168,7 @@ public class GUIBypassListStateHandler : GUIStateHandler {
         if( GameConfig.DALDARIO_LOGIN_DOOR )
         {
             DaldarioUI script = GameObject.Find("DaldarioObject").GetComponent<DaldarioUI>();
-            script.loginJalbeRixBypass(_bypassListInfoList[_selectedComponentIndex]._bypassId);
+            script.loginMGameBypass(_bypassListInfoList[_selectedComponentIndex]._bypassId);
         }
         else if( GameConfig.JALBERIX_LOGIN_DOOR )
         {

@@ -297,7 +297,7 @@ public class GUIMain : MonoBehaviour {
 		}	
 	}
 	
-	public void drawGUIComponent(GUIComponentGroup componentGroup, int index, GUIComponent component, int componentListIndex) {
+	public void drawGUIComponent(GUIComponentGroup componentGroup, int index, GUIComponent component, int componentListIndex = 0) {
 		// 绘制
 		Rect drawRect = component._rect;
 		if (componentGroup._listItemGroup) {

@@ -873,6 +873,7 @@ public class Inventory : MonoBehaviour, ISaveSerializable
     public enum QuantityResourceEnum
     {
         NONE = 0,
+        ITEM = NONE,
         CASH = 1,
         GOLDCOIN,
         FAME,

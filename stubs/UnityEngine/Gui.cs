@@ -455,6 +455,7 @@ namespace UnityEngine
 		}
 
 		public static float VerticalSlider(Rect position, float value, float topValue, float bottomValue) => Slider(position, value, topValue, bottomValue, true);
+		public static float VerticalSlider(Rect position, float value, float topValue, float bottomValue, GUIStyle slider, GUIStyle thumb) => Slider(position, value, topValue, bottomValue, true);
 		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) => Slider(position, value, leftValue, rightValue, false);
 		static float Slider(Rect position, float value, float start, float end, bool vertical)
 		{

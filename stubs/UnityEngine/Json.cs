@@ -37,6 +37,27 @@ namespace UnityEngine
 				if (prop != null && prop.CanWrite) { prop.SetValue(target, Convert(p.Value, prop.PropertyType, prop.CanRead ? prop.GetValue(target) : null)); continue; }
 				throw new ArgumentException("JsonUtility: " + t.Name + " has no field " + p.Name);
 			}
+			Defaults(target, 0);
+		}
+
+		// As Unity's serializer does: serialized strings, arrays, lists and plain classes left out are empty, never null.
+		static void Defaults(object target, int depth)
+		{
+			if (depth > 8) return;
+			foreach (FieldInfo f in Runtime.SerializedFields(target.GetType()))
+			{
+				if (f.GetValue(target) != null) continue;
+				Type ft = f.FieldType;
+				if (ft == typeof(string)) f.SetValue(target, "");
+				else if (ft.IsArray) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+				else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(ft));
+				else if (!ft.IsValueType && ft.IsSerializable && !typeof(Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
+				{
+					object o = Activator.CreateInstance(ft);
+					Defaults(o, depth + 1);
+					f.SetValue(target, o);
+				}
+			}
 		}
 
 		static FieldInfo FindField(Type t, string name)
@@ -75,6 +96,8 @@ namespace UnityEngine
 			if (typeof(Object).IsAssignableFrom(type))
 			{
 				if (v.ValueKind == JsonValueKind.String) return Resolve(v.GetString(), type);
+				if (existing == null && typeof(Component).IsAssignableFrom(type))
+					existing = new GameObject(type.Name).AddComponent(type);
 				object o = existing ?? Activator.CreateInstance(type, true);
 				Fill(o, v);
 				return o;
@@ -87,7 +110,10 @@ namespace UnityEngine
 		static Object Resolve(string name, Type type)
 		{
 			if (string.IsNullOrEmpty(name)) return null;
+			string[] path = name.Split('/', 2);
 			Object asset = Resources.Registered(name);
+			if (asset == null && path.Length == 2 && Resources.Registered(path[0]) is GameObject root)
+				asset = root.transform.Find(path[1])?.gameObject;
 			if (asset != null)
 			{
 				if (type.IsInstanceOfType(asset)) return asset;

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 
-public static class Player
+public static partial class Player
 {
 	public static string RepoRoot { get; } = FindRoot();
 
@@ -41,6 +41,9 @@ public static class Player
 				EngineHost.PressKey(key);
 				EngineHost.Frames(2);
 				return "pressed " + key;
+			case "click":
+				if (w.Length < 3) return "usage: click GROUP COMPONENT [ITEM]";
+				return Click(w[1], w[2], w.Length > 3 ? int.Parse(w[3]) : 0);
 			case "screen":
 				return Screen();
 			default:
@@ -52,6 +55,7 @@ public static class Player
 	{
 		StringBuilder sb = new StringBuilder();
 		sb.AppendLine("scene: " + Application.loadedLevelName);
+		sb.Append(GuiState());
 		string[] texts = EngineHost.LastDraws.Where(d => !string.IsNullOrEmpty(d.Text)).Select(d => d.Text.Replace("\n", " / ")).ToArray();
 		sb.Append("text: " + string.Join(" | ", texts));
 		return sb.ToString();

@@ -1,40 +1,69 @@
-// Stand-in for the Unity scenes: for each scene name the game loads, the objects and components it holds and
-// the src/Data file that fills their serialized fields. Nothing is drawn.
+// Stand-in for the Unity scenes and asset database: each scene the game loads is a file src/Data/scenes/NAME.json
+// listing its objects, their components and the serialized field values that fill them; src/Data/assets.json
+// lists the prefabs and assets that scenes and code refer to by name. Nothing is drawn.
+//   { "objects": [ { "name": "...", "tag": "...", "layer": 0, "active": true,
+//                    "components": { "TypeName": { field: value, ... } | "@file.json", ... },
+//                    "children": [ ... ] } ] }
+// A component's fields are filled after every object of the file exists, so references resolve by name.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text.Json;
 using UnityEngine;
 
 public static class Scenes
 {
 	public const string First = "Rfo_chi_begin";
+	static string DataDir => Path.Combine(Player.RepoRoot, "src", "Data");
+	static bool _assetsLoaded;
 
-	public static void Register() => EngineHost.SceneLoader = Build;
+	public static void Register()
+	{
+		EngineHost.SceneLoader = Build;
+		if (_assetsLoaded) return;
+		_assetsLoaded = true;
+		if (File.Exists(Path.Combine(DataDir, "assets.json")))
+			EngineHost.BuildPrefab(() => { foreach (GameObject go in Load("assets.json")) Resources.Register(go.name, go); return null; });
+	}
 
 	static bool Build(string name)
 	{
-		switch (name)
-		{
-			case "Rfo_chi_begin":
-				Add<LanguageMgr>("LanguageMgr");
-				return true;
-			case "all":
-			case "chs":
-			case "cht":
-			case "eng":
-				new GameObject(name + ".scene");
-				return true;
-		}
-		return false;
+		if (!File.Exists(Path.Combine(DataDir, "scenes", name + ".json"))) return false;
+		Load(Path.Combine("scenes", name + ".json"));
+		return true;
 	}
 
-	static T Add<T>(string objectName, string dataFile = null) where T : Component
+	static List<GameObject> Load(string file)
 	{
-		GameObject go = GameObject.Find(objectName) ?? new GameObject(objectName);
-		T c = go.AddComponent<T>();
-		if (dataFile != null) Fill(c, dataFile);
-		return c;
+		using JsonDocument doc = JsonDocument.Parse(File.ReadAllText(Path.Combine(DataDir, file)), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true });
+		var fills = new List<(Component, JsonElement)>();
+		List<GameObject> roots = doc.RootElement.GetProperty("objects").EnumerateArray().Select(o => Create(o, null, fills)).ToList();
+		foreach (var (c, fields) in fills)
+			JsonUtility.FromJsonOverwrite(fields.ValueKind == JsonValueKind.String ? File.ReadAllText(Path.Combine(DataDir, fields.GetString().TrimStart('@'))) : fields.GetRawText(), c);
+		return roots;
 	}
 
-	public static void Fill(object target, string dataFile) =>
-		JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(Player.RepoRoot, "src", "Data", dataFile)), target);
+	static GameObject Create(JsonElement o, Transform parent, List<(Component, JsonElement)> fills)
+	{
+		GameObject go = new GameObject(o.GetProperty("name").GetString());
+		if (parent != null) go.transform.SetParent(parent, false);
+		if (o.TryGetProperty("tag", out JsonElement tag)) go.tag = tag.GetString();
+		if (o.TryGetProperty("layer", out JsonElement layer)) go.layer = layer.GetInt32();
+		if (o.TryGetProperty("components", out JsonElement comps))
+			foreach (JsonProperty p in comps.EnumerateObject())
+			{
+				Type t = FindType(p.Name);
+				Component c = t == typeof(Transform) ? go.transform : go.AddComponent(t);
+				fills.Add((c, p.Value));
+			}
+		if (o.TryGetProperty("children", out JsonElement children))
+			foreach (JsonElement child in children.EnumerateArray()) Create(child, go.transform, fills);
+		if (o.TryGetProperty("active", out JsonElement active) && !active.GetBoolean()) go.SetActive(false);
+		return go;
+	}
+
+	static Type FindType(string name) =>
+		typeof(GUIMain).Assembly.GetType(name) ?? typeof(GameObject).Assembly.GetType("UnityEngine." + name)
+		?? throw new ArgumentException("no component type " + name);
 }

@@ -383,7 +383,7 @@ public class OfflineResourceLoader : MonoBehaviour
 		string signature = content.Substring(1, _sigPos-1);
 		string connString = content.Substring(_sigPos+1);
 		
-		if ( !Hash.rsaVerifyHash(connString, signature, GamePublicKeyGannerator.GetPublicKey()) )
+		if ( !Hash.rsaVerifyHash(connString, signature, PublicKeyGenerator.GetPublicKey()) )
 		{
 			// error handle. incorrect...
 			Debug.Log("Error format download from server");

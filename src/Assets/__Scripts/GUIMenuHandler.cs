@@ -1,8 +1,4 @@
 using UnityEngine;
-using com.maven.protos;
-using com.maven.GUIAPR;
-using com.maven.MvnData;
-using com.maven.MvnTextRes;
 
 
 public class GUIMenuHandler : GUIStateHandler

@@ -1,9 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using com.maven.protos;
-using com.maven.GUIAPR;
-using com.maven.MvnData;
-using com.maven.MvnTextRes;
 
 public class GUIPaiHangStateHandler : GUIStateHandler
 {

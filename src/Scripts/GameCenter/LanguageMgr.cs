@@ -5,6 +5,7 @@ public class Language
 {
 	public enum LangType
 	{
+		Invalid = -1,
 		ALL = 0,
 		ENG,
 		CHT,

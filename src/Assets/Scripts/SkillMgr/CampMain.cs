@@ -1,6 +1,4 @@
 using UnityEngine;
-using Pathfinding;
-using gameanalysis;
 
 public class CampMain : MonoBehaviour {
 	public LanguageString textRes;

@@ -1,10 +1,10 @@
 using System;
 using System.Diagnostics;
 using UnityEngine;
-using UMGameAnalyticsLib;
 
 public class GUIMainEventHandler : GUIStateHandler, PopupHandler
 {
+    public enum FocusOnGUIComponentGroup { ENABLE_FOCUS_BUTTON }
     static GUIMainEventHandler _instance;
 
     private GUIStateHandler _menuHandler;

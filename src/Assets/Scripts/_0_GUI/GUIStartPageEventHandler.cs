@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using UnityEngine;
 
-using UMGameAnalyticsLib;
 
 public class GUIStartPageEventHandler : GUIStateHandler, PopupHandler
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using GUIMain;
+using static GUIMain;
 
 public class GUICharEnergyInfoHandler : GUIStateHandler
 {
@@ -62,7 +62,7 @@ public class GUICharEnergyInfoHandler : GUIStateHandler
 		{
 			System.TimeSpan timeSpan = Inventory.mainInstance.nextAvailableGenBattleEnergyTime();
 			string timeStr = string.Format("{0:00}:{1:00}:{2:00}", timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds);
-			GUI.Label(drawRect, timeStr, GUIMain.GUIMain._middleCenterLabel);
+			GUI.Label(drawRect, timeStr, GUIMain._middleCenterLabel);
 			return true;
 		}
 		

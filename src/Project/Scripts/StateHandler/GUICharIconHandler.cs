@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using GUIMain;
+using static GUIMain;
 using System.Collections.Generic;
 
 public class GUICharIconHandler : GUIStateHandler

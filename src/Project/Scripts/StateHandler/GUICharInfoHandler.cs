@@ -1,5 +1,5 @@
 using UnityEngine;
-using GUIMain;
+using static GUIMain;
 
 public class GUICharInfoHandler : GUIStateHandler
 {
@@ -51,7 +51,7 @@ public class GUICharInfoHandler : GUIStateHandler
 		
 		if(name == "name")
 		{
-			GUI.Label(drawRect, inventory.playerName, GUIMain.GUIMain._middleLeftLabel);
+			GUI.Label(drawRect, inventory.playerName, GUIMain._middleLeftLabel);
 			return true;
 		}
 		else if(name == "fameNum")
@@ -74,7 +74,7 @@ public class GUICharInfoHandler : GUIStateHandler
 		}
 		else if(name == "rank")
 		{
-			GUI.Label(drawRect, TextResLang.get(GameConfig.TextResGroupEnum.Rank, inventory.rank), GUIMain.GUIMain._middleCenterLabel);
+			GUI.Label(drawRect, TextResLang.get(GameConfig.TextResGroupEnum.Rank, inventory.rank), GUIMain._middleCenterLabel);
 			return true;
 		}
 		else if(name == "level")

@@ -1,5 +1,5 @@
 using UnityEngine;
-using GUIMain;
+using static GUIMain;
 
 public class GUICharMoneyGoldHandler : GUIStateHandler
 {
@@ -18,9 +18,9 @@ public class GUICharMoneyGoldHandler : GUIStateHandler
 	{
 		if(!GameConfig.OnlineMode)
 		{
-			_charCashGold = GUIMain.GUIMain.Instance.getGUIComponentGroup("charCashGold");
+			_charCashGold = GUIMain.Instance.getGUIComponentGroup("charCashGold");
 
-			GUIComponentGroup componentGroup = GUIMain.GUIMain.Instance.getGUIComponentGroup("charCashGold");
+			GUIComponentGroup componentGroup = GUIMain.Instance.getGUIComponentGroup("charCashGold");
 			componentGroup._groupRect.y = 2.5f;
 			foreach(GUIComponent component in componentGroup._guiComponentList)
 			{

@@ -1390,7 +1390,7 @@ public class BattleMain : MonoBehaviour
 		}
 		int teamIconIndex = 0;
 		
-		string[] teamCharUniqueIds = Inventory.mainInstance.battleCharUniqueIds;
+		var teamCharUniqueIds = Inventory.mainInstance.battleCharUniqueIds;
 
 		foreach (string charUniqueId in teamCharUniqueIds) {
 			// Iterates CharAttrib that matches with nextPartnerId

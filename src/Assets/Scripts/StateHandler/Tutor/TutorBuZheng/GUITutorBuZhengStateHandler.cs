@@ -1,8 +1,4 @@
-using expupgui_commons.card;
 using UnityEngine;
-using ZhuXian.Config;
-using ZhuXian.GUI.MainState;
-using ZhuXian.MessageBox;
 
 public class GUITutorBuZhengStateHandler : GUITutorBaseHandler, PopupHandler
 {

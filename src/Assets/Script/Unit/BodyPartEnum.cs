@@ -1,0 +1,5 @@
+public enum BodyPartEnum {
+	HEAD,
+	BODY,
+	LEG,
+}

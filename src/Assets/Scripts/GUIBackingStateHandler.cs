@@ -1,0 +1,7 @@
+public class GUIBackingStateHandler : GUIStateHandler
+{
+	public override string getName()
+	{
+		return "Backing";
+	}
+}

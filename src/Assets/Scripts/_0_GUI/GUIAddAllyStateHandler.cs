@@ -1,0 +1,7 @@
+public class GUIAddAllyStateHandler : GUIStateHandler
+{
+	public override string getName()
+	{
+		return "AddAlly";
+	}
+}

@@ -1,0 +1,7 @@
+public class GUIAllyStateHandler : GUIStateHandler
+{
+	public override string getName()
+	{
+		return "Ally";
+	}
+}

@@ -1,0 +1,7 @@
+public class GUIQiangFaStateHandler : GUIStateHandler
+{
+	public override string getName()
+	{
+		return "QiangFa";
+	}
+}

@@ -1,0 +1,7 @@
+public class GUIXiaoXiStateHandler : GUIStateHandler
+{
+	public override string getName()
+	{
+		return "XiaoXi";
+	}
+}

@@ -1,0 +1,4 @@
+public enum FootDustPosEnum {
+	LEFT_FOOT,
+	RIGHT_FOOT,
+}

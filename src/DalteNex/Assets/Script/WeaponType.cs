@@ -1,0 +1,6 @@
+public enum WeaponType {
+	NONE,
+	SWORD,
+	SPEAR,
+	BOW,
+}

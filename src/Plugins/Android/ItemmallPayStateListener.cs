@@ -1,0 +1,5 @@
+public interface ItemmallPayStateListener {
+	void purchaseSuccessful(ItemmallPurchaseDetail itemmallPurchaseDetail);
+	void purchaseCancelled();
+	void purchaseFailed(string error);
+}

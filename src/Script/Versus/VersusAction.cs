@@ -1,0 +1,5 @@
+public enum VersusAction {
+	ATTACK,
+	SKILL,
+	END,
+}

@@ -1,0 +1,4 @@
+public enum EquipmentIndexEnum
+{
+	EQUIPMENT_COUNT = 5,
+}

@@ -1,0 +1,4 @@
+public interface ISaveSerializable
+{
+	void AppendSaveString(SaveSerializer serializer);
+}

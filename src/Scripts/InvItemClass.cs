@@ -1,0 +1,6 @@
+public enum InvItemClass
+{
+	EQUIP,
+	FOOD,
+	SLOT_ITEM,
+}

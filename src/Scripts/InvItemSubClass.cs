@@ -1,0 +1,10 @@
+public enum InvItemSubClass
+{
+	WEAPON,
+	TOUKUI,
+	KUIJIA,
+	TUIJIA,
+	SHIPIN,
+	SUPPORTER_WEAPON,
+	SUPPORTER_FABAO,
+}

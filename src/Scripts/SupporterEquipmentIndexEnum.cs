@@ -1,0 +1,4 @@
+public enum SupporterEquipmentIndexEnum
+{
+	EQUIPMENT_COUNT = 2,
+}

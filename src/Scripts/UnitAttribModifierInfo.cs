@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class UnitAttribModifierInfo
+{
+	public UnitAttribModifierEnum modifierType;
+	public int modifierValue;
+}

@@ -1,0 +1,7 @@
+public class GameVersusLogRecData : GameConnectionData
+{
+	public static GameConnectionData CreateNew()
+	{
+		return new GameVersusLogRecData();
+	}
+}

@@ -1,0 +1,17 @@
+// Stand-in for the Xiaomi offline billing wrapper. There is no billing service here: a purchase ends failed,
+// unless a test sets answerPaid.
+using UnityEngine;
+
+public class ItemmallPayXiaoMiOffline : ItemmallPay {
+	public static bool answerPaid;
+
+	public override void purchase() {
+		Debug.Log("ItemmallPayXiaoMiOffline.purchase " + _itemmallPurchaseDetail._productIdentifier + (answerPaid ? ": paid" : ": no billing service"));
+		if(answerPaid) {
+			purchaseSuccessful(_itemmallPurchaseDetail);
+		}
+		else {
+			purchaseFailed("no billing service");
+		}
+	}
+}
