@@ -73,7 +73,7 @@ namespace UnityEngine
 					string file = Path.Combine(EngineHost.ResourcesRoot, path + ext);
 					if (File.Exists(file)) return _assets[path] = new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
 				}
-			if (systemTypeInstance == typeof(Texture2D) || systemTypeInstance == typeof(Texture))
+			if (systemTypeInstance == typeof(Texture2D) || systemTypeInstance == typeof(Texture) || systemTypeInstance == typeof(Object))
 				return _assets[path] = new Texture2D(32, 32) { name = path };
 			return null;
 		}

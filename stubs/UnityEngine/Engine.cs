@@ -16,8 +16,9 @@ namespace UnityEngine
 	{
 		public const float FrameStep = 1f / 30f;
 
-		// Builds the named scene's objects (inside BuildScene); false when the scene is unknown.
-		public static Func<string, bool> SceneLoader;
+		// Whether the scene table has the named scene, and the builder of its objects (run inside BuildScene).
+		public static Func<string, bool> SceneExists;
+		public static Action<string> SceneLoader;
 		public static Action<LogType, string> LogHandler = (t, m) => Console.WriteLine(m);
 		public static readonly List<Exception> Exceptions = new List<Exception>();
 		public static bool QuitRequested { get; internal set; }
@@ -51,6 +52,13 @@ namespace UnityEngine
 		public static IEnumerable<MonoBehaviour> AllBehaviours() => Runtime.Behaviours.Where(b => !b._destroyed);
 
 		public static void Frame() => Runtime.Frame();
+		// The app is closing: every script gets OnApplicationQuit, as Unity sends it.
+		public static void Quit()
+		{
+			foreach (MonoBehaviour mb in AllBehaviours().ToList())
+				if (!mb._destroyed) Runtime.Call(mb, "OnApplicationQuit", null, false);
+			QuitRequested = true;
+		}
 		public static void Frames(int n) { for (int i = 0; i < n; i++) Runtime.Frame(); }
 
 		// Destroys every object, resets time and input: a fresh start for the next run in the same process.
@@ -352,6 +360,12 @@ namespace UnityEngine
 			{
 				var (name, additive, op) = PendingLoads[0];
 				PendingLoads.RemoveAt(0);
+				op._done = true;
+				if (EngineHost.SceneExists == null || !EngineHost.SceneExists(name))
+				{
+					Debug.LogError("Level '" + name + "' (-1) couldn't be loaded because it has not been added to the build settings.");
+					continue;
+				}
 				if (!additive)
 				{
 					foreach (GameObject g in Live.Where(g => g.transform.parent == null && !g._dontDestroyOnLoad).ToList()) DestroyNow(g);
@@ -359,10 +373,7 @@ namespace UnityEngine
 					Application._loadedLevelName = name;
 					Time.LevelLoaded();
 				}
-				bool known = false;
-				EngineHost.BuildScene(() => known = EngineHost.SceneLoader != null && EngineHost.SceneLoader(name));
-				if (!known) Debug.LogError("Level '" + name + "' (-1) couldn't be loaded because it has not been added to the build settings.");
-				op._done = true;
+				EngineHost.BuildScene(() => EngineHost.SceneLoader(name));
 			}
 		}
 

@@ -23,6 +23,10 @@ public static partial class Player
 		EngineHost.ResourcesRoot = Path.Combine(RepoRoot, "src", "Resources");
 		EngineHost.PersistentDataPath = saveDir ?? Path.Combine(Path.GetTempPath(), "ThreeKingdomSOK");
 		Scenes.Register();
+		GameConfig.OnlineMode = onlineUrl != null;
+		GameConfig.GameServerID = onlineUrl != null ? GameConfig.ServerID.SERVER_DALDARIO : GameConfig.ServerID.SERVER_OFFLINE;
+		GameConfig.GameServerURL = onlineUrl == null ? "" : onlineUrl.EndsWith("/") ? onlineUrl : onlineUrl + "/";
+		if (onlineUrl != null) LoginDialog.instance().urlLink.prefix = GameConfig.GameServerURL;
 		Application.LoadLevel(Scenes.First);
 		EngineHost.Frame();
 	}

@@ -45,7 +45,7 @@ public static partial class Player
 		if (main == null) return "";
 		GUIStateHandler top = main._eventHandler, cur = top != null ? top.CurStateHandler : null;
 		string state = cur != null ? cur.GetType().Name + " (" + cur.getName() + ")" : "none";
-		var groups = Groups(main).Where(x => x.overlay ? true : x.group._visible && main._guiComponentGroupList.Contains(x.group))
+		var groups = Groups(main).Where(x => x.group._visible && (x.overlay ? main._freezeGUI : main._guiComponentGroupList.Contains(x.group)))
 			.Select(x => x.overlay ? "[" + x.group._groupName + "]" : x.group._groupName);
 		return "state: " + state + "\ngroups: " + string.Join(", ", groups) + "\n";
 	}

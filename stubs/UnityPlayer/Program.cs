@@ -22,6 +22,7 @@ static class Program
 			if (line.Trim() == "quit") break;
 			Console.WriteLine(Player.Run(line));
 		}
+		EngineHost.Quit();
 		return 0;
 	}
 }

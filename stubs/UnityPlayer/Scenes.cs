@@ -20,28 +20,28 @@ public static class Scenes
 
 	public static void Register()
 	{
-		EngineHost.SceneLoader = Build;
+		EngineHost.SceneExists = name => File.Exists(ScenePath(name));
+		EngineHost.SceneLoader = name => Load(ScenePath(name));
 		if (_assetsLoaded) return;
 		_assetsLoaded = true;
 		if (File.Exists(Path.Combine(DataDir, "assets.json")))
-			EngineHost.BuildPrefab(() => { foreach (GameObject go in Load("assets.json")) Resources.Register(go.name, go); return null; });
+			EngineHost.BuildPrefab(() => { Load("assets.json", go => Resources.Register(go.name, go)); return null; });
 	}
 
-	static bool Build(string name)
-	{
-		if (!File.Exists(Path.Combine(DataDir, "scenes", name + ".json"))) return false;
-		Load(Path.Combine("scenes", name + ".json"));
-		return true;
-	}
+	static string ScenePath(string name) => Path.Combine(DataDir, "scenes", name + ".json");
 
-	static List<GameObject> Load(string file)
+	// Every object of the file exists (and assets are registered) before any field is filled.
+	static void Load(string file, Action<GameObject> created = null)
 	{
 		using JsonDocument doc = JsonDocument.Parse(File.ReadAllText(Path.Combine(DataDir, file)), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true });
 		var fills = new List<(Component, JsonElement)>();
-		List<GameObject> roots = doc.RootElement.GetProperty("objects").EnumerateArray().Select(o => Create(o, null, fills)).ToList();
+		foreach (JsonElement o in doc.RootElement.GetProperty("objects").EnumerateArray())
+		{
+			GameObject go = Create(o, null, fills);
+			created?.Invoke(go);
+		}
 		foreach (var (c, fields) in fills)
 			JsonUtility.FromJsonOverwrite(fields.ValueKind == JsonValueKind.String ? File.ReadAllText(Path.Combine(DataDir, fields.GetString().TrimStart('@'))) : fields.GetRawText(), c);
-		return roots;
 	}
 
 	static GameObject Create(JsonElement o, Transform parent, List<(Component, JsonElement)> fills)

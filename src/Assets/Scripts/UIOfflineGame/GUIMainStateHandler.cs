@@ -90,7 +90,7 @@ public class GUIMainStateHandler : GUIStateHandler,PopupHandler
 
         StartCoroutine(updateModel());
         /// 初始指引
-        if (!GameConfig.OnlineMode && !Inventory.mainInstance.tutorFlags[(int)GUITutorStateHandler.TutorFlag.MAIN] && !GUITutorStateHandler.Instance.enableTutor())
+        if (!GameConfig.OnlineMode && !GUITutorStateHandler.Instance.isTutorFinished(GUITutorStateHandler.TutorFlag.MAIN) && !GUITutorStateHandler.Instance.enableTutor())
         {
             GUITutorStateHandler.Instance.startTutorWithFlag(GUITutorStateHandler.TutorFlag.MAIN);
         }
