@@ -125,8 +125,15 @@ static class Program
 			Console.WriteLine(path + " " + body + " -> " + (text.Length > 300 ? text.Substring(0, 300) + "..." : text));
 			byte[] bytes = Encoding.UTF8.GetBytes(text);
 			context.Response.ContentType = reply is string ? "text/plain; charset=utf-8" : "application/json; charset=utf-8";
-			context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-			context.Response.Close();
+			try
+			{
+				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+				context.Response.Close();
+			}
+			catch (Exception e) when (e is HttpListenerException || e is IOException)
+			{
+				Console.WriteLine("client went away: " + e.Message);
+			}
 		}
 	}
 

@@ -8,6 +8,8 @@ using UnityEngine;
 public static partial class Player
 {
 	public static string RepoRoot { get; } = FindRoot();
+	// A press takes two frames (down, up); a few more let its effect show, as time passes for a user.
+	public const int InputFrames = 5;
 
 	static string FindRoot()
 	{
@@ -43,7 +45,7 @@ public static partial class Player
 			case "key":
 				if (w.Length < 2 || !Enum.TryParse(w[1], true, out KeyCode key)) return "usage: key NAME (e.g. Escape)";
 				EngineHost.PressKey(key);
-				EngineHost.Frames(2);
+				EngineHost.Frames(Player.InputFrames);
 				return "pressed " + key;
 			case "click":
 				if (w.Length < 3) return "usage: click GROUP COMPONENT [ITEM]";

@@ -35,7 +35,7 @@ public static partial class Player
 			p += new Vector2(item * group._listItemDetail._nextItemDeltaX, item * group._listItemDetail._nextItemDeltaY);
 		Vector2 screen = new Vector2(GUIMain._offset.x + p.x * GUIMain._scale.x, GUIMain._offset.y + p.y * GUIMain._scale.y);
 		EngineHost.Click(screen.x, screen.y);
-		EngineHost.Frames(2);
+		EngineHost.Frames(Player.InputFrames);
 		return "clicked " + groupName + "/" + componentName + (group._listItemGroup ? " " + item : "") + " at " + screen;
 	}
 

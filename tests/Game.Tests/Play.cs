@@ -22,7 +22,7 @@ static class Play
 	public static void Until(Func<bool> done, int maxFrames = 600)
 	{
 		for (int i = 0; i < maxFrames && !done(); i++) EngineHost.Frame();
-		Assert.True(done(), "not reached in " + maxFrames + " frames; log:\n" + string.Join("\n", Log.TakeLast(20)));
+		Assert.True(done(), "not reached in " + maxFrames + " frames at " + Application.loadedLevelName + " " + State + "; log:\n" + string.Join("\n", Log.TakeLast(20)));
 	}
 
 	public static GUIStateHandler State => GUIMain.Instance?._eventHandler?.CurStateHandler;
@@ -33,7 +33,7 @@ static class Play
 		Start(saveDir);
 		Until(() => State is GUIStartPageStateHandler);
 		Click("startPage", "btnStart");
-		Until(() => Application.loadedLevelName == "Rfo_chi_camp" && State is GUIMainStateHandler);
+		Until(() => Application.loadedLevelName == "Rfo_chi_camp" && State != null);
 		EngineHost.Frames(2);
 	}
 

@@ -73,3 +73,35 @@ public class StartTests
 		Assert.Equal("Rfo_chi_camp", Application.loadedLevelName);
 	}
 }
+
+public class SettingsTests
+{
+	[Fact]
+	public void SettingsPopupSwitchesTheMusicOffAndOn()
+	{
+		string dir = Play.NewSaveDir();
+		Play.ToCamp(dir);
+		Assert.True(GUITutorStateHandler.Instance.inTutorMode());
+		Play.Click("menu", "btnZhengTao");
+		Play.Click("zhengTaoA", "btnZhengTao");
+		Assert.True(Inventory.mainInstance.tutorFlags[(int)Inventory.TutorLesson.GUI_MAIN]);
+		EngineHost.Quit();
+
+		Play.ToCamp(dir);
+		Play.Click("menu", "btnMain");
+		Assert.IsType<GUIMainStateHandler>(Play.State);
+		Assert.False(GUITutorStateHandler.Instance.inTutorMode());
+		AudioSource music = GUIMainEventHandler.Instance.audio;
+		Assert.True(music.isPlaying);
+		Play.Click("mainOffline", "btnSetting");
+		Assert.True(Play.Overlay("PopupSetting"));
+		Play.Click("popupSetting", "btnMusic");
+		Assert.False(GameConfig.EnableBackgroundMusic);
+		Assert.False(music.isPlaying);
+		Play.Click("popupSetting", "btnMusic");
+		Assert.True(GameConfig.EnableBackgroundMusic);
+		Assert.True(music.isPlaying);
+		Play.Click("popupSetting", "btnClose");
+		Assert.False(Play.Overlay("PopupSetting"));
+	}
+}

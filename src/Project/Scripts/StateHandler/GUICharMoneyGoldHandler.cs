@@ -16,9 +16,9 @@ public class GUICharMoneyGoldHandler : GUIStateHandler
 	
 	public override void init()
 	{
+		_charCashGold = GUIMain.Instance.getGUIComponentGroup("charCashGold");
 		if(!GameConfig.OnlineMode)
 		{
-			_charCashGold = GUIMain.Instance.getGUIComponentGroup("charCashGold");
 
 			GUIComponentGroup componentGroup = GUIMain.Instance.getGUIComponentGroup("charCashGold");
 			componentGroup._groupRect.y = 2.5f;
