@@ -48,12 +48,13 @@ public static partial class Player
 				EngineHost.Frames(Player.InputFrames);
 				return "pressed " + key;
 			case "click":
-				if (w.Length < 3) return "usage: click GROUP COMPONENT [ITEM]";
+				if (w.Length == 2) return Tap(w[1]);
+				if (w.Length < 3) return "usage: click GROUP COMPONENT [ITEM] | click OBJECT";
 				return Click(w[1], w[2], w.Length > 3 ? int.Parse(w[3]) : 0);
 			case "screen":
 				return Screen();
 			default:
-				return "commands: frames N | click GROUP COMPONENT [ITEM] | key NAME | screen | quit";
+				return "commands: frames N | click GROUP COMPONENT [ITEM] | click OBJECT | key NAME | screen | quit";
 		}
 	}
 

@@ -21,6 +21,17 @@ public static partial class Player
 					yield return (s, new Vector2(s._groupRect.x, s._groupRect.y), true);
 	}
 
+	// A screen element (GUITexture/GUIText) of the scene, pressed at its centre (the battle's buttons).
+	static string Tap(string objectName)
+	{
+		GUIElement e = GameObject.Find(objectName)?.GetComponent<GUIElement>();
+		if (e == null) return "no GUI element " + objectName;
+		Rect r = e.GetScreenRect();
+		EngineHost.Click(r.center.x, UnityEngine.Screen.height - r.center.y);
+		EngineHost.Frames(Player.InputFrames);
+		return "clicked " + objectName;
+	}
+
 	static string Click(string groupName, string componentName, int item)
 	{
 		GUIMain main = GUIMain.Instance;

@@ -1,6 +1,6 @@
 // Stand-in for the Unity scenes and asset database: each scene the game loads is a file src/Data/scenes/NAME.json
-// listing its objects, their components and the serialized field values that fill them; src/Data/assets.json
-// lists the prefabs and assets that scenes and code refer to by name. Nothing is drawn.
+// listing its objects, their components and the serialized field values that fill them; src/Data/assets*.json
+// list the prefabs and assets that scenes and code refer to by name. Nothing is drawn.
 //   { "objects": [ { "name": "...", "tag": "...", "layer": 0, "active": true,
 //                    "components": { "TypeName": { field: value, ... } | "@file.json", ... },
 //                    "children": [ ... ] } ] }
@@ -24,8 +24,8 @@ public static class Scenes
 		EngineHost.SceneLoader = name => Load(ScenePath(name));
 		if (_assetsLoaded) return;
 		_assetsLoaded = true;
-		if (File.Exists(Path.Combine(DataDir, "assets.json")))
-			EngineHost.BuildPrefab(() => { Load("assets.json", go => Resources.Register(go.name, go)); return null; });
+		foreach (string file in Directory.GetFiles(DataDir, "assets*.json").OrderBy(f => f))
+			EngineHost.BuildPrefab(() => { Load(file, go => Resources.Register(go.name, go)); return null; });
 	}
 
 	static string ScenePath(string name) => Path.Combine(DataDir, "scenes", name + ".json");
