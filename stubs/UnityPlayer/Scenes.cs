@@ -21,25 +21,25 @@ public static class Scenes
 	public static void Register()
 	{
 		EngineHost.SceneExists = name => File.Exists(ScenePath(name));
-		EngineHost.SceneLoader = name => Load(ScenePath(name));
+		EngineHost.SceneLoader = name => Load(new[] { ScenePath(name) });
 		if (_assetsLoaded) return;
 		_assetsLoaded = true;
-		foreach (string file in Directory.GetFiles(DataDir, "assets*.json").OrderBy(f => f))
-			EngineHost.BuildPrefab(() => { Load(file, go => Resources.Register(go.name, go)); return null; });
+		EngineHost.BuildPrefab(() => { Load(Directory.GetFiles(DataDir, "assets*.json"), go => Resources.Register(go.name, go)); return null; });
 	}
 
 	static string ScenePath(string name) => Path.Combine(DataDir, "scenes", name + ".json");
 
-	// Every object of the file exists (and assets are registered) before any field is filled.
-	static void Load(string file, Action<GameObject> created = null)
+	// Every object of the files exists (and assets are registered) before any field is filled.
+	static void Load(string[] files, Action<GameObject> created = null)
 	{
-		using JsonDocument doc = JsonDocument.Parse(File.ReadAllText(Path.Combine(DataDir, file)), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true });
+		var options = new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true };
 		var fills = new List<(Component, JsonElement)>();
-		foreach (JsonElement o in doc.RootElement.GetProperty("objects").EnumerateArray())
-		{
-			GameObject go = Create(o, null, fills);
-			created?.Invoke(go);
-		}
+		foreach (string file in files)
+			foreach (JsonElement o in JsonDocument.Parse(File.ReadAllText(file), options).RootElement.GetProperty("objects").EnumerateArray())
+			{
+				GameObject go = Create(o, null, fills);
+				created?.Invoke(go);
+			}
 		foreach (var (c, fields) in fills)
 			JsonUtility.FromJsonOverwrite(fields.ValueKind == JsonValueKind.String ? File.ReadAllText(Path.Combine(DataDir, fields.GetString().TrimStart('@'))) : fields.GetRawText(), c);
 	}
