@@ -73,7 +73,7 @@ public class GUICharIconHandler : GUIStateHandler
 			}
 		}
 		
-		for(int i = Inventory.mainInstance.battleCharUniqueIds.Count; i < 3; ++i)
+		for(int i = _charCardInfoList.Count; i < 3; ++i)
 			_charCardInfoList.Add(null);
 		
 		if(!string.IsNullOrEmpty(Inventory.mainInstance.battleSupporterUniqueId))

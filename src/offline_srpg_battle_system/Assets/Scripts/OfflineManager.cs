@@ -266,6 +266,8 @@ public class OfflineManager : MonoBehaviour {
 							tempBuyItemmallData._data._newSupporterUID = (SupporterAttrib.nextUniqueId - 1L).ToString();
 						}
 					}
+				}
+			}
 					if (find) {
 						callback(true, null, tempBuyItemmallData);
 						Inventory.mainInstance.saveGame();
@@ -274,8 +276,6 @@ public class OfflineManager : MonoBehaviour {
 						}
 						return;
 					}
-				}
-			}
 		}
 		Debug.LogError("buy itemmall failed: " + itemmall._id + " " + itemmall._name);
 		callback(false, null, null);
@@ -567,7 +567,7 @@ public class OfflineManager : MonoBehaviour {
 				} else if (tempGiftList[i]._fame > 0) {
 					inventory.addQuantityResource(Inventory.QuantityResourceEnum.FAME, tempGiftList[i]._fame);
 				} else if (tempGiftList[i]._exp > 0) {
-					inventory.addQuantityResource(Inventory.QuantityResourceEnum.FAME, tempGiftList[i]._exp);
+					inventory.addQuantityResource(Inventory.QuantityResourceEnum.EXP, tempGiftList[i]._exp);
 				} else if (tempGiftList[i]._goldcoin > 0) {
 					inventory.addQuantityResource(Inventory.QuantityResourceEnum.GOLDCOIN, tempGiftList[i]._goldcoin);
 				} else if (tempGiftList[i]._itemCharSupporterInfo._isItem) {
@@ -634,7 +634,7 @@ public class OfflineManager : MonoBehaviour {
 			inventory.vip = 1;
 			inventory.vipGiftCount = 0;
 			inventory.vipDateTime = System.DateTime.Now;
-			inventory.lastGotVipGiftDate = System.DateTime.Now;
+			inventory.lastGotVipGiftDate = inventory.vipDateTime;
 			inventory.saveGame();
 			flag=true;//show
 
