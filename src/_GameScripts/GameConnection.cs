@@ -10,6 +10,8 @@ using System.Reflection;
 // bools and enums as numbers) plus username, token, gameIdentifier and versionCode. The reply is one JSON object:
 // "status" is "ok", "fail" (with "statusCode") or "login" (token refused); numbers are strings; data are tables
 // (first row column names, later rows values) under the keys of _dataTypes.
+// A queued command (request) ends with one resultStateEvent, after its result event. The direct calls (login, 168
+// orders) raise no STATE_FINISHED: GameConnectionEvent would take it as the end of the first queued command.
 public class GameConnection : MonoBehaviour
 {
 	public enum ResultState
@@ -200,7 +202,7 @@ public class GameConnection : MonoBehaviour
 				form.AddField(field.Name.TrimStart('_'), wireValue(value));
 			}
 		}
-		send(name.Substring(4, name.Length - 7), form, (ok, statusCode) => onReply(cmd, ok, statusCode));
+		send(name.Substring(4, name.Length - 7), form, (ok, statusCode) => onReply(cmd, ok, statusCode), true);
 	}
 
 	public void GameConnet_requestGameLoginForMGame(int bypassId)
@@ -235,7 +237,7 @@ public class GameConnection : MonoBehaviour
 		});
 	}
 
-	void send(string name, WWWForm form, Action<bool, string> reply)
+	void send(string name, WWWForm form, Action<bool, string> reply, bool queued = false)
 	{
 		if (!LoginAccount.isTokenValid())
 		{
@@ -252,11 +254,11 @@ public class GameConnection : MonoBehaviour
 			form.AddField("gameIdentifier", _gameIdentifier);
 			form.AddField("versionCode", _gameVersionCode.ToString());
 			_www = new WWW(GameConfig.GameServerURL + "cmd/" + name, form);
-			StartCoroutine(waitReply(reply));
+			StartCoroutine(waitReply(reply, queued));
 		}
 	}
 
-	IEnumerator waitReply(Action<bool, string> reply)
+	IEnumerator waitReply(Action<bool, string> reply, bool queued)
 	{
 		yield return _www;
 		string error = _www.error;
@@ -280,7 +282,7 @@ public class GameConnection : MonoBehaviour
 			}
 			finally
 			{
-				onResultState(ResultState.STATE_FINISHED);
+				if (queued) onResultState(ResultState.STATE_FINISHED);
 			}
 		}
 	}

@@ -1,5 +1,6 @@
 // Stand-in for the game's servers (game server, login pages, game center) on the loopback address given on the command
-// line: dotnet run --project stubs/GameServer -- 127.0.0.1:PORT. Routes, by the last part of the path:
+// line: dotnet run --project stubs/GameServer -- 127.0.0.1:PORT [--min-version N] (the lowest client version code
+// the login accepts, 24 by default; an older client is answered "-2"). Routes, by the last part of the path:
 //   cmd/<Name>                                      GameConnection's commands (wire format: src/_GameScripts/GameConnection.cs)
 //   login.php, bypassList.php                       the sign-in dialog stand-in (stubs/Plugins/LoginDialog.cs)
 //   loginMGame.php, loginGame.php, createGameUser.php   DaldarioUI's pages
@@ -45,7 +46,7 @@ class Player
 
 static class Program
 {
-	const int MinVersionCode = 24, TokenLifeTime = 86400, PayDayGiftGoldcoin = 15;
+	const int TokenLifeTime = 86400, PayDayGiftGoldcoin = 15;
 	static readonly int[] FameTable = { 150, 700, 1700, 3400, 5850, 9300, 13800, 19600, 26750, 35500, 45900, 58200, 72450, 88900, 107600, 128800, 152550, 179100, 208500, 241000, 276650, 315700, 358200, 404400, 454350 };
 	static readonly int[] SalaryTable = { 1150, 1225, 1300, 1375, 1450, 1525, 1600, 1675, 1750, 1825, 2415, 2510, 2600, 2700, 2850, 3000, 3300, 3750, 4750, 5260, 5780, 6310, 6850, 8500, 10000, 12000 };
 	static readonly int[] ExpTable = { 0, 100, 200, 350, 550, 800, 1100, 1450, 1850, 2300, 2800, 3350, 3950, 4600, 5300, 6050, 6850, 7700, 8600, 9550, 10550, 11600, 12700, 13850, 15050, 16300, 17600, 18950, 20350, 21800, 23300, 24850, 26450, 28100, 29800, 31550 };
@@ -84,6 +85,7 @@ static class Program
 	static readonly Dictionary<string, Dictionary<string, long>> GcLeaderboards = new Dictionary<string, Dictionary<string, long>>();
 	static readonly Dictionary<string, int> GcPlayPoints = new Dictionary<string, int>();
 	static long _nextId = 1;
+	static int _minVersionCode = 24;
 
 	static readonly string[] ResourceTypes = { "", "cash", "goldcoin", "fame", "battleEnergy", "versusEnergy", "exp" };
 	static JsonElement _builtIn, _defaultStage;
@@ -95,9 +97,10 @@ static class Program
 
 	static void Main(string[] args)
 	{
-		if (args.Length != 1 || !args[0].StartsWith("127.0.0.1:"))
+		bool minVersion = args.Length == 3 && args[1] == "--min-version" && int.TryParse(args[2], out _minVersionCode);
+		if (!(args.Length == 1 || minVersion) || !args[0].StartsWith("127.0.0.1:"))
 		{
-			Console.Error.WriteLine("usage: GameServer 127.0.0.1:PORT");
+			Console.Error.WriteLine("usage: GameServer 127.0.0.1:PORT [--min-version N]");
 			Environment.Exit(2);
 		}
 		LoadGameData();
@@ -151,7 +154,7 @@ static class Program
 		if (src != null)
 		{
 			foreach (string file in Directory.GetFiles(Path.Combine(src, "Data"), "*.json", SearchOption.AllDirectories))
-				Walk(JsonDocument.Parse(File.ReadAllText(file)).RootElement);
+				Walk(JsonDocument.Parse(File.ReadAllText(file), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }).RootElement);
 			ReadResource(src, "itemmall2014", true, "itemmallData");
 			ReadResource(src, "itemmalleggpool2014", true, "itemmallEggPoolData");
 			ReadResource(src, "itemmallboxgroup2014", true, "itemmallBoxGroupData");
@@ -288,11 +291,11 @@ static class Program
 		if (!path.Contains("/cmd/"))
 			return Fail("-1");
 		if (!tokenOk)
-			return new Dictionary<string, object> { ["status"] = "login" };
+			return name == "Login" ? Fail("-1") : new Dictionary<string, object> { ["status"] = "login" };
 		Player p;
 		if (name == "Login")
 		{
-			if (int.Parse(f["versionCode"] ?? "0") < MinVersionCode)
+			if (int.Parse(f["versionCode"] ?? "0") < _minVersionCode)
 				return Fail("-2");
 			if (!Players.TryGetValue(user, out p))
 				Players[user] = p = NewPlayer(Accounts.TryGetValue(user, out string nickname) ? nickname : user);

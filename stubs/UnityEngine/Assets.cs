@@ -142,6 +142,8 @@ namespace UnityEngine
 
 		public string url { get; }
 		public WWW(string url) : this(url, (WWWForm)null) { }
+		readonly int _startFrame = Time.frameCount;
+
 		public WWW(string url, WWWForm form)
 		{
 			this.url = url;
@@ -169,7 +171,15 @@ namespace UnityEngine
 			catch (Exception ex) { _error = ex.InnerException?.Message ?? ex.Message; }
 		}
 
-		public bool isDone => _task.IsCompleted;
+		// Simulated time: the reply is there at the first frame after the request, whatever it takes in real time.
+		public bool isDone
+		{
+			get
+			{
+				if (!_task.IsCompleted && Time.frameCount > _startFrame) _task.Wait();
+				return _task.IsCompleted;
+			}
+		}
 		public float progress => isDone ? 1f : 0f;
 		public string error { get { _task.Wait(); return _error; } }
 		public string text { get { _task.Wait(); return Encoding.UTF8.GetString(_bytes); } }

@@ -214,6 +214,7 @@ namespace UnityEngine
 			Input.EndFrame();
 			RunDestroys();
 			RunLoads();
+			RunDestroys();
 		}
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string name)

@@ -63,7 +63,9 @@ public static partial class Player
 		StringBuilder sb = new StringBuilder();
 		sb.AppendLine("scene: " + Application.loadedLevelName);
 		sb.Append(GuiState());
-		string[] texts = EngineHost.LastDraws.Where(d => !string.IsNullOrEmpty(d.Text)).Select(d => d.Text.Replace("\n", " / ")).ToArray();
+		string[] texts = EngineHost.LastDraws.Select(d => d.Text)
+			.Concat(EngineHost.AllGameObjects.Select(g => g.GetComponent<GUIText>()).Where(t => t != null && t.enabled && t.gameObject.activeInHierarchy).Select(t => t.text))
+			.Where(t => !string.IsNullOrEmpty(t)).Select(t => t.Replace("\n", " / ")).ToArray();
 		sb.Append("text: " + string.Join(" | ", texts));
 		return sb.ToString();
 	}

@@ -21,13 +21,15 @@ public static partial class Player
 					yield return (s, new Vector2(s._groupRect.x, s._groupRect.y), true);
 	}
 
-	// A screen element (GUITexture/GUIText) of the scene, pressed at its centre (the battle's buttons).
+	// A screen element (GUITexture/GUIText) of the scene, or else what the last frame drew with that texture,
+	// pressed at its centre (the battle's buttons and its report).
 	static string Tap(string objectName)
 	{
 		GUIElement e = GameObject.Find(objectName)?.GetComponent<GUIElement>();
-		if (e == null) return "no GUI element " + objectName;
-		Rect r = e.GetScreenRect();
-		EngineHost.Click(r.center.x, UnityEngine.Screen.height - r.center.y);
+		GUI.DrawRecord d = e == null ? EngineHost.LastDraws.LastOrDefault(x => x.Texture == objectName) : null;
+		if (e == null && d == null) return "no GUI element " + objectName;
+		Vector2 c = e != null ? new Vector2(e.GetScreenRect().center.x, UnityEngine.Screen.height - e.GetScreenRect().center.y) : d.ScreenRect.center;
+		EngineHost.Click(c.x, c.y);
 		EngineHost.Frames(Player.InputFrames);
 		return "clicked " + objectName;
 	}

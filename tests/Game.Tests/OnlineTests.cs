@@ -1,0 +1,182 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+// The game server stand-in run as a process on a free loopback port; killed on Dispose.
+public sealed class GameServerProcess : IDisposable
+{
+	readonly Process _process;
+	public readonly string Url;
+
+	public GameServerProcess() : this("") { }
+
+	internal GameServerProcess(string options)
+	{
+		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+		free.Start();
+		int port = ((IPEndPoint)free.LocalEndpoint).Port;
+		free.Stop();
+		Url = "http://127.0.0.1:" + port + "/";
+		string bin = Path.GetRelativePath(Path.Combine(Player.RepoRoot, "tests", "Game.Tests"), AppContext.BaseDirectory);
+		string dll = Path.Combine(Player.RepoRoot, "stubs", "GameServer", bin, "GameServer.dll");
+		_process = new Process { StartInfo = new ProcessStartInfo("dotnet", $"\"{dll}\" 127.0.0.1:{port} {options}") { RedirectStandardOutput = true } };
+		ManualResetEventSlim listening = new ManualResetEventSlim();
+		_process.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("game server")) listening.Set(); };
+		_process.Start();
+		_process.BeginOutputReadLine();
+		Assert.True(listening.Wait(20000), "the game server stand-in did not start");
+	}
+
+	public void Dispose()
+	{
+		if (!_process.HasExited) _process.Kill();
+		_process.WaitForExit();
+	}
+}
+
+static class Online
+{
+	public static void Until(Func<bool> done) => Play.Until(done, 6000);
+
+	// Start page -> server list -> sign-in as user -> game login.
+	public static void Login(string url, string user)
+	{
+		Play.Log.Clear();
+		EngineHost.LogHandler = (type, message) => Play.Log.Add(message);
+		Player.Start(Play.NewSaveDir(), url);
+		LoginAccount.UserName = user;
+		Play.Until(() => Play.State is GUIStartPageStateHandler);
+		Play.Click("startPage", "btnStart");
+		Until(() => GUIMain.Instance.getGUIComponentGroup("bypassListScroll")._listItemDetail._curItemCount > 0);
+		Play.Click("bypassListA", "btnYes");
+	}
+
+	// A new player who has had the prologue and every lesson (set through the game's commands), in the camp.
+	public static void ToCamp(string url, string user)
+	{
+		Login(url, user);
+		Until(() => Application.loadedLevelName == "cs1-scene");
+		CutSceneProgramme.cutSceneEndEvent -= GameConnectionEvent.Instance.onPrologueCutSceneEnd;
+		bool done = false;
+		GameConnectionEvent.Instance.setTutorFlagEvent += (result, lesson) => done = lesson == Inventory.TutorLesson.GUI_TAO_FA;
+		for (Inventory.TutorLesson l = 0; l < Inventory.TutorLesson.COUNT; l++)
+			GameConnectionEvent.Instance.excuteCmd(new GameSetTutorFlagCmd { _tutorLesson = l });
+		Until(() => done);
+		Login(url, user);
+		bool answered = false;
+		GameConnectionEvent.Instance.resultStateEvent += state => answered = true;
+		Until(() => Play.State is GUIMainStateHandler && answered && !GUIMain.Instance._freezeGUI);
+		Assert.False(GUITutorStateHandler.Instance.inTutorMode());
+	}
+
+	public static void TakeSalary()
+	{
+		Play.Click("charInfo", "btnKingDetail");
+		Play.Click("kingDetail", "btnGainSalary");
+	}
+
+	public static void UntilPopup(int popupText, params object[] args)
+	{
+		Until(() => Play.Texts.Contains(string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Popup, popupText), args)));
+	}
+}
+
+public class OnlineTests : IClassFixture<GameServerProcess>
+{
+	readonly string _url;
+
+	public OnlineTests(GameServerProcess server)
+	{
+		_url = server.Url;
+	}
+
+	[Fact]
+	public void NewPlayerSeesThePrologueWhichStartsTheFirstStageThenComesToTheCamp()
+	{
+		string user = "prologue" + Guid.NewGuid().ToString("N");
+		Online.Login(_url, user);
+		Online.Until(() => Application.loadedLevelName == "cs1-scene");
+		Inventory inv = Inventory.mainInstance;
+		Assert.Equal(user, inv.playerName);
+		Assert.Single(inv.charAttribArray);
+		CutSceneProgramme1 cutScene = UnityEngine.Object.FindObjectOfType<CutSceneProgramme1>();
+		Play.Until(() => cutScene.step == 1);
+		Assert.Equal(TextResLang.get(GameConfig.TextResGroupEnum.Story, 1), GameObject.Find("DialogText").GetComponent<GUIText>().text);
+		Player.Run("click DialogText");
+		Assert.Equal(2, cutScene.step);
+		Play.Until(() => cutScene.step == 3);
+		Player.Run("click DialogText");
+		Player.Run("click DialogText");
+		Online.Until(() => inv.battleStageRecordId != 0);
+		Assert.Equal(101, inv.battleStageInfo.stageId);
+		Assert.Equal(inv.charAttribArray[0].charUniqueId, inv.battleCharUniqueIds[0]);
+		Assert.Equal(50 - inv.battleStageInfo.payBattleEnergy, inv.battleEnergy);
+
+		Online.Login(_url, user);
+		Online.Until(() => Application.loadedLevelName == "Rfo_chi_camp" && Play.State is GUIMainStateHandler);
+		Assert.Equal("Main", Play.State.getName());
+		Assert.True(Inventory.mainInstance.tutorFlags[(int)Inventory.TutorLesson.PROLOGUE]);
+	}
+
+	[Fact]
+	public void KingSalaryIsPaidByTheServer()
+	{
+		Online.ToCamp(_url, "salary" + Guid.NewGuid().ToString("N"));
+		Inventory inv = Inventory.mainInstance;
+		int cash = inv.cash;
+		bool waitServer = false;
+		GameConnectionEvent.Instance.takeSalaryEvent += result => waitServer = Play.Overlay("waitServer");
+		Online.TakeSalary();
+		Online.Until(() => inv.salaryTaken == 1);
+		Assert.True(waitServer);
+		Assert.Equal(cash + Inventory.salaryTable[inv.rank], inv.cash);
+		Assert.Equal(-1, inv.canTakeSalary());
+		Online.UntilPopup(35, Inventory.salaryTable[inv.rank]);
+	}
+
+	[Fact]
+	public void RefusedTokenAsksToLogInAgain()
+	{
+		Online.ToCamp(_url, "token" + Guid.NewGuid().ToString("N"));
+		int cash = Inventory.mainInstance.cash;
+		LoginAccount.Token = "forgotten by the server";
+		Online.TakeSalary();
+		Online.UntilPopup(5);
+		Assert.Equal(cash, Inventory.mainInstance.cash);
+		Play.Click("popup", "btnOK");
+		Play.Until(() => Application.loadedLevelName == "Rfo_chi_begin" && Play.State is GUIStartPageStateHandler);
+	}
+
+	[Fact]
+	public void ServerDownShowsTheNetworkErrorAndTheCommandIsSentAgainOnRetry()
+	{
+		using GameServerProcess server = new GameServerProcess();
+		Online.ToCamp(server.Url, "down");
+		server.Dispose();
+		Online.TakeSalary();
+		Online.UntilPopup(6);
+		Assert.Single(Play.Log, l => l.StartsWith("GameConnection: "));
+		Play.Click("popup", "btnOK");
+		Online.Until(() => Play.Log.Count(l => l.StartsWith("GameConnection: ")) == 2);
+		Online.UntilPopup(6);
+		Play.Click("popup", "btnCancel");
+		Play.Until(() => Application.loadedLevelName == "Rfo_chi_begin" && Play.State is GUIStartPageStateHandler);
+	}
+
+	[Fact]
+	public void TooOldVersionIsToldToGetTheNewOne()
+	{
+		using GameServerProcess server = new GameServerProcess("--min-version 25");
+		Online.Login(server.Url, "old");
+		Online.UntilPopup(4);
+		Assert.IsType<GUIBypassListStateHandler>(Play.State);
+		Play.Click("popup", "btnOK");
+		Play.Until(() => Application.loadedLevelName == "Rfo_chi_begin" && Play.State is GUIStartPageStateHandler);
+	}
+}
