@@ -6,8 +6,8 @@
 //   loginMGame.php, loginGame.php, createGameUser.php   DaldarioUI's pages
 //   reportAchievement.php ... getGamePoint.php      GameCenter's pages (the URL_* fields of GameCenter)
 // State lives in memory only. Game data are read from the game's own files (StageInfo, CharInfo, SupporterInfo and
-// InvItemInfo objects in src/Data/*.json; shop, gift and achievement tables in src/Resources/offline); BuiltIn stands in
-// for any that are missing. Real-money orders and validations always answer not paid; an unknown keycode is refused.
+// InvItemInfo objects in src/Data/*.json; shop and achievement tables in src/Resources/offline); BuiltIn holds what
+// the game has none of. Real-money orders and validations always answer not paid; an unknown keycode is refused.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -52,30 +52,15 @@ static class Program
 	static readonly int[] ExpTable = { 0, 100, 200, 350, 550, 800, 1100, 1450, 1850, 2300, 2800, 3350, 3950, 4600, 5300, 6050, 6850, 7700, 8600, 9550, 10550, 11600, 12700, 13850, 15050, 16300, 17600, 18950, 20350, 21800, 23300, 24850, 26450, 28100, 29800, 31550 };
 	static readonly Dictionary<string, int> Keycodes = new Dictionary<string, int> { { "WELCOME", 500 } };
 
-	// Used where the game's files lack the data: a default stage, the starting roster, the shop and gift tables.
+	// The game holds no daily-login gift tables the server could read (the offline one is signed by the maker), nor the
+	// starting roster of a new player: the server's own.
 	const string BuiltIn = @"{
-		""stage"": { ""payBattleEnergy"": 5, ""rewardExp"": 60, ""rewardCash"": 300, ""rewardFame"": 30, ""replayRewardExp"": 30, ""replayRewardCash"": 100,
-			""replayRewardFame"": 10, ""quickPlayRewardExp"": 30, ""quickPlayRewardCash"": 100, ""reqQuickPlayLimit"": 3, ""paidBoxGoldCoin"": 5,
-			""rewardRandomItems"": [{ ""resourceType"": 1, ""qtyMin"": 100, ""qtyMax"": 300 }, { ""resourceType"": 2, ""qtyMin"": 1, ""qtyMax"": 3 }],
-			""replayRewardRandomItems"": [{ ""resourceType"": 1, ""qtyMin"": 50, ""qtyMax"": 150 }],
-			""paidBoxRandomItems"": [{ ""resourceType"": 1, ""qtyMin"": 500, ""qtyMax"": 1500 }, { ""resourceType"": 2, ""qtyMin"": 3, ""qtyMax"": 10 }] },
 		""startChars"": [1001], ""startItems"": [[4001, 3]],
-		""itemmallData"": [[""id"", ""productIdentifier"", ""name"", ""type"", ""itemOrCharInfoId"", ""quality"", ""qty"", ""costCash"", ""costGoldcoin"", ""costPay"", ""costDisplay"", ""addGoldcoin"", ""addBattleEnergy"", ""eggPoolGroupId"", ""consumable""],
-			[""1"", ""threekingdom.item4001"", ""item"", ""item"", ""4001"", ""0"", ""5"", ""500"", ""0"", ""0"", """", ""0"", ""0"", ""0"", ""1""],
-			[""2"", ""threekingdom.energy"", ""energy"", ""addValue"", ""0"", ""0"", ""1"", ""0"", ""5"", ""0"", """", ""0"", ""1"", ""0"", ""1""],
-			[""2004"", ""threekingdom.egg2004"", ""egg"", ""egg"", ""0"", ""0"", ""1"", ""0"", ""30"", ""0"", """", ""0"", ""0"", ""1"", ""1""],
-			[""20"", ""threekingdom.goldcoin60"", ""goldcoin"", ""shop"", ""0"", ""0"", ""1"", ""0"", ""0"", ""6"", ""6 RMB"", ""60"", ""0"", ""0"", ""1""]],
-		""itemmallEggPoolData"": [[""groupId"", ""type"", ""itemOrCharInfoId"", ""quality"", ""qty"", ""probability""], [""1"", ""char"", ""1001"", ""1"", ""1"", ""100""]],
-		""itemmallBoxGroupData"": [[""groupId"", ""type"", ""itemOrCharInfoId"", ""quality"", ""qty"", ""probability""]],
 		""dayLoginGiftList"": [[""day"", ""resourceType"", ""itemOrCharInfoId"", ""quantity"", ""quality""], [""1"", ""cash"", ""0"", ""500"", ""0""],
 			[""2"", ""goldcoin"", ""0"", ""5"", ""0""], [""3"", ""item"", ""4001"", ""2"", ""0""], [""4"", ""cash"", ""0"", ""1000"", ""0""],
 			[""5"", ""fame"", ""0"", ""100"", ""0""], [""6"", ""exp"", ""0"", ""200"", ""0""], [""7"", ""goldcoin"", ""0"", ""20"", ""0""]],
 		""payDayLoginGiftList"": [[""day"", ""resourceType"", ""itemOrCharInfoId"", ""quantity"", ""quality""], [""1"", ""cash"", ""0"", ""3000"", ""0""],
-			[""2"", ""item"", ""4001"", ""5"", ""0""], [""3"", ""goldcoin"", ""0"", ""20"", ""0""]],
-		""achievementQuest"": [[""id"", ""type"", ""name"", ""reqCounter"", ""reqValue"", ""sortOrder"", ""rewardPoint"", ""rewardCash"", ""rewardGoldcoin"", ""rewardBagSize"", ""rewardItemCharSupporterType""],
-			[""1"", ""KING_LEVEL_GE"", ""1"", ""5"", ""0"", ""1"", ""10"", ""1000"", ""0"", ""0"", ""none""],
-			[""2"", ""RANK_GE"", ""2"", ""1"", ""0"", ""2"", ""10"", ""0"", ""10"", ""0"", ""none""],
-			[""3"", ""QUALITY_CHAR_GE"", ""3"", ""2"", ""1"", ""3"", ""10"", ""0"", ""0"", ""5"", ""none""]]
+			[""2"", ""item"", ""4001"", ""5"", ""0""], [""3"", ""goldcoin"", ""0"", ""20"", ""0""]]
 	}";
 
 	static readonly Dictionary<string, string> Accounts = new Dictionary<string, string>();
@@ -88,7 +73,7 @@ static class Program
 	static int _minVersionCode = 24;
 
 	static readonly string[] ResourceTypes = { "", "cash", "goldcoin", "fame", "battleEnergy", "versusEnergy", "exp" };
-	static JsonElement _builtIn, _defaultStage;
+	static JsonElement _builtIn;
 	static readonly Dictionary<int, JsonElement> StageInfos = new Dictionary<int, JsonElement>();
 	// "char", "supporter", "item" -> id -> CharInfo / SupporterInfo / InvItemInfo of the game's data
 	static readonly Dictionary<string, Dictionary<int, JsonElement>> Infos = new Dictionary<string, Dictionary<int, JsonElement>> {
@@ -145,7 +130,6 @@ static class Program
 	static void LoadGameData()
 	{
 		_builtIn = JsonDocument.Parse(BuiltIn).RootElement;
-		_defaultStage = _builtIn.GetProperty("stage");
 		string src = null;
 		foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
 			for (string dir = Path.GetFullPath(start); src == null && dir != null; dir = Path.GetDirectoryName(dir))
@@ -161,7 +145,7 @@ static class Program
 			ReadResource(src, "achievement", false, "achievementQuest");
 			ReadResource(src, "daylogin", false, "dayLoginGiftList");
 		}
-		foreach (string key in new[] { "itemmallData", "itemmallEggPoolData", "itemmallBoxGroupData", "achievementQuest", "dayLoginGiftList", "payDayLoginGiftList" })
+		foreach (string key in new[] { "dayLoginGiftList", "payDayLoginGiftList" })
 			if (!Tables.ContainsKey(key))
 				Tables[key] = _builtIn.GetProperty(key);
 		Console.WriteLine("game data: " + StageInfos.Count + " stages, " + Infos["char"].Count + " chars, " + Infos["supporter"].Count + " supporters, "
@@ -223,9 +207,8 @@ static class Program
 
 	static JsonElement Stage(int id)
 	{
-		if (StageInfos.TryGetValue(id, out JsonElement stage))
-			return stage;
-		return StageInfos.Count == 0 ? _defaultStage : default;
+		StageInfos.TryGetValue(id, out JsonElement stage);
+		return stage;
 	}
 
 	static List<Dictionary<string, string>> Rows(string table)
