@@ -152,22 +152,22 @@ static class Program
 			+ Infos["item"].Count + " items" + (src == null ? " (no src/Data found)" : " from " + src));
 	}
 
-	// Collects the StageInfo, CharInfo, SupporterInfo and InvItemInfo objects of the game's scene data.
-	static void Walk(JsonElement e)
+	// Collects the StageInfo, CharInfo, SupporterInfo and InvItemInfo components of the game's scene data.
+	static void Walk(JsonElement e, string component = null)
 	{
 		if (e.ValueKind == JsonValueKind.Array)
 			foreach (JsonElement item in e.EnumerateArray())
 				Walk(item);
 		if (e.ValueKind != JsonValueKind.Object)
 			return;
-		if (Has(e, "stageId") && Has(e, "payBattleEnergy"))
+		if (component == "StageInfo")
 			StageInfos[Int(e, "stageId")] = e;
-		else if (Has(e, "charInfoId") && Has(e, "kingdomNameId"))
-			Infos[Has(e, "initLevel") || Has(e, "skillAttacks") ? "char" : "supporter"][Int(e, "charInfoId")] = e;
-		else if (Has(e, "itemId") && Has(e, "itemClass"))
+		else if (component == "CharInfo" || component == "SupporterInfo")
+			Infos[component == "CharInfo" ? "char" : "supporter"][Int(e, "charInfoId")] = e;
+		else if (component == "InvItemInfo")
 			Infos["item"][Int(e, "itemId")] = e;
 		foreach (JsonProperty p in e.EnumerateObject())
-			Walk(p.Value);
+			Walk(p.Value, p.Name);
 	}
 
 	// An offline resource holds "|signature|json" (encrypted with the "OFFLINE" pass phrase when the game encrypts it).
