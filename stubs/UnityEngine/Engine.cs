@@ -402,12 +402,9 @@ namespace UnityEngine
 				return original is GameObject ? copy : map[original];
 			}
 			Object clone = (Object)typeof(object).GetMethod("MemberwiseClone", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(original, null);
-			typeof(Object).GetField("_id", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(clone, NextId());
+			clone._id = Object.NewId();
 			return clone;
 		}
-
-		static int _cloneIds = 1 << 28;
-		static int NextId() => _cloneIds++;
 
 		static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map)
 		{

@@ -15,7 +15,8 @@ namespace UnityEngine
 	{
 		static int _nextId = 1;
 		internal bool _destroyed;
-		internal readonly int _id = _nextId++;
+		internal int _id = _nextId++;
+		internal static int NewId() => _nextId++;
 		string _name = "";
 
 		public virtual string name { get => _name; set => _name = value; }
