@@ -861,12 +861,14 @@ static class Program
 		case "LoadRanking":
 			bool taoFa = f["rankingType"] == "taoFa";
 			Func<Player, long> key = f["rankingType"] == "junJie" ? q => q.Rank : f["rankingType"] == "chengJiu" ? q => AchievementPoints(q) : q => q.KingLevel * 1000000L + q.Exp;
-			IEnumerable<Player> ranked = new[] { p }.Concat(Players.Values.Where(q => q != p).OrderByDescending(key));
+			// Row 0 is the player's own, its id the player's place among all players; the ranking follows.
+			List<Player> ranked = Players.Values.OrderByDescending(key).ToList();
+			int place = ranked.IndexOf(p) + 1;
 			r = Ok();
 			if (taoFa)
-				r["rankingTaoFaInfo"] = Table("id,nickname,sumVersusCount,totalVersusWinCount,totalVersusByWinCount,totalZhanLi", ranked.Select(q => Row(q.Id, q.Nickname, 0, 0, 0, 0)));
+				r["rankingTaoFaInfo"] = Table("id,nickname,sumVersusCount,totalVersusWinCount,totalVersusByWinCount,totalZhanLi", ranked.Prepend(p).Select((q, i) => Row(i == 0 ? place.ToString() : q.Id, q.Nickname, 0, 0, 0, 0)));
 			else
-				r["rankingInfo"] = Table("id,nickname,kingLevel,rank,totalAchievementPoint,totalZhanLi", ranked.Select(q => Row(q.Id, q.Nickname, q.KingLevel, q.Rank, AchievementPoints(q), 0)));
+				r["rankingInfo"] = Table("id,nickname,kingLevel,rank,totalAchievementPoint,totalZhanLi", ranked.Prepend(p).Select((q, i) => Row(i == 0 ? place.ToString() : q.Id, q.Nickname, q.KingLevel, q.Rank, AchievementPoints(q), 0)));
 			return r;
 		case "OrderProduct":
 		case "Order360Product":

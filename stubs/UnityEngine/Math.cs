@@ -399,8 +399,8 @@ namespace UnityEngine
 	public static class Random
 	{
 		static System.Random _rng = new System.Random(0);
-		static int _seed;
-		public static int seed { get => _seed; set { _seed = value; _rng = new System.Random(value); } }
+		// As in Unity, the seed read is one for the generator's current state: setting it back goes on from there.
+		public static int seed { get { int s = _rng.Next(); _rng = new System.Random(s); return s; } set => _rng = new System.Random(value); }
 		public static float value => (float)_rng.NextDouble();
 		public static float Range(float min, float max) => min + (float)_rng.NextDouble() * (max - min);
 		public static int Range(int min, int max) => max <= min ? min : _rng.Next(min, max);

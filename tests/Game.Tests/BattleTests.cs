@@ -66,6 +66,25 @@ public class BattleTests : System.IDisposable
 		Assert.Equal((savedCash, 2, 2), (inv.cash, inv.kingLevel, inv.charAttribArray[0].level));
 	}
 
+	// A VIP's replay draws the base and the VIP reward from one table, each after its roulette has run.
+	[Fact]
+	public void EachRouletteOfTheReportDrawsOnFromTheGeneratorNotFromOneFixedState()
+	{
+		StartStage(Play.NewSaveDir());
+		Inventory.mainInstance.stageProgressArray.Add(new StageProgress { stageId = 101, winCount = 1 });
+		Inventory.mainInstance.stageProgressArray.Sort();
+		Battle.isVipInRound = true;
+		Play.Until(() => { if (Battle.State == S.RUNNING) Player.Run("click btnAttack"); return Battle.State == S.WINNING; });
+		Player.Run("frames 15");
+		Player.Run("click winLabel");
+		Play.Until(() => EngineHost.LastDraws.Any(d => d.Texture == "report/btnOk"));
+		RewardItemReceived baseItem = Battle.reportMenu.baseBox.itemReceived;
+		Tap("report/btnOk");
+		Play.Until(() => Battle.reportMenu.vipBox.itemReceived != null && EngineHost.LastDraws.Any(d => d.Texture == "report/btnOk"));
+		RewardItemReceived vipItem = Battle.reportMenu.vipBox.itemReceived;
+		Assert.NotEqual((baseItem.sourceRec.resourceType, baseItem.rewardItemQty), (vipItem.sourceRec.resourceType, vipItem.rewardItemQty));
+	}
+
 	[Fact]
 	public void AHitDealsAttackTimesPara1PlusPara2LessDefenceAtLeastOneAndKillsAtZeroHp()
 	{

@@ -170,6 +170,68 @@ public class OnlineTests : IClassFixture<GameServerProcess>
 	}
 
 	[Fact]
+	public void ARealMoneyOrderReachesTheServerWhichAnswersNotPaidAndNothingIsGranted()
+	{
+		Online.ToCamp(_url, "money" + Guid.NewGuid().ToString("N"));
+		int gold = Inventory.mainInstance.goldcoin;
+		bool refused = false;
+		GameConnection.orderProductEvent += (ok, payMethod, product, name, guid, usd, rmb) => refused = !ok && product == "threekingdom.goldcoin60";
+		Play.Click("menu", "btnShangCheng");
+		Online.Until(() => !GUIMain.Instance._freezeGUI);
+		Play.Click("shangChengRad", "radShop");
+		Play.Click("shangChengOffline", "btn1");
+		Online.Until(() => refused);
+		EngineHost.Frames(30);
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal(gold, Inventory.mainInstance.goldcoin);
+	}
+
+	// The first stage won as a user wins it, then its achievement claimed: the reward comes once.
+	[Fact]
+	public void TheFirstStagesAchievementIsClaimedOnceAfterItsWin()
+	{
+		Online.ToCamp(_url, "quest" + Guid.NewGuid().ToString("N"));
+		Inventory inv = Inventory.mainInstance;
+		Play.Click("menu", "btnZhengTao");
+		Play.Click("zhengTaoA", "btnZhengTao");
+		Online.Until(() => BattleMain.findInstance?.State == BattleMain.InterfaceState.RUNNING);
+		Online.Until(() =>
+		{
+			foreach (Unit u in Unit.livingUnits.Where(u => u.unitAttribComponent is NPCAttribCPN).ToList())
+				u.onSufferDamage(null, u.unitAttribComponent.sufferAttackDamage(null, 0, new UnitBattleAttrib { phyAtk = 99999 }, 1, 0, 0), null);
+			return BattleMain.findInstance.State == BattleMain.InterfaceState.WINNING;
+		});
+		Player.Run("frames 15");
+		Player.Run("click winLabel");
+		Online.Until(() => inv.isStageCleared(101) && EngineHost.LastDraws.Any(d => d.Texture == "report/btnOk"));
+		Player.Run("click report/btnOk");
+		Online.Until(() => EngineHost.LastDraws.Any(d => d.Texture == "report/btnBack"));
+		Player.Run("click report/btnBack");
+		Online.Until(() => Application.loadedLevelName == "Rfo_chi_camp" && Play.State != null && !GUIMain.Instance._freezeGUI);
+		EngineHost.Frames(30);
+		Play.Click("menu", "btnChengJiu");
+		Online.Until(() => GUIMain.Instance.getGUIComponentGroup("chengJiuScroll")._listItemDetail._curItemCount > 0);
+		int cash = inv.cash;
+		Play.Click("chengJiuScroll", "btnGainItem", 0);
+		Online.Until(() => inv.cash == cash + 1000);
+		Play.Click("chengJiuScroll", "btnGainItem", 0);
+		EngineHost.Frames(30);
+		Assert.Equal(cash + 1000, inv.cash);
+	}
+
+	[Fact]
+	public void TheRankingShowsThePlayersOwnPlaceAmongAllPlayers()
+	{
+		using GameServerProcess server = new GameServerProcess();
+		Online.ToCamp(server.Url, "first");
+		Online.ToCamp(server.Url, "second");
+		Play.Click("menu", "btnPaiHang");
+		Online.Until(() => GUIMain.Instance.getGUIComponentGroup("paiHangScroll")._listItemDetail._curItemCount == 2);
+		EngineHost.Frames(2);
+		Assert.Equal(new[] { "2", "second" }, Play.Texts.Take(2));
+	}
+
+	[Fact]
 	public void TooOldVersionIsToldToGetTheNewOne()
 	{
 		using GameServerProcess server = new GameServerProcess("--min-version 25");

@@ -374,6 +374,21 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void TheCardGridsOfThePoolViewAndTheCollectionHoldStillSoATapReachesItsCard()
+	{
+		Camp();
+		Play.Click("menu", "btnShangCheng");
+		Play.Click("eggpoolOffline", "btnContent");
+		Player.Run("click headIcon/KG002");
+		Assert.Contains(TextResLang.get(GameConfig.TextResGroupEnum.Char, 2), Play.Texts);
+		Play.Click("menu", "btnChengJiu");
+		Play.Click("chengJiuA", "radCardAll");
+		Player.Run("click headIcon/KG001");
+		Player.Run("click headIcon/KG001");
+		Assert.True(Play.Overlay("PopupCard"));
+	}
+
+	[Fact]
 	public void AchievementFileFailingItsSignatureListsNoQuest()
 	{
 		Camp();

@@ -77,7 +77,7 @@ public class StartTests
 public class SettingsTests
 {
 	[Fact]
-	public void SettingsPopupSwitchesTheMusicOffAndOn()
+	public void SettingsPopupSwitchesTheMusicOffAndOnAndTheChoiceIsKeptOnTheNextStart()
 	{
 		string dir = Play.NewSaveDir();
 		Play.ToCamp(dir);
@@ -101,7 +101,16 @@ public class SettingsTests
 		Play.Click("popupSetting", "btnMusic");
 		Assert.True(GameConfig.EnableBackgroundMusic);
 		Assert.True(music.isPlaying);
+		Play.Click("popupSetting", "btnMusic");
 		Play.Click("popupSetting", "btnClose");
 		Assert.False(Play.Overlay("PopupSetting"));
+		EngineHost.Quit();
+
+		GameConfig.EnableBackgroundMusic = true; // as a new process starts
+		Play.ToCamp(dir);
+		Play.Click("menu", "btnMain");
+		Assert.False(GameConfig.EnableBackgroundMusic);
+		Assert.False(GUIMainEventHandler.Instance.audio.isPlaying);
+		Assert.True(GameConfig.EnableSoundEffect);
 	}
 }

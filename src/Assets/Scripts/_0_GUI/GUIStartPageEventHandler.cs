@@ -60,6 +60,8 @@ public class GUIStartPageEventHandler : GUIStateHandler, PopupHandler
     // Use this for initialization
     void Start()
     {
+        GameConfig.EnableBackgroundMusic = PlayerPrefs.GetInt("BGMusic", 1) == 1;
+        GameConfig.EnableSoundEffect = PlayerPrefs.GetInt("SoundEffect", 1) == 1;
         initGUIStateHandler();
 
         if (!_displayLogo)
