@@ -94,15 +94,23 @@ namespace UnityEngine
 		}
 		internal static void ResetAll() { _queue.Clear(); _cur = null; _held.Clear(); _mouseHeld = false; }
 
-		// Host side: a press at a screen point (top-left origin, pixels) delivered over two frames: down, then up.
-		internal static void QueueClick(Vector2 screen)
+		// Host side: a press at a screen point (top-left origin, pixels) over FRAMES frames: down, held, then up.
+		internal static void QueueClick(Vector2 screen, int frames)
 		{
 			var down = new InputFrame { Mouse = screen, Down = true };
 			down.Events.Add(new Event { type = EventType.MouseDown, rawType = EventType.MouseDown, _screen = screen });
 			var up = new InputFrame { Mouse = screen, Up = true };
 			up.Events.Add(new Event { type = EventType.MouseUp, rawType = EventType.MouseUp, _screen = screen });
 			_queue.Enqueue(down);
+			for (int i = 2; i < frames; i++) _queue.Enqueue(new InputFrame());
 			_queue.Enqueue(up);
+		}
+		// Typed text: one KeyDown event a character, in one frame, as a keyboard delivers them.
+		internal static void QueueText(string text)
+		{
+			var f = new InputFrame();
+			f.Events.AddRange(text.Select(c => new Event { type = EventType.KeyDown, rawType = EventType.KeyDown, character = c, _screen = _mouse }));
+			_queue.Enqueue(f);
 		}
 		internal static void QueueKey(KeyCode key)
 		{
@@ -146,7 +154,8 @@ namespace UnityEngine
 
 	public static partial class EngineHost
 	{
-		public static void Click(float screenX, float screenY) => Input.QueueClick(new Vector2(screenX, screenY));
+		public static void Click(float screenX, float screenY, int frames = 2) => Input.QueueClick(new Vector2(screenX, screenY), frames);
+		public static void Type(string text) => Input.QueueText(text);
 		public static void PressKey(KeyCode key) => Input.QueueKey(key);
 		public static int PendingInputFrames => Input.Pending;
 		// What the last Repaint drew, in screen pixels (top-left origin).
@@ -241,7 +250,7 @@ namespace UnityEngine
 	{
 		public static int hotControl { get; set; }
 		public static int keyboardControl { get; set; }
-		static int _ids;
+		internal static int _ids;
 		public static int GetControlID(FocusType focus) => ++_ids;
 		public static int GetControlID(int hint, FocusType focus) => ++_ids;
 		public static Vector2 ScreenToGUIPoint(Vector2 screen) => (Vector2)GUI.matrix.inverse.MultiplyPoint3x4(screen) - GUI.Offset;
@@ -315,6 +324,7 @@ namespace UnityEngine
 				if (mb._destroyed || !mb._enabled || !mb.gameObject.activeInHierarchy) continue;
 				Event.current = e;
 				ResetState();
+				GUIUtility._ids = mb.GetInstanceID() << 12; // control ids: the same each pass of one behaviour's OnGUI
 				Runtime.Call(mb, "OnGUI", null, false);
 			}
 			ResetState();
@@ -451,6 +461,16 @@ namespace UnityEngine
 		public static string TextField(Rect position, string text, int maxLength, GUIStyle style)
 		{
 			Record("TextField", position, text, style?.normal.background);
+			// A press on the field gives it the keyboard focus; typed characters are added up to maxLength.
+			int id = GUIUtility.GetControlID(FocusType.Keyboard);
+			Event e = Event.current;
+			if (e.type == EventType.MouseDown && Hit(position, e._screen)) GUIUtility.keyboardControl = id;
+			else if (e.type == EventType.KeyDown && GUIUtility.keyboardControl == id && e.character >= ' ' && (maxLength < 0 || text.Length < maxLength))
+			{
+				text += e.character;
+				e.Use();
+				changed = true;
+			}
 			return text;
 		}
 

@@ -49,12 +49,26 @@ public static partial class Player
 				return "pressed " + key;
 			case "click":
 				if (w.Length == 2) return Tap(w[1]);
-				if (w.Length < 3) return "usage: click GROUP COMPONENT [ITEM] | click OBJECT";
+				if (w.Length < 3) return "usage: click GROUP COMPONENT [ITEM] | click OBJECT | click X Y";
+				if (w.Length == 3 && float.TryParse(w[1], out float x) && float.TryParse(w[2], out float y))
+				{
+					EngineHost.Click(x, y);
+					EngineHost.Frames(Player.InputFrames);
+					return "clicked at " + new Vector2(x, y);
+				}
 				return Click(w[1], w[2], w.Length > 3 ? int.Parse(w[3]) : 0);
+			case "hold":
+				if (w.Length < 5) return "usage: hold OBJECT DX DY FRAMES";
+				return Tap(w[1], float.Parse(w[2]), float.Parse(w[3]), int.Parse(w[4]));
+			case "type":
+				string text = line.Trim().Substring(4).TrimStart();
+				EngineHost.Type(text);
+				EngineHost.Frames(Player.InputFrames);
+				return "typed " + text;
 			case "screen":
 				return Screen();
 			default:
-				return "commands: frames N | click GROUP COMPONENT [ITEM] | click OBJECT | key NAME | screen | quit";
+				return "commands: frames N | click GROUP COMPONENT [ITEM] | click OBJECT | click X Y | hold OBJECT DX DY FRAMES | type TEXT | key NAME | screen | quit";
 		}
 	}
 

@@ -22,16 +22,16 @@ public static partial class Player
 	}
 
 	// A screen element (GUITexture/GUIText) of the scene, or else what the last frame drew with that texture,
-	// pressed at its centre (the battle's buttons and its report).
-	static string Tap(string objectName)
+	// pressed at its centre (the battle's buttons and its report), or held for FRAMES frames at (DX, DY) from it (the move pad).
+	static string Tap(string objectName, float dx = 0, float dy = 0, int frames = 2)
 	{
 		GUIElement e = GameObject.Find(objectName)?.GetComponent<GUIElement>();
 		GUI.DrawRecord d = e == null ? EngineHost.LastDraws.LastOrDefault(x => x.Texture == objectName) : null;
 		if (e == null && d == null) return "no GUI element " + objectName;
-		Vector2 c = e != null ? new Vector2(e.GetScreenRect().center.x, UnityEngine.Screen.height - e.GetScreenRect().center.y) : d.ScreenRect.center;
-		EngineHost.Click(c.x, c.y);
-		EngineHost.Frames(Player.InputFrames);
-		return "clicked " + objectName;
+		Vector2 c = (e != null ? new Vector2(e.GetScreenRect().center.x, UnityEngine.Screen.height - e.GetScreenRect().center.y) : d.ScreenRect.center) + new Vector2(dx, dy);
+		EngineHost.Click(c.x, c.y, frames);
+		EngineHost.Frames(frames + Player.InputFrames - 2);
+		return (frames > 2 ? "held " : "clicked ") + objectName + " at " + c;
 	}
 
 	static string Click(string groupName, string componentName, int item)
@@ -43,6 +43,7 @@ public static partial class Player
 		var (group, origin, _) = found.Last();
 		GUIMain.GUIComponent c = main.getGUIComponent(group, componentName);
 		if (c == null) return "no component " + componentName + " in " + groupName + ": " + string.Join(", ", group._guiComponentList.Select(x => x._name));
+		if (!c._visible) return componentName + " in " + groupName + " is hidden";
 		Vector2 p = origin + c._rect.center;
 		if (group._listItemGroup)
 			p += new Vector2(item * group._listItemDetail._nextItemDeltaX, item * group._listItemDetail._nextItemDeltaY);

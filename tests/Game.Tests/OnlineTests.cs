@@ -141,6 +141,51 @@ public class OnlineTests : IClassFixture<GameServerProcess>
 	}
 
 	[Fact]
+	public void FirstStageIsWonByTurningWithTheMovePadAndTheServerKeepsItsReward()
+	{
+		string user = "pad" + Guid.NewGuid().ToString("N");
+		Online.Login(_url, user);
+		Online.Until(() => { Player.Run("click DialogText"); return BattleMain.findInstance?.State == BattleMain.InterfaceState.RUNNING; });
+		Inventory inv = Inventory.mainInstance;
+		int cash = inv.cash;
+		Player.Run("frames 90"); // the fight starts after 3 s
+		// No auto-aim online: walk away so that the enemies follow, turn back to them, attack.
+		string attack = string.Concat(Enumerable.Repeat("|click btnAttack", 5));
+		string[] round = ("hold joystick 0 -80 30|hold joystick 0 80 4" + attack + "|hold joystick 0 80 30|hold joystick 0 -80 4" + attack).Split('|');
+		Play.Until(() => { foreach (string c in round) Player.Run(c); return BattleMain.findInstance.State == BattleMain.InterfaceState.WINNING; }, 30);
+		Player.Run("frames 15");
+		Player.Run("click winLabel");
+		Play.Until(() => EngineHost.LastDraws.Any(d => d.Texture == "report/btnOk"));
+		Player.Run("click report/btnOk");
+		Online.Until(() => inv.isStageCleared(101));
+		Assert.True(inv.cash > cash);
+		cash = inv.cash;
+		Online.Login(_url, user);
+		Online.Until(() => Play.State is GUIMainStateHandler);
+		Assert.Equal(cash, Inventory.mainInstance.cash);
+		Assert.True(Inventory.mainInstance.isStageCleared(101));
+	}
+
+	[Fact]
+	public void KeycodeTypedInTheShopIsRewardedOnceAndRefusedTheSecondTime()
+	{
+		Online.ToCamp(_url, "keycode" + Guid.NewGuid().ToString("N"));
+		int cash = Inventory.mainInstance.cash;
+		Play.Click("menu", "btnShangCheng");
+		Online.Until(() => !GUIMain.Instance._freezeGUI);
+		Play.Click("shangChengRad", "radKeycode");
+		Play.Click("shangChengKeycode", "keycode");
+		Player.Run("type welcome");
+		for (int popup = 110; popup >= 105; popup -= 5)
+		{
+			Play.Click("shangChengKeycode", "btnKeycode");
+			Online.UntilPopup(popup);
+			Play.Click("popup", "btnOK");
+		}
+		Assert.Equal(cash + 500, Inventory.mainInstance.cash);
+	}
+
+	[Fact]
 	public void RefusedTokenAsksToLogInAgain()
 	{
 		Online.ToCamp(_url, "token" + Guid.NewGuid().ToString("N"));

@@ -37,15 +37,6 @@ public class ShopTests
 		return Inv;
 	}
 
-	// A press DX to the right of a component's centre: the code draws several buttons from one component.
-	static void ClickAt(string group, string component, float dx)
-	{
-		GUIMain.GUIComponentGroup g = GUIMain.Instance.getGUIComponentGroup(group);
-		Vector2 p = new Vector2(g._groupRect.x, g._groupRect.y) + GUIMain.Instance.getGUIComponent(g, component)._rect.center + new Vector2(dx, 0);
-		EngineHost.Click(GUIMain._offset.x + p.x * GUIMain._scale.x, GUIMain._offset.y + p.y * GUIMain._scale.y);
-		EngineHost.Frames(Player.InputFrames);
-	}
-
 	int Qty(int itemId) => Inv.invItemDataArray.Where(d => d.itemInfo.itemId == itemId).Sum(d => d.qty);
 	static string Popup(int id) => TextResLang.get(GameConfig.TextResGroupEnum.Popup, id);
 	static readonly int[] Pool1 = { 1001, 1002, 1003, 1004, 2002 }, Pool2 = { 1005, 1006 };
@@ -111,7 +102,7 @@ public class ShopTests
 		Inv.cash = 5000;
 		var before = CardIds;
 		Shop("radEgg");
-		ClickAt("eggpoolOffline", "btn", 92);
+		Player.Run("click 176 435"); // the second of the buttons the code draws from eggpoolOffline's btn (centre 84 435)
 		Play.Click("popup", "btnOK");
 		var got = Added(before);
 		Assert.Equal(10, got.Count);
