@@ -21,7 +21,7 @@ using System.Web;
 using EncryptStringSample;
 
 class Unit { public string Id; public int Info, Kingdom, Quality, Level = 1, Exp; public List<string> Equip = new List<string>(); }
-class Item { public string Id; public int Info, Qty, Quality; }
+class Item { public string Id; public int Info, Qty, Quality, ModLevel, ModExp; }
 class Progress { public int Play, Win, BestTime, BestKo, BestChain, Quick; public DateTime ResetAt; }
 
 class Player
@@ -50,6 +50,8 @@ static class Program
 	static readonly int[] FameTable = { 150, 700, 1700, 3400, 5850, 9300, 13800, 19600, 26750, 35500, 45900, 58200, 72450, 88900, 107600, 128800, 152550, 179100, 208500, 241000, 276650, 315700, 358200, 404400, 454350 };
 	static readonly int[] SalaryTable = { 1150, 1225, 1300, 1375, 1450, 1525, 1600, 1675, 1750, 1825, 2415, 2510, 2600, 2700, 2850, 3000, 3300, 3750, 4750, 5260, 5780, 6310, 6850, 8500, 10000, 12000 };
 	static readonly int[] ExpTable = { 0, 100, 200, 350, 550, 800, 1100, 1450, 1850, 2300, 2800, 3350, 3950, 4600, 5300, 6050, 6850, 7700, 8600, 9550, 10550, 11600, 12700, 13850, 15050, 16300, 17600, 18950, 20350, 21800, 23300, 24850, 26450, 28100, 29800, 31550 };
+	// exp of each modLevel of an item (InvItemInfo.modExpTable)
+	static readonly int[] ModExpTable = { 100, 150, 200, 260, 330, 410, 500, 600, 710, 830, 960, 1100, 1250, 1410, 1580, 1760, 1950, 2150, 2360, 2580, 2810, 3050, 3300, 3560, 3830, 4110, 4400, 4700, 5010, 5330, 5660, 6000, 6350, 6710, 7080 };
 	static readonly Dictionary<string, int> Keycodes = new Dictionary<string, int> { { "WELCOME", 500 } };
 
 	// The game holds no daily-login gift tables the server could read (the offline one is signed by the maker), nor the
@@ -391,7 +393,7 @@ static class Program
 
 	static List<object[]> ItemTable(IEnumerable<Item> items)
 	{
-		return Table("id,itemInfoId,itemQty,quality", items.Select(i => Row(i.Id, i.Info, i.Qty, i.Quality)));
+		return Table("id,itemInfoId,itemQty,quality,modExp,modLevel", items.Select(i => Row(i.Id, i.Info, i.Qty, i.Quality, i.ModExp, i.ModLevel)));
 	}
 
 	static List<object[]> CharTable(IEnumerable<Unit> chars)
@@ -877,11 +879,37 @@ static class Program
 		case "ValidateOrder360PayDayLoginGift":
 			return Fail("-1");
 		case "QiangFaUpLevel":
+		{
+			// An item's up-level (type 1), by the client's rule (GUIQiangFaStateHandler): each material, an equipment
+			// neither the item nor worn, gives 100 x rarity x (modLevel + 1) exp, paid in cash; expAdd twice that is
+			// high refining, one gold coin a material.
+			Item item = p.Items.FirstOrDefault(i => i.Id == f["uniqueId"] && IsEquipment(i));
+			string[] jisi = (f["jisiList"] ?? "").Split(',');
+			List<Item> materials = p.Items.Where(i => jisi.Contains(i.Id) && i != item && IsEquipment(i) && !p.Chars.Concat(p.Supporters).Any(u => u.Equip.Contains(i.Id))).ToList();
+			int exp = materials.Sum(i => 100 * Int(Infos["item"].GetValueOrDefault(i.Info), "rare") * (i.ModLevel + 1));
+			bool high = Arg("expAdd") == 2 * exp;
+			if (Arg("type") != 1 || item == null || materials.Count == 0 || materials.Count != jisi.Distinct().Count() || !high && Arg("expAdd") != exp
+				|| !Pay(p, high ? 0 : exp, high ? materials.Count : 0, 0))
+				return Fail("-1");
+			p.Items.RemoveAll(materials.Contains);
+			item.ModExp += Arg("expAdd");
+			while (item.ModLevel < ModExpTable.Length && item.ModExp >= ModExpTable[item.ModLevel])
+				item.ModExp -= ModExpTable[item.ModLevel++];
+			r = WithChanges(Ok(), p, new Changes());
+			r["level"] = item.ModLevel.ToString();
+			r["exp"] = item.ModExp.ToString();
+			return r;
+		}
 		case "QiangFaUpQuality":
 		case "XiangQian":
 			return Fail("-1");
 		}
 		return Fail("-1");
+	}
+
+	static bool IsEquipment(Item i)
+	{
+		return Infos["item"].TryGetValue(i.Info, out JsonElement info) && info.GetProperty("itemClass").ToString() is "0" or "EQUIP";
 	}
 
 	static int AchievementPoints(Player p)

@@ -141,6 +141,40 @@ public class OnlineTests : IClassFixture<GameServerProcess>
 	}
 
 	[Fact]
+	public void StrengtheningIsComputedByTheServer()
+	{
+		string user = "qiangfa" + Guid.NewGuid().ToString("N");
+		Online.ToCamp(_url, user);
+		Inventory inv = Inventory.mainInstance;
+		string lead = inv.charAttribArray[0].charUniqueId;
+		InvItemData weapon = inv.invItemDataArray.Single(d => d.itemInfo.itemId == 4001);
+		bool bought = false;
+		GameConnectionEvent.Instance.buyItemmallEvent += (result, statusCode, data) => bought = result;
+		GameConnectionEvent.Instance.excuteCmd(new GameEquipCharCmd { _charUID = new[] { lead, "0", "0" } });
+		GameConnectionEvent.Instance.excuteCmd(new GameEuipItemCmd { _charUID = lead, _itemUID = weapon.itemUniqueId, _equipFlag = true });
+		GameConnectionEvent.Instance.excuteCmd(new GameBuyItemmallCmd { _itemmallId = "6" }); // box: 4003, 4004, 4005, 4018
+		Online.Until(() => bought);
+		int cash = inv.cash;
+		Play.Click("menu", "btnQiangFa");
+		Play.Click("qiangFaLeftPanelMenu", "btnWuQi");
+		Play.Click("cangKuScrollList", "btnQiangHua", 0);
+		Play.Click("qiangFaShengJi", "btnChooseCard");
+		Play.Click("jiSiScrollList", "chkBox", 0);
+		Play.Click("jiSiScrollList", "chkBox", 1);
+		Play.Click("jiSiA", "btnConfirm");
+		Play.Click("qiangFaShengJi", "btnUpLevel");
+		Online.UntilPopup(51, TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 7), 200);
+		Assert.Equal((1, 100, cash - 200), (weapon.modLevel, weapon.modExp, inv.cash));
+
+		Online.Login(_url, user);
+		Online.Until(() => Play.State is GUIMainStateHandler);
+		weapon = Inventory.mainInstance.getItemData(weapon.itemUniqueId);
+		Assert.Equal((1, 100, cash - 200), (weapon.modLevel, weapon.modExp, Inventory.mainInstance.cash));
+		Assert.Equal(new[] { 4001, 4005, 4018 }, Inventory.mainInstance.invItemDataArray.Select(d => d.itemInfo.itemId));
+		Assert.True(Inventory.mainInstance.isItemEquiped(weapon));
+	}
+
+	[Fact]
 	public void RefusedTokenAsksToLogInAgain()
 	{
 		Online.ToCamp(_url, "token" + Guid.NewGuid().ToString("N"));

@@ -156,6 +156,61 @@ public class TeamTests
 	}
 
 	[Fact]
+	public void StrengtheningRaisesTheWornWeaponWithTwoMaterialsAndIsSaved()
+	{
+		string dir = Camp(L.GUI_BU_ZHENG);
+		foreach (int id in new[] { 4003, 4004 }) OfflineManager.Instance.addItemCharSupporter("item", id, 0, 1);
+		int cash = Inv.cash, atk, def, atkAfter;
+		Inv.calcTeamTotalAtkDef(out atk, out def);
+		Play.Click("menu", "btnQiangFa");
+		Play.Click("qiangFaLeftPanelMenu", "btnWuQi");
+		Play.Click("cangKuScrollList", "btnQiangHua", 0);
+		Play.Click("qiangFaShengJi", "btnUpLevel");
+		Assert.Contains(PopupText(165), Play.Texts); // no material ticked
+		Play.Click("popup", "btnOK");
+		Play.Click("qiangFaShengJi", "btnChooseCard");
+		Play.Click("jiSiScrollList", "chkBox", 0);
+		Play.Click("jiSiScrollList", "chkBox", 1);
+		Play.Click("jiSiA", "btnConfirm");
+		Play.Click("qiangFaShengJi", "btnUpLevel");
+		Assert.Contains(string.Format(PopupText(51), TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 7), 200), Play.Texts);
+
+		EngineHost.Quit();
+		Play.ToCamp(dir);
+		InvItemData weapon = Inv.invItemDataArray.Single(d => d.itemInfo.itemId == 4001);
+		Assert.Equal((1, 100, cash - 200), (weapon.modLevel, weapon.modExp, Inv.cash));
+		Assert.DoesNotContain(Inv.invItemDataArray, d => d.itemInfo.itemId == 4003 || d.itemInfo.itemId == 4004);
+		Inv.calcTeamTotalAtkDef(out atkAfter, out def);
+		Assert.Equal(atk + 2, atkAfter); // the weapon's 20 raised 10%
+	}
+
+	[Fact]
+	public void StrengtheningIsRefusedWithoutAnItemAndWhenCashOrGoldFallShort()
+	{
+		Camp(L.GUI_BU_ZHENG);
+		OfflineManager.Instance.addItemCharSupporter("item", 4003, 0, 1);
+		Play.Click("menu", "btnQiangFa");
+		Play.Click("qiangFaShengJi", "btnChooseCard");
+		Assert.Contains(PopupText(164), Play.Texts);
+		Play.Click("popup", "btnOK");
+		Play.Click("qiangFaLeftPanelMenu", "btnWuQi");
+		Play.Click("cangKuScrollList", "btnQiangHua", 0);
+		Play.Click("qiangFaShengJi", "btnChooseCard");
+		Play.Click("jiSiScrollList", "chkBox", 0);
+		Play.Click("jiSiA", "btnConfirm");
+		(Inv.cash, Inv.goldcoin) = (99, 0);
+		Play.Click("qiangFaShengJi", "btnUpLevel");
+		Assert.Contains("[popUpSellCash]", Player.Run("screen"));
+		Play.Click("popUpSell", "btnClose");
+		Inv.cash = 100;
+		Play.Click("qiangFaShengJi", "radHighCuiLian");
+		Play.Click("qiangFaShengJi", "btnUpLevel");
+		Assert.Contains("[popUpSellGoldcoin]", Player.Run("screen"));
+		Assert.Equal(0, Inv.invItemDataArray.Single(d => d.itemInfo.itemId == 4001).modLevel);
+		Assert.Contains(Inv.invItemDataArray, d => d.itemInfo.itemId == 4003);
+	}
+
+	[Fact]
 	public void KingTutorialShowsSalaryAndRankThenEndsOnBack()
 	{
 		string dir = Camp();

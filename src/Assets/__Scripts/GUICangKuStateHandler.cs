@@ -2,13 +2,14 @@ using UnityEngine;
 using System.Collections.Generic;
 
 // The storehouse: every item of the bag, two a row in the list group "cangKuScrollList" (icon, name, level,
-// btnQiangHua); btnQiangHua leads to the strengthening screen.
+// btnQiangHua, pressed with the item's index); btnQiangHua leads to the strengthening screen, which lists the
+// equipment in the same list.
 public class GUICangKuStateHandler : GUIStateHandler
 {
 	public int _item2DeltaX = 462;
 
 	GUIMain.GUIComponentGroup _scrollGroup;
-	List<ItemCharSupporterInfo> _itemList = new List<ItemCharSupporterInfo>();
+	public List<ItemCharSupporterInfo> _itemList = new List<ItemCharSupporterInfo>();
 	int _tutorDrawListIndex = -1;
 
 	public override string getName()
@@ -19,20 +20,24 @@ public class GUICangKuStateHandler : GUIStateHandler
 	public override void init()
 	{
 		_scrollGroup = GUIMain.Instance.getGUIComponentGroup("cangKuScrollList");
-		loadItemList();
+		loadItemList(false);
 	}
 
 	public override void enterState(EnterStateParam param)
 	{
-		loadItemList();
+		loadItemList(false);
 		GUIMain.Instance.resetScrollPos(_scrollGroup);
 	}
 
-	void loadItemList()
+	public void loadItemList(bool equipmentOnly)
 	{
 		_itemList.Clear();
 		foreach (InvItemData itemData in Inventory.mainInstance.invItemDataArray)
 		{
+			if (equipmentOnly && itemData.isQtyItem)
+			{
+				continue;
+			}
 			ItemCharSupporterInfo info = new ItemCharSupporterInfo();
 			info.ItemData = itemData;
 			_itemList.Add(info);
@@ -101,36 +106,45 @@ public class GUICangKuStateHandler : GUIStateHandler
 			{
 				continue;
 			}
-			ItemCharSupporterInfo info = _itemList[index];
 			Rect rect = rowRect;
 			rect.x += j * _item2DeltaX;
-			if (component._name == "icon")
-			{
-				GUI.DrawTexture(rect, info.getDisplayIcon());
-			}
-			else if (component._name == "name")
-			{
-				GUI.Label(rect, info.getDisplayName(TextResLang.textResInstance), GUIMain._middleLeftLabel);
-			}
-			else if (component._name == "level")
-			{
-				string levelName;
-				int level;
-				if (info.getLevelOrQuantity(TextResLang.textResInstance, out levelName, out level))
-				{
-					GUI.Label(rect, levelName + level, GUIMain._middleLeftLabel);
-				}
-			}
-			else if (component._name == "btnQiangHua")
+			if (!drawItemComponent(rect, _itemList[index], component._name) && component._name == "btnQiangHua")
 			{
 				GUIStyle style = GUIMain.Instance.getGUIStyle();
 				style.normal.background = component._texture2DList[0];
 				style.active.background = component._texture2DList[1];
 				if (GUI.Button(rect, string.Empty, style))
 				{
-					GUIMain.Instance.onButtonPressed(componentGroup, listItemIndex, component);
+					GUIMain.Instance.onButtonPressed(componentGroup, index, component);
 				}
 			}
+		}
+		return true;
+	}
+
+	// Draws an item's "icon", "name" or "level" (the component's name) in rect; false for other names.
+	public static bool drawItemComponent(Rect rect, ItemCharSupporterInfo info, string componentName)
+	{
+		if (componentName == "icon")
+		{
+			GUI.DrawTexture(rect, info.getDisplayIcon());
+		}
+		else if (componentName == "name")
+		{
+			GUI.Label(rect, info.getDisplayName(TextResLang.textResInstance), GUIMain._middleLeftLabel);
+		}
+		else if (componentName == "level")
+		{
+			string levelName;
+			int level;
+			if (info.getLevelOrQuantity(TextResLang.textResInstance, out levelName, out level))
+			{
+				GUI.Label(rect, levelName + level, GUIMain._middleLeftLabel);
+			}
+		}
+		else
+		{
+			return false;
 		}
 		return true;
 	}
