@@ -253,7 +253,8 @@ public class DaldarioUI : MonoBehaviour
 				LoginAccount.Token = Token;
 				LoginAccount.TokenLifeTime = int.Parse(TokenLifeTime);
 				LoginAccount.TokenExpireTime = Util.getUnixTimeStamp() + LoginAccount.TokenLifeTime;
-				loginMsgReceiver.SendMessage("OnLoginOK", _bypassid.ToString());
+				if(loginMsgReceiver != null)
+					loginMsgReceiver.SendMessage("OnLoginOK", _bypassid.ToString());
 				_GameConnection.GameConnet_requestGameLoginForMGame(_bypassid);
 			}
 			else if(wwwText == "0")
@@ -303,7 +304,8 @@ public class DaldarioUI : MonoBehaviour
 				LoginAccount.Token = Token;
 				LoginAccount.TokenLifeTime = int.Parse(TokenLifeTime);
 				LoginAccount.TokenExpireTime = Util.getUnixTimeStamp() + LoginAccount.TokenLifeTime;
-				loginMsgReceiver.SendMessage("OnLoginOK", _bypassId.ToString());
+				if(loginMsgReceiver != null)
+					loginMsgReceiver.SendMessage("OnLoginOK", _bypassId.ToString());
 				_GameConnection.GameConnet_requestGameLoginForMGame(_bypassId);
 			}
 			else

@@ -328,13 +328,19 @@ namespace UnityEngine
 		public string text = "";
 	}
 
-	// Android's Java bridge: calls are logged and answer the default value.
+	// Android's Java bridge: calls are logged and answered by the stand-in of that Java class (Java[className]: method, args
+	// -> answer), if there is one, else with the default value.
 	public class AndroidJavaClass : IDisposable
 	{
+		public static readonly Dictionary<string, Func<string, object[], object>> Java = new Dictionary<string, Func<string, object[], object>>();
 		readonly string _className;
 		public AndroidJavaClass(string className) { _className = className; }
-		public void CallStatic(string methodName, params object[] args) => Debug.Log("AndroidJavaClass " + _className + "." + methodName);
-		public T CallStatic<T>(string methodName, params object[] args) { CallStatic(methodName, args); return default; }
+		public void CallStatic(string methodName, params object[] args) => CallStatic<object>(methodName, args);
+		public T CallStatic<T>(string methodName, params object[] args)
+		{
+			Debug.Log("AndroidJavaClass " + _className + "." + methodName);
+			return Java.TryGetValue(_className, out var call) ? (T)call(methodName, args) : default;
+		}
 		public void Dispose() { }
 	}
 }

@@ -1,7 +1,9 @@
 // Stand-in for the Unity player: runs frames and turns typed commands into input.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 
@@ -18,9 +20,11 @@ public static partial class Player
 		throw new DirectoryNotFoundException("src/Game.csproj not found above " + AppContext.BaseDirectory);
 	}
 
-	// A fresh start at the first scene, as when the app is launched.
-	public static void Start(string saveDir = null, string onlineUrl = null)
+	// A fresh start at the first scene, as when the app is launched, with GameConfig as the build has it: its values as
+	// built, the online values, then each setting NAME=VALUE.
+	public static void Start(string saveDir = null, string onlineUrl = null, params string[] settings)
 	{
+		foreach (var (field, value) in Built.Values) field.SetValue(null, value);
 		EngineHost.Reset();
 		EngineHost.ResourcesRoot = Path.Combine(RepoRoot, "src", "Resources");
 		EngineHost.PersistentDataPath = saveDir ?? Path.Combine(Path.GetTempPath(), "ThreeKingdomSOK");
@@ -29,8 +33,24 @@ public static partial class Player
 		GameConfig.GameServerID = onlineUrl != null ? GameConfig.ServerID.SERVER_DALDARIO : GameConfig.ServerID.SERVER_OFFLINE;
 		GameConfig.GameServerURL = onlineUrl == null ? "" : onlineUrl.EndsWith("/") ? onlineUrl : onlineUrl + "/";
 		if (onlineUrl != null) LoginDialog.instance().urlLink.prefix = GameConfig.GameServerURL;
+		foreach (string setting in settings) Set(setting);
 		Application.LoadLevel(Scenes.First);
 		EngineHost.Frame();
+	}
+
+	// The public static fields of GameConfig by name, with their values as built (taken before anything sets them).
+	static readonly Dictionary<string, (FieldInfo Field, object Value)> Built = typeof(GameConfig).GetFields(BindingFlags.Public | BindingFlags.Static)
+		.Where(f => !f.IsLiteral).ToDictionary(f => f.Name, f => (f, f.GetValue(null)));
+
+	// Sets a GameConfig field from "NAME=VALUE"; false for an unknown name or a value of another type.
+	public static bool Set(string setting)
+	{
+		string[] nv = setting.Split('=', 2);
+		if (nv.Length < 2 || !Built.TryGetValue(nv[0], out var built)) return false;
+		Type t = built.Field.FieldType;
+		try { built.Field.SetValue(null, t.IsEnum ? Enum.Parse(t, nv[1]) : Convert.ChangeType(nv[1], t)); }
+		catch (Exception e) when (e is FormatException || e is ArgumentException || e is InvalidCastException || e is OverflowException) { return false; }
+		return true;
 	}
 
 	public static string Run(string line)

@@ -45,11 +45,11 @@ static class Online
 	public static void Until(Func<bool> done) => Play.Until(done, 6000);
 
 	// Start page -> server list -> sign-in as user -> game login.
-	public static void Login(string url, string user)
+	public static void Login(string url, string user, params string[] settings)
 	{
 		Play.Log.Clear();
 		EngineHost.LogHandler = (type, message) => Play.Log.Add(message);
-		Player.Start(Play.NewSaveDir(), url);
+		Player.Start(Play.NewSaveDir(), url, settings);
 		LoginAccount.UserName = user;
 		Play.Until(() => Play.State is GUIStartPageStateHandler);
 		Play.Click("startPage", "btnStart");

@@ -12,11 +12,11 @@ static class Play
 
 	public static string NewSaveDir() => Directory.CreateTempSubdirectory("sok-test-").FullName;
 
-	public static void Start(string saveDir)
+	public static void Start(string saveDir, params string[] settings)
 	{
 		Log.Clear();
 		EngineHost.LogHandler = (type, message) => Log.Add(message);
-		Player.Start(saveDir);
+		Player.Start(saveDir, null, settings);
 	}
 
 	public static void Until(Func<bool> done, int maxFrames = 600)
