@@ -145,6 +145,51 @@ public class BattleTests : System.IDisposable
 	}
 
 	[Fact]
+	public void TheChaptersLastStageBringsItsBossWithTheBannerOfItsMessageAndIconForTwoSeconds()
+	{
+		string dir = Play.NewSaveDir();
+		Play.ToCamp(dir);
+		Inventory inv = Inventory.mainInstance;
+		inv.tutorFlags[(int)Inventory.TutorLesson.GUI_MAIN] = true;
+		for (int id = 101; id <= 104; id++) inv.updateStageProgress(id, true, true, 60, 6, 1);
+		inv.kingLevel = 5;
+		inv.saveGame();
+		Play.ToCamp(dir);
+		Play.Click("menu", "btnZhengTao"); // selects the stage after the last one played: 105
+		Play.Click("zhengTaoA", "btnZhengTao");
+		Play.Until(() => Application.loadedLevelName == "stage1" && Battle?.State == S.RUNNING);
+		BossMsgBox box = GameObject.Find("BossMsgBox").GetComponent<BossMsgBox>();
+		Play.Until(() => Npcs().Count == 3);
+		Assert.False(Battle.isLastBoss || box.bossBox.gameObject.active || box.dialogRoot.gameObject.active);
+		Npcs().ForEach(Kill);
+		Play.Until(() => Npcs().Any(u => ((NPCAttribCPN)u.unitAttribComponent).npcInfo.isBoss));
+		Assert.True(Battle.isLastBoss && box.bossBox.gameObject.active);
+		Play.Until(() => box.dialogRoot.gameObject.active, 30);
+		Assert.Equal(("BossMessage 0", "headIcon/BOSS001"), (box.dialogText.text, box.actorTexture.texture.name));
+		Assert.Contains("BossMessage 0", Player.Run("screen"));
+		EngineHost.Frames(55);
+		Assert.True(box.dialogRoot.gameObject.active);
+		EngineHost.Frames(10);
+		Assert.False(box.dialogRoot.gameObject.active);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	[Fact]
+	public void AnEnemysHeadHpBarShrinksFromItsRightWithItsHpAfterAHit()
+	{
+		StartStage(Play.NewSaveDir());
+		Play.Until(() => Npcs().Count == 2);
+		UnitAttribCPN npc = Npcs()[0].unitAttribComponent;
+		Transform bar = npc.GetComponentInChildren<UnitHeadHpBar>().transform;
+		Assert.Equal((1f, 0f), (bar.localScale.x, bar.localPosition.x));
+		Play.Until(() => { if (npc.CurHp == 150) Player.Run("click btnAttack"); return npc.CurHp < 150; });
+		EngineHost.Frame();
+		float hp = npc.CurHp / 150f;
+		Assert.True(hp > 0);
+		Assert.Equal((hp, -0.5f + 0.5f * hp), (bar.localScale.x, bar.localPosition.x));
+	}
+
+	[Fact]
 	public void PauseStopsTheBattleContinueGoesOnAndRetireLosesIt()
 	{
 		StartStage(Play.NewSaveDir());
