@@ -27,7 +27,7 @@ class Progress { public int Play, Win, BestTime, BestKo, BestChain, Quick; publi
 class Player
 {
 	public string Id, Nickname;
-	public int KingLevel = 1, Exp, Cash = 1000, Goldcoin = 30, Fame, Rank, BattleEnergy = 50, VersusEnergy = 3, SalaryTaken, InvSize = 60;
+	public int KingLevel = 1, Exp, Cash = 3500, Goldcoin = 30, Fame, Rank, BattleEnergy = 50, VersusEnergy = 3, SalaryTaken, InvSize = 60;
 	public int DayGifts, PayDayGifts, Wins, Kos, MaxChain;
 	public DateTime SalaryAt = DateTime.Now, BattleEnergyAt = DateTime.Now, VersusEnergyAt = DateTime.Now, DayGiftAt, PayDayGiftAt;
 	public uint Tutor;
@@ -55,9 +55,13 @@ static class Program
 	static readonly Dictionary<string, int> Keycodes = new Dictionary<string, int> { { "WELCOME", 500 } };
 
 	// The game holds no daily-login gift tables the server could read (the offline one is signed by the maker), nor the
-	// starting roster of a new player: the server's own.
+	// starting roster of a new player: the server's own. A new player holds what the online lessons check for before they
+	// start (GUITutorStateHandler.startTutorMode): the offline game's tutorial gifts (OfflineManager.getTutorGift), 1032,
+	// 4003, 4004, 4005 and 4018 for BU_ZHENG (which also wants 4010, the offline new game's battle item) and a second 4001
+	// for UP_LEVEL, and 3500 cash (Player.Cash) for BUY_ITEMMALL, whose 4001 is the item mall's first row.
 	const string BuiltIn = @"{
-		""startChars"": [1001], ""startItems"": [[4001, 3]],
+		""startChars"": [1001, 1032], ""startItems"": [[4001, 2], [4010, 3], [4003, 1], [4004, 1], [4005, 1], [4018, 1]],
+		""itemmall"": [[""9"", ""threekingdom.item4001"", ""item"", ""4001"", ""0"", ""1"", ""2000"", ""0"", ""0"", ""1""]],
 		""dayLoginGiftList"": [[""day"", ""resourceType"", ""itemOrCharInfoId"", ""quantity"", ""quality""], [""1"", ""cash"", ""0"", ""500"", ""0""],
 			[""2"", ""goldcoin"", ""0"", ""5"", ""0""], [""3"", ""item"", ""4001"", ""2"", ""0""], [""4"", ""cash"", ""0"", ""1000"", ""0""],
 			[""5"", ""fame"", ""0"", ""100"", ""0""], [""6"", ""exp"", ""0"", ""200"", ""0""], [""7"", ""goldcoin"", ""0"", ""20"", ""0""]],
@@ -146,6 +150,8 @@ static class Program
 			ReadResource(src, "itemmallboxgroup2014", true, "itemmallBoxGroupData");
 			ReadResource(src, "achievement", false, "achievementQuest");
 			ReadResource(src, "daylogin", false, "dayLoginGiftList");
+			if (Tables.TryGetValue("itemmallData", out JsonElement mall))
+				Tables["itemmallData"] = JsonSerializer.SerializeToElement(mall.EnumerateArray().Take(1).Concat(_builtIn.GetProperty("itemmall").EnumerateArray()).Concat(mall.EnumerateArray().Skip(1)));
 		}
 		foreach (string key in new[] { "dayLoginGiftList", "payDayLoginGiftList" })
 			if (!Tables.ContainsKey(key))
@@ -480,6 +486,8 @@ static class Program
 		if (type == "item")
 		{
 			string itemClass = info.ValueKind == JsonValueKind.Object ? info.GetProperty("itemClass").ToString() : "1";
+			if ((itemClass == "0" || itemClass == "EQUIP") && qty > 1) // equipment is never stacked: each piece is its own item
+				return !BagFull(p, qty) && Enumerable.Range(0, qty).All(n => Grant(p, type, infoId, quality, 1, changes));
 			Item stack = itemClass != "0" && itemClass != "EQUIP" ? p.Items.FirstOrDefault(i => i.Info == infoId && i.Quality == quality) : null;
 			if (stack == null && BagFull(p))
 				return false;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -104,7 +105,7 @@ public class OnlineTests : IClassFixture<GameServerProcess>
 		Online.Until(() => Application.loadedLevelName == "cs1-scene");
 		Inventory inv = Inventory.mainInstance;
 		Assert.Equal(user, inv.playerName);
-		Assert.Single(inv.charAttribArray);
+		Assert.Equal(new[] { 1001, 1032 }, inv.charAttribArray.Select(c => c.charInfo.charInfoId));
 		CutSceneProgramme1 cutScene = UnityEngine.Object.FindObjectOfType<CutSceneProgramme1>();
 		Play.Until(() => cutScene.step == 1);
 		Assert.Equal(TextResLang.get(GameConfig.TextResGroupEnum.Story, 1), GameObject.Find("DialogText").GetComponent<GUIText>().text);
@@ -166,6 +167,53 @@ public class OnlineTests : IClassFixture<GameServerProcess>
 		Assert.True(Inventory.mainInstance.isStageCleared(101));
 	}
 
+	// From the prologue's end (the first stage started; MAIN's and KING's flags set through the game's commands), a new
+	// player holds what the next lessons check for: each starts in turn, is played as its tips say and ends with its flag
+	// answered by the server.
+	[Fact]
+	public void NewPlayersLessonsBuZhengBuyItemmallUpLevelAndTaoFaRunInTurn()
+	{
+		string user = "lessons" + Guid.NewGuid().ToString("N");
+		Online.Login(_url, user);
+		Online.Until(() => { Player.Run("click DialogText"); return Inventory.mainInstance.battleStageRecordId != 0; });
+		bool king = false;
+		GameConnectionEvent.Instance.setTutorFlagEvent += (result, lesson) => king = lesson == Inventory.TutorLesson.GUI_KING;
+		GameConnectionEvent.Instance.excuteCmd(new GameSetTutorFlagCmd { _tutorLesson = Inventory.TutorLesson.GUI_MAIN });
+		GameConnectionEvent.Instance.excuteCmd(new GameSetTutorFlagCmd { _tutorLesson = Inventory.TutorLesson.GUI_KING });
+		Online.Until(() => king);
+		Online.Login(_url, user);
+		List<Inventory.TutorLesson> sent = new List<Inventory.TutorLesson>();
+		GameConnectionEvent.Instance.setTutorFlagEvent += (result, lesson) => { if (result) sent.Add(lesson); };
+		void Lesson(GUITutorStateHandler.TutorFlag flag, params string[] steps)
+		{
+			Online.Until(() => GUITutorStateHandler.Instance?.isTutorWithFlag(flag) == true);
+			foreach (string step in steps)
+			{
+				if (step == "tap") EngineHost.Frames(30); // a tap anywhere once the tip is read
+				Assert.StartsWith("clicked", Player.Run("click " + (step == "tap" ? "200 500" : step)));
+				Online.Until(() => !GameConnectionEvent.Instance.isExcutingCmd());
+			}
+		}
+
+		Lesson(GUITutorStateHandler.TutorFlag.BU_ZHENG, "menu btnBuZheng", "tap", "tap", "buZhengHeadIcon btnHeadIcon2",
+			"buZhengRadB btnChangeChar", "zhuangBeiScrollList btnEquip 0", "zhuangBeiA btnBack", "tap", "buZhengRadEquip radWuQi",
+			"zhuangBeiScrollList btnEquip 0", "zhuangBeiEquipType radTouKui", "zhuangBeiScrollList btnEquip 0", "zhuangBeiEquipType radKuiJia",
+			"zhuangBeiScrollList btnEquip 0", "zhuangBeiEquipType radTuiJia", "zhuangBeiScrollList btnEquip 0", "menu btnBuZheng", "tap",
+			"buZhengRadB btnItem2", "zhuangBeiScrollList btnEquip 0", "menu btnBuZheng");
+		Assert.Equal(2, Inventory.mainInstance.invItemDataArray.Count(d => d.itemInfo.itemId == 4001)); // equipment is never stacked
+		Lesson(GUITutorStateHandler.TutorFlag.BUY_ITEMMALL, "menu btnShangCheng", "shangChengRad radItem", "shangChengScroll btnBuy 0",
+			"popup btnOK");
+		Lesson(GUITutorStateHandler.TutorFlag.UP_LEVEL, "menu btnQiangFa", "qiangFaLeftPanelMenu btnWuQi", "cangKuScrollList btnQiangHua 0",
+			"qiangFaShengJi radNormalCuiLian", "qiangFaShengJi btnChooseCard", "jiSiScrollList chkBox 0", "tap", "jiSiA btnConfirm",
+			"qiangFaShengJi btnUpLevel", "popup btnOK");
+		Lesson(GUITutorStateHandler.TutorFlag.TAO_FA, "menu btnMain", "mainB btnZhengTao", "zhengTaoB btnStageType", "zhengTaoB btnStageType",
+			"zhengTaoVScroll btnSelectStage 0", "zhengTaoA btnZhengTao");
+		Online.Until(() => sent.Count == 5);
+		Assert.Equal(new[] { Inventory.TutorLesson.GUI_BU_ZHENG, Inventory.TutorLesson.GUI_BU_ZHENG, Inventory.TutorLesson.GUI_BUY_ITEMMALL,
+			Inventory.TutorLesson.GUI_UP_LEVEL, Inventory.TutorLesson.GUI_TAO_FA }, sent);
+		GUIMainEventHandler.DefaultState(null); // the stage started: the next player starts afresh, as a new process would
+	}
+
 	[Fact]
 	public void KeycodeTypedInTheShopIsRewardedOnceAndRefusedTheSecondTime()
 	{
@@ -192,13 +240,12 @@ public class OnlineTests : IClassFixture<GameServerProcess>
 		Online.ToCamp(_url, user);
 		Inventory inv = Inventory.mainInstance;
 		string lead = inv.charAttribArray[0].charUniqueId;
-		InvItemData weapon = inv.invItemDataArray.Single(d => d.itemInfo.itemId == 4001);
-		bool bought = false;
-		GameConnectionEvent.Instance.buyItemmallEvent += (result, statusCode, data) => bought = result;
+		InvItemData weapon = inv.invItemDataArray.First(d => d.itemInfo.itemId == 4001);
+		bool equipped = false;
+		GameConnectionEvent.Instance.charEquipItemEvent += result => equipped = result;
 		GameConnectionEvent.Instance.excuteCmd(new GameEquipCharCmd { _charUID = new[] { lead, "0", "0" } });
 		GameConnectionEvent.Instance.excuteCmd(new GameEuipItemCmd { _charUID = lead, _itemUID = weapon.itemUniqueId, _equipFlag = true });
-		GameConnectionEvent.Instance.excuteCmd(new GameBuyItemmallCmd { _itemmallId = "6" }); // box: 4003, 4004, 4005, 4018
-		Online.Until(() => bought);
+		Online.Until(() => equipped);
 		int cash = inv.cash;
 		Play.Click("menu", "btnQiangFa");
 		Play.Click("qiangFaLeftPanelMenu", "btnWuQi");
@@ -215,7 +262,7 @@ public class OnlineTests : IClassFixture<GameServerProcess>
 		Online.Until(() => Play.State is GUIMainStateHandler);
 		weapon = Inventory.mainInstance.getItemData(weapon.itemUniqueId);
 		Assert.Equal((1, 100, cash - 200), (weapon.modLevel, weapon.modExp, Inventory.mainInstance.cash));
-		Assert.Equal(new[] { 4001, 4005, 4018 }, Inventory.mainInstance.invItemDataArray.Select(d => d.itemInfo.itemId));
+		Assert.Equal(new[] { 4001, 4010, 4004, 4005, 4018 }, Inventory.mainInstance.invItemDataArray.Select(d => d.itemInfo.itemId));
 		Assert.True(Inventory.mainInstance.isItemEquiped(weapon));
 	}
 
