@@ -289,120 +289,174 @@ public class GameConnection : MonoBehaviour
 
 	void onReply(GameConnectionCmd cmd, bool ok, string statusCode)
 	{
-		switch (cmd)
+		if (cmd is GameSetTutorFlagCmd)
 		{
-		case GameSetTutorFlagCmd c:
+			GameSetTutorFlagCmd c = (GameSetTutorFlagCmd)cmd;
 			if (setTutorFlagEvent != null) setTutorFlagEvent(ok, c._tutorLesson);
-			break;
-		case GameEquipCharCmd c:
+		}
+		else if (cmd is GameEquipCharCmd)
+		{
+			GameEquipCharCmd c = (GameEquipCharCmd)cmd;
 			if (equipCharEvent != null) equipCharEvent(ok, c._charUID[0], c._charUID[1], c._charUID[2], data("quantityResource"));
-			break;
-		case GameEquipSupporterCmd c:
+		}
+		else if (cmd is GameEquipSupporterCmd)
+		{
+			GameEquipSupporterCmd c = (GameEquipSupporterCmd)cmd;
 			if (equipSupporterEvent != null) equipSupporterEvent(ok, c._supporterUID, data("quantityResource"));
-			break;
-		case GameEuipItemCmd c:
+		}
+		else if (cmd is GameEuipItemCmd)
+		{
+			GameEuipItemCmd c = (GameEuipItemCmd)cmd;
 			if (c._charUID != null && charEquipItemEvent != null) charEquipItemEvent(ok, c._charUID, c._equipFlag ? 1 : 0, c._itemUID, data("quantityResource"));
 			if (c._charUID == null && supporterEquipItemEvent != null) supporterEquipItemEvent(ok, c._supporterUID, c._equipFlag ? 1 : 0, c._itemUID, data("quantityResource"));
-			break;
-		case GameSetBattleItemCmd c:
+		}
+		else if (cmd is GameSetBattleItemCmd)
+		{
+			GameSetBattleItemCmd c = (GameSetBattleItemCmd)cmd;
 			if (setBattleItemEvent != null) setBattleItemEvent(ok, c._itemId[0], c._itemId[1], c._itemId[2]);
-			break;
-		case GameUpRankCmd:
+		}
+		else if (cmd is GameUpRankCmd)
+		{
 			if (upRankEvent != null) upRankEvent(ok, toInt("rank"), toInt("fame"));
-			break;
-		case GameTakeSalaryCmd:
+		}
+		else if (cmd is GameTakeSalaryCmd)
+		{
 			if (takeSalaryEvent != null) takeSalaryEvent(ok, toInt("salaryTaken"), toInt("salaryAvailableTime"), toInt("cash"));
-			break;
-		case GameResetQuickPlayCmd c:
+		}
+		else if (cmd is GameResetQuickPlayCmd)
+		{
+			GameResetQuickPlayCmd c = (GameResetQuickPlayCmd)cmd;
 			if (resetQuickPlayEvent != null) resetQuickPlayEvent(ok, c._chapterNameId, statusCode, str("statusCodeDesc"));
-			break;
-		case GameStartStageQuickPlayCmd c:
+		}
+		else if (cmd is GameStartStageQuickPlayCmd)
+		{
+			GameStartStageQuickPlayCmd c = (GameStartStageQuickPlayCmd)cmd;
 			if (startStageQuickPlayEvent != null) startStageQuickPlayEvent(ok, c._stageInfoId, data("quantityResource"), data("charLevelExpData"));
-			break;
-		case GameStartStageCmd c:
+		}
+		else if (cmd is GameStartStageCmd)
+		{
+			GameStartStageCmd c = (GameStartStageCmd)cmd;
 			if (startStageEvent != null) startStageEvent(ok, c._stageInfoId, toLong("stageRecordId"), data("quantityResource"));
-			break;
-		case GameEndStageCmd c:
+		}
+		else if (cmd is GameEndStageCmd)
+		{
+			GameEndStageCmd c = (GameEndStageCmd)cmd;
 			if (endStageEvent != null) endStageEvent(ok, c._stageRecordId, c._stageInfoId, dataList(), str("backingPlayerId") ?? "0", toInt("isAlly"));
-			break;
-		case GameEndStagePaidBoxCmd c:
+		}
+		else if (cmd is GameEndStagePaidBoxCmd)
+		{
+			GameEndStagePaidBoxCmd c = (GameEndStagePaidBoxCmd)cmd;
 			if (endStagePaidBoxEvent != null) endStagePaidBoxEvent(ok, c._stageRecordId, c._stageInfoId, dataList());
-			break;
-		case GameQiangFaUpLevelCmd:
+		}
+		else if (cmd is GameQiangFaUpLevelCmd)
+		{
 			if (qiangFaUpLevelEvent != null) qiangFaUpLevelEvent(ok, data("quantityResource"), toInt("level"), toInt("exp"));
-			break;
-		case GameQiangFaUpQualityCmd:
+		}
+		else if (cmd is GameQiangFaUpQualityCmd)
+		{
 			if (qiangFaUpQualityEvent != null) qiangFaUpQualityEvent(ok, data("quantityResource"), (GameLoginPlayerItemData)data("playerItem"), toInt("upQualityResult"), toInt("newQuality"));
-			break;
-		case GameXiangQianCmd c:
+		}
+		else if (cmd is GameXiangQianCmd)
+		{
+			GameXiangQianCmd c = (GameXiangQianCmd)cmd;
 			if (qiangFaXiangQianEvent != null) qiangFaXiangQianEvent(ok, data("quantityResource"), (GameLoginPlayerItemData)data("playerItem"), c._mode, toInt("xiangQianResult"));
-			break;
-		case GameBuyItemmallCmd:
+		}
+		else if (cmd is GameBuyItemmallCmd)
+		{
 			if (buyItemmallEvent != null) buyItemmallEvent(ok, statusCode, dataList());
-			break;
-		case GameValidateItemmallCmd c:
+		}
+		else if (cmd is GameValidateItemmallCmd)
+		{
+			GameValidateItemmallCmd c = (GameValidateItemmallCmd)cmd;
 			if (validateItemmallEvent != null) validateItemmallEvent(ok, c._productIdentifier, toInt("goldcoin"), toInt("cash"), toInt("doubleGain"));
-			break;
-		case GameCheckGameStatusCmd:
+		}
+		else if (cmd is GameCheckGameStatusCmd)
+		{
 			if (checkGameStatusEvent != null) checkGameStatusEvent(ok, statusCode);
-			break;
-		case GameSetUseBattleItemCmd c:
+		}
+		else if (cmd is GameSetUseBattleItemCmd)
+		{
+			GameSetUseBattleItemCmd c = (GameSetUseBattleItemCmd)cmd;
 			if (useBattleItemEvent != null) useBattleItemEvent(ok, str("itemUniqueId"), c._itemId);
-			break;
-		case GameCheckMessageFlagCmd:
+		}
+		else if (cmd is GameCheckMessageFlagCmd)
+		{
 			if (checkMessageFlagEvent != null) checkMessageFlagEvent(ok, (uint)toLong("msgFlag"));
-			break;
-		case GameUseKeycodeProductCmd:
+		}
+		else if (cmd is GameUseKeycodeProductCmd)
+		{
 			if (useKeycodeProductEvent != null) useKeycodeProductEvent(ok, statusCode, dataList());
-			break;
-		case GameGetDayLoginGiftCmd:
+		}
+		else if (cmd is GameGetDayLoginGiftCmd)
+		{
 			if (getDayLoginGiftEvent != null) getDayLoginGiftEvent(ok, statusCode, dataList());
-			break;
-		case GameGetPayDayLoginGiftCmd:
+		}
+		else if (cmd is GameGetPayDayLoginGiftCmd)
+		{
 			if (getPayDayLoginGiftEvent != null) getPayDayLoginGiftEvent(ok, statusCode, dataList());
-			break;
-		case GameValidateOrder360PayDayLoginGiftCmd c:
+		}
+		else if (cmd is GameValidateOrder360PayDayLoginGiftCmd)
+		{
+			GameValidateOrder360PayDayLoginGiftCmd c = (GameValidateOrder360PayDayLoginGiftCmd)cmd;
 			if (validateOrder360PayDayLoginGiftEvent != null) validateOrder360PayDayLoginGiftEvent(ok, c._orderGuid, dataList());
-			break;
-		case GameGetAchievementQuestRewardCmd c:
+		}
+		else if (cmd is GameGetAchievementQuestRewardCmd)
+		{
+			GameGetAchievementQuestRewardCmd c = (GameGetAchievementQuestRewardCmd)cmd;
 			if (getAchievementQuestRewardEvent != null) getAchievementQuestRewardEvent(ok, statusCode, c._achievementId, dataList());
-			break;
-		case GameLoadItemmallCmd:
+		}
+		else if (cmd is GameLoadItemmallCmd)
+		{
 			if (loadItemmallEvent != null) loadItemmallEvent(ok, data("itemmallData"));
-			break;
-		case GameLoadItemmallEggPoolCmd:
+		}
+		else if (cmd is GameLoadItemmallEggPoolCmd)
+		{
 			if (loadItemmallEggPoolEvent != null) loadItemmallEggPoolEvent(ok, data("itemmallEggPoolData"));
-			break;
-		case GameLoadItemmallBoxGroupCmd:
+		}
+		else if (cmd is GameLoadItemmallBoxGroupCmd)
+		{
 			if (loadItemmallBoxGroupEvent != null) loadItemmallBoxGroupEvent(ok, data("itemmallBoxGroupData"));
-			break;
-		case GameOrderProductCmd c:
+		}
+		else if (cmd is GameOrderProductCmd)
+		{
+			GameOrderProductCmd c = (GameOrderProductCmd)cmd;
 			if (orderProductEvent != null) orderProductEvent(ok, c._payMethod, c._productIdentifier, str("productName"), str("orderGuid"), toFloat("priceUSD"), toFloat("priceRMB"));
-			break;
-		case GameValidateOrderProductCmd c:
+		}
+		else if (cmd is GameValidateOrderProductCmd)
+		{
+			GameValidateOrderProductCmd c = (GameValidateOrderProductCmd)cmd;
 			if (validateOrderProductEvent != null) validateOrderProductEvent(ok, c._orderGuid, str("productIdentifier"), toInt("goldcoin"), toInt("cash"), toInt("doubleGain"));
-			break;
-		case GameOrder360ProductCmd c:
+		}
+		else if (cmd is GameOrder360ProductCmd)
+		{
+			GameOrder360ProductCmd c = (GameOrder360ProductCmd)cmd;
 			if (order360ProductEvent != null) order360ProductEvent(ok, c._payMethod, c._productIdentifier, (GameOrder360Data)data("order360Data"));
-			break;
-		case GameValidateOrderGoogleProductCmd:
+		}
+		else if (cmd is GameValidateOrderGoogleProductCmd)
+		{
 			if (validateOrderGoogleProductEvent != null) validateOrderGoogleProductEvent(ok, statusCode, str("orderGuid"), str("productIdentifier"), toInt("goldcoin"), toInt("cash"), toInt("doubleGain"));
-			break;
-		case GameGetDayLoginGiftListCmd:
+		}
+		else if (cmd is GameGetDayLoginGiftListCmd)
+		{
 			if (getDayLoginGiftListEvent != null) getDayLoginGiftListEvent(ok, (GameDayLoginGiftListData)data("dayLoginGiftList"));
-			break;
-		case GameGetPayDayLoginGiftListCmd:
+		}
+		else if (cmd is GameGetPayDayLoginGiftListCmd)
+		{
 			if (getPayDayLoginGiftListEvent != null) getPayDayLoginGiftListEvent(ok, (GameDayLoginGiftListData)data("dayLoginGiftList"));
-			break;
-		case GameOrder360PayDayLoginGiftCmd c:
+		}
+		else if (cmd is GameOrder360PayDayLoginGiftCmd)
+		{
+			GameOrder360PayDayLoginGiftCmd c = (GameOrder360PayDayLoginGiftCmd)cmd;
 			if (order360PayDayLoginGiftEvent != null) order360PayDayLoginGiftEvent(ok, statusCode, c._payMethod, c._productIdentifier, (GameOrder360Data)data("order360Data"));
-			break;
-		case GameLoadAchievementCmd:
+		}
+		else if (cmd is GameLoadAchievementCmd)
+		{
 			if (loadAchievementEvent != null) loadAchievementEvent(ok, dataList());
-			break;
-		case GameLoadRankingCmd c:
+		}
+		else if (cmd is GameLoadRankingCmd)
+		{
+			GameLoadRankingCmd c = (GameLoadRankingCmd)cmd;
 			if (loadRankingEvent != null) loadRankingEvent(ok, c._rankingType, (GameLoadRankingInfoData)data("rankingInfo"), (GameLoadRankingTaoFaInfoData)data("rankingTaoFaInfo"));
-			break;
 		}
 	}
 

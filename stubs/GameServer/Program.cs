@@ -149,13 +149,11 @@ static class Program
 			ReadResource(src, "itemmalleggpool2014", true, "itemmallEggPoolData");
 			ReadResource(src, "itemmallboxgroup2014", true, "itemmallBoxGroupData");
 			ReadResource(src, "achievement", false, "achievementQuest");
-			ReadResource(src, "daylogin", false, "dayLoginGiftList");
 			if (Tables.TryGetValue("itemmallData", out JsonElement mall))
 				Tables["itemmallData"] = JsonSerializer.SerializeToElement(mall.EnumerateArray().Take(1).Concat(_builtIn.GetProperty("itemmall").EnumerateArray()).Concat(mall.EnumerateArray().Skip(1)));
 		}
 		foreach (string key in new[] { "dayLoginGiftList", "payDayLoginGiftList" })
-			if (!Tables.ContainsKey(key))
-				Tables[key] = _builtIn.GetProperty(key);
+			Tables[key] = _builtIn.GetProperty(key);
 		Console.WriteLine("game data: " + StageInfos.Count + " stages, " + Infos["char"].Count + " chars, " + Infos["supporter"].Count + " supporters, "
 			+ Infos["item"].Count + " items" + (src == null ? " (no src/Data found)" : " from " + src));
 	}

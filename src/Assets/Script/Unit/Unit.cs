@@ -34,13 +34,15 @@ public class Unit : MonoBehaviour, IAttacked, IAttacker {
 	float protectEndTime;
 	Vector3 impact;
 	bool inactiveOnStartDone;
+	List<UnitControllerBase> targetByList = new List<UnitControllerBase>();
+	bool targetable = true;
 
 	public UnitAttribCPN unitAttribComponent { get; private set; }
 	public UnitControllerBase unitControllerComponent { get; private set; }
 	public UnitAttribCPN UnitAttribComponent { get { return unitAttribComponent; } }
-	public List<UnitControllerBase> TargetByList { get; private set; } = new List<UnitControllerBase>();
+	public List<UnitControllerBase> TargetByList { get { return targetByList; } }
 	public UnitTeam Team { get; set; }
-	public bool Targetable { get; set; } = true;
+	public bool Targetable { get { return targetable; } set { targetable = value; } }
 	public bool OnStartDone { get; private set; }
 	public ActionEnum LatestActionEnum { get { return cur.action; } }
 	public ActionEnum BufferedActionEnum { get { return buffered != null ? buffered.action : ActionEnum.NONE; } }

@@ -8,14 +8,20 @@ public class Hash
 
 	public static string md5(string text)
 	{
-		return Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(text)));
+		StringBuilder hex = new StringBuilder();
+		using(MD5 md5 = MD5.Create()) {
+			foreach(byte b in md5.ComputeHash(Encoding.UTF8.GetBytes(text)))
+				hex.Append(b.ToString("x2"));
+		}
+		return hex.ToString();
 	}
 
 	// pubKey: base64 X.509 SubjectPublicKeyInfo, as PublicKeyGenerator.GetPublicKey() gives it.
 	static RSA importPublicKey(string pubKey)
 	{
 		RSA rsa = RSA.Create();
-		rsa.ImportSubjectPublicKeyInfo(Convert.FromBase64String(pubKey), out _);
+		int bytesRead;
+		rsa.ImportSubjectPublicKeyInfo(Convert.FromBase64String(pubKey), out bytesRead);
 		return rsa;
 	}
 

@@ -19,7 +19,6 @@ public class GUICharMoneyGoldHandler : GUIStateHandler
 		_charCashGold = GUIMain.Instance.getGUIComponentGroup("charCashGold");
 		if(!GameConfig.OnlineMode)
 		{
-
 			GUIComponentGroup componentGroup = GUIMain.Instance.getGUIComponentGroup("charCashGold");
 			componentGroup._groupRect.y = 2.5f;
 			foreach(GUIComponent component in componentGroup._guiComponentList)

@@ -268,14 +268,14 @@ public class OfflineManager : MonoBehaviour {
 					}
 				}
 			}
-					if (find) {
-						callback(true, null, tempBuyItemmallData);
-						Inventory.mainInstance.saveGame();
-						if(tempCostGoldcoin != 0 && GameConfig.ENABLE_UMENG) {
-							Umeng.GA.Buy(itemmallId , 1, tempCostGoldcoin );
-						}
-						return;
-					}
+			if (find) {
+				callback(true, null, tempBuyItemmallData);
+				Inventory.mainInstance.saveGame();
+				if(tempCostGoldcoin != 0 && GameConfig.ENABLE_UMENG) {
+					Umeng.GA.Buy(itemmallId , 1, tempCostGoldcoin );
+				}
+				return;
+			}
 		}
 		Debug.LogError("buy itemmall failed: " + itemmall._id + " " + itemmall._name);
 		callback(false, null, null);
