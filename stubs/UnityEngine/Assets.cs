@@ -15,26 +15,11 @@ namespace UnityEngine
 	{
 		public virtual int width { get; set; } = 32;
 		public virtual int height { get; set; } = 32;
-		public FilterMode filterMode { get; set; }
-		public TextureWrapMode wrapMode { get; set; }
 	}
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp }
-	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
 	public class Texture2D : Texture
 	{
-		Color[] _pixels;
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
-		public static Texture2D whiteTexture { get; } = new Texture2D(4, 4) { name = "whiteTexture" };
-		public static Texture2D blackTexture { get; } = new Texture2D(4, 4) { name = "blackTexture" };
-		public void SetPixel(int x, int y, Color c) { Pixels()[y * width + x] = c; }
-		public Color GetPixel(int x, int y) => Pixels()[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-		public void SetPixels(Color[] colors) { _pixels = (Color[])colors.Clone(); }
-		public Color[] GetPixels() => (Color[])Pixels().Clone();
-		public void Apply() { }
-		Color[] Pixels() => _pixels ??= new Color[width * height];
 	}
 
 	public class TextAsset : Object
@@ -42,14 +27,7 @@ namespace UnityEngine
 		readonly byte[] _bytes;
 		public TextAsset(byte[] bytes) { _bytes = bytes; }
 		public string text => Encoding.UTF8.GetString(_bytes).TrimStart('\uFEFF');
-		public byte[] bytes => _bytes;
 		public override string ToString() => text;
-	}
-
-	public class Font : Object
-	{
-		public Material material { get; set; }
-		public int fontSize { get; set; } = 16;
 	}
 
 	public static class Resources
@@ -63,7 +41,6 @@ namespace UnityEngine
 			_assets.TryGetValue(name, out Object o) ? o : _assets.FirstOrDefault(p => p.Value.name == name).Value;
 
 		public static Object Load(string path) => Load(path, typeof(Object));
-		public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			if (_assets.TryGetValue(path, out Object asset) && systemTypeInstance.IsInstanceOfType(asset)) return asset;
@@ -84,7 +61,6 @@ namespace UnityEngine
 			return _assets.Where(p => p.Key.StartsWith(prefix) && systemTypeInstance.IsInstanceOfType(p.Value)).Select(p => p.Value).ToArray();
 		}
 		public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
-		public static void UnloadAsset(Object asset) { }
 	}
 
 	public static class PlayerPrefs
@@ -110,17 +86,11 @@ namespace UnityEngine
 
 		static void Set(string key, object value) { Prefs[key] = JsonSerializer.SerializeToElement(value); Save(); }
 		public static void SetInt(string key, int value) => Set(key, value);
-		public static void SetFloat(string key, float value) => Set(key, value);
 		public static void SetString(string key, string value) => Set(key, value);
 		public static int GetInt(string key, int defaultValue = 0) =>
 			Prefs.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.Number && e.TryGetInt32(out int v) ? v : defaultValue;
-		public static float GetFloat(string key, float defaultValue = 0f) =>
-			Prefs.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.Number ? e.GetSingle() : defaultValue;
 		public static string GetString(string key, string defaultValue = "") =>
 			Prefs.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.String ? e.GetString() : defaultValue;
-		public static bool HasKey(string key) => Prefs.ContainsKey(key);
-		public static void DeleteKey(string key) { Prefs.Remove(key); Save(); }
-		public static void DeleteAll() { Prefs.Clear(); Save(); }
 		public static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(Prefs));
 	}
 
@@ -128,9 +98,6 @@ namespace UnityEngine
 	{
 		internal readonly List<KeyValuePair<string, string>> _fields = new List<KeyValuePair<string, string>>();
 		public void AddField(string fieldName, string value) => _fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
-		public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
-		public byte[] data => new FormUrlEncodedContent(_fields).ReadAsByteArrayAsync().Result;
-		public Dictionary<string, string> headers => new Dictionary<string, string> { ["Content-Type"] = "application/x-www-form-urlencoded" };
 	}
 
 	public class WWW : IDisposable
@@ -148,11 +115,6 @@ namespace UnityEngine
 		{
 			this.url = url;
 			_task = Run(() => form == null ? _client.GetAsync(url) : _client.PostAsync(url, new FormUrlEncodedContent(form._fields)));
-		}
-		public WWW(string url, byte[] postData)
-		{
-			this.url = url;
-			_task = Run(() => postData == null ? _client.GetAsync(url) : _client.PostAsync(url, new ByteArrayContent(postData)));
 		}
 
 		async Task Run(Func<Task<HttpResponseMessage>> send)
@@ -180,12 +142,8 @@ namespace UnityEngine
 				return _task.IsCompleted;
 			}
 		}
-		public float progress => isDone ? 1f : 0f;
 		public string error { get { _task.Wait(); return _error; } }
 		public string text { get { _task.Wait(); return Encoding.UTF8.GetString(_bytes); } }
-		public byte[] bytes { get { _task.Wait(); return _bytes; } }
 		public void Dispose() { }
-		public static string EscapeURL(string s) => Uri.EscapeDataString(s);
-		public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s);
 	}
 }

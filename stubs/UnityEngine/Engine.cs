@@ -10,7 +10,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	public enum LogType { Error, Assert, Warning, Log, Exception }
+	public enum LogType { Error, Log, Exception }
 
 	public static partial class EngineHost
 	{
@@ -145,10 +145,6 @@ namespace UnityEngine
 			}
 		}
 
-		internal static Type FindType(string name) =>
-			AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null)
-			?? throw new ArgumentException("no type " + name);
-
 		internal static MethodInfo FindMethod(Type type, string name, int paramCount)
 		{
 			var key = (type, name, paramCount);
@@ -171,7 +167,7 @@ namespace UnityEngine
 			try
 			{
 				object r = m.Invoke(mb, args);
-				if (r is IEnumerator e && !mb._destroyed) StartCoroutine(mb, e, name);
+				if (r is IEnumerator e && !mb._destroyed) StartCoroutine(mb, e);
 			}
 			catch (TargetInvocationException ex) { Report(ex.InnerException ?? ex); }
 			return true;
@@ -217,10 +213,10 @@ namespace UnityEngine
 			RunDestroys();
 		}
 
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string name)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			if (routine == null) return null;
-			Coroutine c = new Coroutine { Owner = owner, Root = routine, MethodName = name };
+			Coroutine c = new Coroutine { Owner = owner };
 			c.Stack.Push(routine);
 			Step(c);
 			if (!c.Done) _coroutines.Add(c);
@@ -283,7 +279,6 @@ namespace UnityEngine
 
 		internal static void AddInvoke(MonoBehaviour mb, string name, float time, float repeat) => _invokes.Add((mb, name, Time.time + time, repeat));
 		internal static void CancelInvoke(MonoBehaviour mb, string name) => _invokes.RemoveAll(i => i.mb == mb && (name == null || i.name == name));
-		internal static bool IsInvoking(MonoBehaviour mb, string name) => _invokes.Any(i => i.mb == mb && (name == null || i.name == name));
 
 		static void RunInvokes()
 		{
@@ -372,7 +367,6 @@ namespace UnityEngine
 					foreach (GameObject g in Live.Where(g => g.transform.parent == null && !g._dontDestroyOnLoad).ToList()) DestroyNow(g);
 					_destroys.RemoveAll(d => d.obj._destroyed);
 					Application._loadedLevelName = name;
-					Time.LevelLoaded();
 				}
 				EngineHost.BuildScene(() => EngineHost.SceneLoader(name));
 			}
@@ -485,15 +479,11 @@ namespace UnityEngine
 
 	public static class Time
 	{
-		static float _time, _real, _levelStart;
+		static float _time, _real;
 		static int _frames;
 		public static float time => _time;
 		public static float deltaTime => EngineHost.FrameStep * timeScale;
-		public static float smoothDeltaTime => deltaTime;
-		public static float unscaledDeltaTime => EngineHost.FrameStep;
-		public static float fixedDeltaTime { get; set; } = EngineHost.FrameStep;
 		public static float realtimeSinceStartup => _real;
-		public static float timeSinceLevelLoad => _time - _levelStart;
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount => _frames;
 		internal static void Advance()
@@ -502,34 +492,22 @@ namespace UnityEngine
 			_real += EngineHost.FrameStep;
 			_time += EngineHost.FrameStep * timeScale;
 		}
-		internal static void LevelLoaded() => _levelStart = _time;
-		internal static void ResetTime() { _time = _real = _levelStart = 0; _frames = 0; timeScale = 1f; }
+		internal static void ResetTime() { _time = _real = 0; _frames = 0; timeScale = 1f; }
 	}
 
-	public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer }
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-	public enum SystemLanguage { Chinese, English, Unknown }
+	public enum RuntimePlatform { Android }
 
 	public static class Application
 	{
 		internal static string _loadedLevelName = "";
 		public static RuntimePlatform platform => RuntimePlatform.Android;
 		public static bool isEditor => false;
-		public static bool isPlaying => true;
 		public static string persistentDataPath { get { Directory.CreateDirectory(EngineHost.PersistentDataPath); return EngineHost.PersistentDataPath; } }
-		public static string temporaryCachePath => persistentDataPath;
-		public static string dataPath => EngineHost.ResourcesRoot;
 		public static string loadedLevelName => _loadedLevelName;
 		public static bool isLoadingLevel => Runtime.PendingLoads.Count > 0;
-		public static int targetFrameRate { get; set; } = 30;
-		public static bool runInBackground { get; set; }
-		public static SystemLanguage systemLanguage => SystemLanguage.Chinese;
-		public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
 
 		public static void LoadLevel(string name) => Queue(name, false);
 		public static void LoadLevelAdditive(string name) => Queue(name, true);
-		public static AsyncOperation LoadLevelAsync(string name) => Queue(name, false);
-		public static AsyncOperation LoadLevelAdditiveAsync(string name) => Queue(name, true);
 		static AsyncOperation Queue(string name, bool additive)
 		{
 			AsyncOperation op = new AsyncOperation { _done = false };
@@ -540,35 +518,16 @@ namespace UnityEngine
 		public static void OpenURL(string url) => Debug.Log("Application.OpenURL " + url);
 	}
 
-	public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
-
 	public static class Screen
 	{
 		public static int width { get; set; } = 960;
 		public static int height { get; set; } = 640;
-		public static float dpi => 160f;
-		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-		public static int sleepTimeout { get; set; }
-		public static bool autorotateToPortrait { get; set; }
-		public static bool autorotateToPortraitUpsideDown { get; set; }
-		public static bool autorotateToLandscapeLeft { get; set; }
-		public static bool autorotateToLandscapeRight { get; set; }
 	}
-
-	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
 	public static class Debug
 	{
-		public static bool isDebugBuild => true;
 		public static void Log(object message) => EngineHost.LogHandler(LogType.Log, message?.ToString() ?? "Null");
-		public static void Log(object message, Object context) => Log(message);
-		public static void LogWarning(object message) => EngineHost.LogHandler(LogType.Warning, message?.ToString() ?? "Null");
-		public static void LogWarning(object message, Object context) => LogWarning(message);
 		public static void LogError(object message) => EngineHost.LogHandler(LogType.Error, message?.ToString() ?? "Null");
-		public static void LogError(object message, Object context) => LogError(message);
 		public static void LogException(Exception ex) => EngineHost.LogHandler(LogType.Exception, ex.ToString());
-		public static void DrawLine(Vector3 a, Vector3 b, Color c = default, float d = 0) { }
-		public static void DrawRay(Vector3 a, Vector3 dir, Color c = default, float d = 0) { }
-		public static void Break() { }
 	}
 }

@@ -7,24 +7,13 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, DragUpdated = 9, DragPerform = 10, Ignore = 11, Used = 12, DragExited = 15, ContextClick = 16 }
-	[Flags] public enum EventModifiers { None = 0, Shift = 1, Control = 2, Alt = 4, Command = 8 }
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-	public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
-	public enum ImagePosition { ImageLeft, ImageAbove, ImageOnly, TextOnly }
-	public enum TextClipping { Overflow, Clip }
+	public enum EventType { MouseDown = 0, MouseUp = 1, MouseDrag = 3, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8, Used = 12 }
+	public enum TextAnchor { UpperLeft, MiddleLeft = 3, MiddleCenter, MiddleRight, LowerLeft }
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
 	public enum KeyCode
 	{
-		None = 0, Backspace = 8, Tab = 9, Clear = 12, Return = 13, Pause = 19, Escape = 27, Space = 32,
-		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		Delete = 127, UpArrow = 273, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
-		F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-		RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt, Menu = 319,
-		Mouse0 = 323, Mouse1, Mouse2
+		Escape = 27
 	}
 
 	public class Event
@@ -35,14 +24,7 @@ namespace UnityEngine
 		public int button { get; set; }
 		public KeyCode keyCode { get; set; }
 		public char character { get; set; }
-		public EventModifiers modifiers { get; set; }
-		public int clickCount { get; set; } = 1;
 		public Vector2 delta { get; set; }
-		public bool shift => (modifiers & EventModifiers.Shift) != 0;
-		public bool control => (modifiers & EventModifiers.Control) != 0;
-		public bool alt => (modifiers & EventModifiers.Alt) != 0;
-		public bool isMouse => type <= EventType.MouseDrag;
-		public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
 		// In GUI coordinates: through the inverse of GUI.matrix and relative to the current group.
 		public Vector2 mousePosition { get => GUIUtility.ScreenToGUIPoint(_screen); set => _screen = GUIUtility.GUIToScreenPoint(value); }
 		public void Use() { type = EventType.Used; }
@@ -71,7 +53,6 @@ namespace UnityEngine
 
 		static readonly Queue<InputFrame> _queue = new Queue<InputFrame>();
 		static InputFrame _cur;
-		static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>();
 		static bool _mouseHeld;
 		static Vector2 _mouse = new Vector2(-1, -1);
 
@@ -83,16 +64,14 @@ namespace UnityEngine
 			if (_cur == null) return;
 			if (_cur.Mouse.HasValue) _mouse = _cur.Mouse.Value;
 			if (_cur.Down) _mouseHeld = true;
-			if (_cur.Key.HasValue) _held.Add(_cur.Key.Value);
 		}
 		internal static void EndFrame()
 		{
 			if (_cur == null) return;
 			if (_cur.Up) _mouseHeld = false;
-			if (_cur.Key.HasValue) _held.Remove(_cur.Key.Value);
 			_cur = null;
 		}
-		internal static void ResetAll() { _queue.Clear(); _cur = null; _held.Clear(); _mouseHeld = false; }
+		internal static void ResetAll() { _queue.Clear(); _cur = null; _mouseHeld = false; }
 
 		// Host side: a press at a screen point (top-left origin, pixels) over FRAMES frames: down, held, then up.
 		internal static void QueueClick(Vector2 screen, int frames)
@@ -119,27 +98,11 @@ namespace UnityEngine
 			f.Events.Add(new Event { type = EventType.KeyUp, rawType = EventType.KeyUp, keyCode = key, _screen = _mouse });
 			_queue.Enqueue(f);
 		}
-		internal static int Pending => _queue.Count;
 
 		public static bool GetKeyDown(KeyCode key) => _cur?.Key == key;
 		public static bool GetKeyDown(string name) => Enum.TryParse(name, true, out KeyCode k) && GetKeyDown(k);
-		public static bool GetKey(KeyCode key) => _held.Contains(key);
-		public static bool GetKey(string name) => Enum.TryParse(name, true, out KeyCode k) && GetKey(k);
-		public static bool GetKeyUp(KeyCode key) => _cur?.Key == key;
 		public static bool GetMouseButtonDown(int button) => button == 0 && _cur != null && _cur.Down;
-		public static bool GetMouseButtonUp(int button) => button == 0 && _cur != null && _cur.Up;
-		public static bool GetMouseButton(int button) => button == 0 && _mouseHeld;
-		public static bool GetButtonDown(string name) => false;
-		public static bool GetButton(string name) => false;
-		public static bool GetButtonUp(string name) => false;
-		public static float GetAxis(string name) => 0f;
-		public static bool anyKeyDown => _cur != null && (_cur.Key.HasValue || _cur.Down);
-		public static bool anyKey => _held.Count > 0 || _mouseHeld;
-		public static string inputString => "";
-		public static Vector3 acceleration => Vector3.zero;
 		public static bool multiTouchEnabled { get; set; } = true;
-		// Bottom-left origin, as in Unity.
-		public static Vector3 mousePosition => new Vector3(_mouse.x, Screen.height - _mouse.y, 0);
 		public static int touchCount => _mouseHeld || (_cur != null && _cur.Up) ? 1 : 0;
 		public static Touch GetTouch(int index) => new Touch
 		{
@@ -149,7 +112,6 @@ namespace UnityEngine
 			deltaTime = Time.deltaTime,
 			phase = _cur != null && _cur.Down ? TouchPhase.Began : _cur != null && _cur.Up ? TouchPhase.Ended : TouchPhase.Stationary
 		};
-		public static Touch[] touches => Enumerable.Range(0, touchCount).Select(GetTouch).ToArray();
 	}
 
 	public static partial class EngineHost
@@ -157,7 +119,6 @@ namespace UnityEngine
 		public static void Click(float screenX, float screenY, int frames = 2) => Input.QueueClick(new Vector2(screenX, screenY), frames);
 		public static void Type(string text) => Input.QueueText(text);
 		public static void PressKey(KeyCode key) => Input.QueueKey(key);
-		public static int PendingInputFrames => Input.Pending;
 		// What the last Repaint drew, in screen pixels (top-left origin).
 		public static IReadOnlyList<GUI.DrawRecord> LastDraws => GUI._lastDraws;
 	}
@@ -166,13 +127,9 @@ namespace UnityEngine
 	{
 		public string text = "";
 		public Texture image;
-		public string tooltip = "";
 		public GUIContent() { }
 		public GUIContent(string text) { this.text = text; }
 		public GUIContent(Texture image) { this.image = image; }
-		public GUIContent(string text, Texture image) { this.text = text; this.image = image; }
-		public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
-		public GUIContent(GUIContent src) { text = src.text; image = src.image; tooltip = src.tooltip; }
 		public static GUIContent none => new GUIContent("");
 	}
 
@@ -187,33 +144,13 @@ namespace UnityEngine
 	public class GUIStyle
 	{
 		public string name = "";
-		public GUIStyleState normal = new GUIStyleState(), hover = new GUIStyleState(), active = new GUIStyleState(), focused = new GUIStyleState();
-		public GUIStyleState onNormal = new GUIStyleState(), onHover = new GUIStyleState(), onActive = new GUIStyleState(), onFocused = new GUIStyleState();
-		public RectOffset border = new RectOffset(), margin = new RectOffset(), padding = new RectOffset(), overflow = new RectOffset();
-		public Font font;
+		public GUIStyleState normal = new GUIStyleState(), active = new GUIStyleState();
+		public RectOffset border = new RectOffset(), padding = new RectOffset();
 		public int fontSize;
-		public FontStyle fontStyle;
 		public TextAnchor alignment;
 		public bool wordWrap;
-		public bool richText = true;
-		public TextClipping clipping;
-		public ImagePosition imagePosition;
-		public Vector2 contentOffset;
-		public float fixedWidth, fixedHeight;
-		public bool stretchWidth = true, stretchHeight;
 
 		public GUIStyle() { }
-		public GUIStyle(GUIStyle other)
-		{
-			foreach (var f in typeof(GUIStyle).GetFields()) f.SetValue(this, f.GetValue(other));
-			normal = Copy(other.normal); hover = Copy(other.hover); active = Copy(other.active); focused = Copy(other.focused);
-			onNormal = Copy(other.onNormal); onHover = Copy(other.onHover); onActive = Copy(other.onActive); onFocused = Copy(other.onFocused);
-			border = new RectOffset(other.border.left, other.border.right, other.border.top, other.border.bottom);
-			margin = new RectOffset(other.margin.left, other.margin.right, other.margin.top, other.margin.bottom);
-			padding = new RectOffset(other.padding.left, other.padding.right, other.padding.top, other.padding.bottom);
-			overflow = new RectOffset(other.overflow.left, other.overflow.right, other.overflow.top, other.overflow.bottom);
-		}
-		static GUIStyleState Copy(GUIStyleState s) => new GUIStyleState { background = s.background, textColor = s.textColor };
 		public static GUIStyle none => new GUIStyle();
 		public float lineHeight => Math.Max(fontSize, 12) * 1.2f;
 
@@ -225,48 +162,26 @@ namespace UnityEngine
 			string[] lines = t.Split('\n');
 			return new Vector2(lines.Max(l => l.Length) * size * 0.6f + padding.horizontal, lines.Length * lineHeight + padding.vertical);
 		}
-		public float CalcHeight(GUIContent content, float width)
-		{
-			Vector2 s = CalcSize(content);
-			return wordWrap && width > 0 ? Mathf.Ceil(s.x / width) * lineHeight + padding.vertical : s.y;
-		}
 		public void Draw(Rect position, bool isHover, bool isActive, bool on, bool hasKeyboardFocus) => GUI.Record("Style", position, null, normal.background);
 		public void Draw(Rect position, string text, bool isHover, bool isActive, bool on, bool hasKeyboardFocus) => GUI.Record("Style", position, text, normal.background);
-		public void Draw(Rect position, GUIContent content, bool isHover, bool isActive, bool on, bool hasKeyboardFocus) => GUI.Record("Style", position, content?.text, content?.image ?? normal.background);
-		public void Draw(Rect position, GUIContent content, int controlID) => Draw(position, content, false, false, false, false);
 	}
 
 	[Serializable]
 	public class GUISkin : ScriptableObject
 	{
-		public Font font;
-		public GUIStyle box = new GUIStyle(), button = new GUIStyle(), label = new GUIStyle(), toggle = new GUIStyle(), textField = new GUIStyle(), textArea = new GUIStyle(), window = new GUIStyle();
+		public GUIStyle label = new GUIStyle(), textField = new GUIStyle();
 		public GUIStyle[] customStyles = new GUIStyle[0];
-		public GUIStyle GetStyle(string styleName) => FindStyle(styleName) ?? new GUIStyle();
-		public GUIStyle FindStyle(string styleName) => customStyles.FirstOrDefault(s => s != null && s.name == styleName);
 	}
 
 	public static class GUIUtility
 	{
-		public static int hotControl { get; set; }
 		public static int keyboardControl { get; set; }
 		internal static int _ids;
 		public static int GetControlID(FocusType focus) => ++_ids;
-		public static int GetControlID(int hint, FocusType focus) => ++_ids;
 		public static Vector2 ScreenToGUIPoint(Vector2 screen) => (Vector2)GUI.matrix.inverse.MultiplyPoint3x4(screen) - GUI.Offset;
 		public static Vector2 GUIToScreenPoint(Vector2 gui) => GUI.matrix.MultiplyPoint3x4(gui + GUI.Offset);
-		public static void RotateAroundPivot(float angle, Vector2 pivot)
-		{
-			Vector2 p = GUIToScreenPoint(pivot);
-			GUI.matrix = Matrix4x4.TRS(p, Quaternion.Euler(0, 0, angle), Vector3.one) * Matrix4x4.TRS(-(Vector3)p, Quaternion.identity, Vector3.one) * GUI.matrix;
-		}
-		public static void ScaleAroundPivot(Vector2 scale, Vector2 pivot)
-		{
-			Vector2 p = GUIToScreenPoint(pivot);
-			GUI.matrix = Matrix4x4.TRS(p, Quaternion.identity, new Vector3(scale.x, scale.y, 1)) * Matrix4x4.TRS(-(Vector3)p, Quaternion.identity, Vector3.one) * GUI.matrix;
-		}
 	}
-	public enum FocusType { Native, Keyboard, Passive }
+	public enum FocusType { Keyboard }
 
 	public static class GUI
 	{
@@ -291,7 +206,6 @@ namespace UnityEngine
 		public static bool enabled { get; set; } = true;
 		public static bool changed { get; set; }
 		public static int depth { get; set; }
-		public static string tooltip { get; set; } = "";
 		public static GUISkin skin { get => _skin ?? _defaultSkin; set => _skin = value; }
 
 		internal static Vector2 Offset => _groups.Count > 0 ? _groups.Peek().offset : Vector2.zero;
@@ -370,11 +284,6 @@ namespace UnityEngine
 		}
 
 		public static void BeginGroup(Rect position) => BeginGroup(position, GUIContent.none, GUIStyle.none);
-		public static void BeginGroup(Rect position, string text) => BeginGroup(position, new GUIContent(text), GUIStyle.none);
-		public static void BeginGroup(Rect position, Texture image) => BeginGroup(position, new GUIContent(image), GUIStyle.none);
-		public static void BeginGroup(Rect position, GUIContent content) => BeginGroup(position, content, GUIStyle.none);
-		public static void BeginGroup(Rect position, GUIStyle style) => BeginGroup(position, GUIContent.none, style);
-		public static void BeginGroup(Rect position, string text, GUIStyle style) => BeginGroup(position, new GUIContent(text), style);
 		public static void BeginGroup(Rect position, GUIContent content, GUIStyle style)
 		{
 			if (!string.IsNullOrEmpty(content?.text) || content?.image != null) Record("Group", position, content.text, content.image);
@@ -383,7 +292,6 @@ namespace UnityEngine
 		}
 		public static void EndGroup() { if (_groups.Count > 0) _groups.Pop(); }
 
-		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) => BeginScrollView(position, scrollPosition, viewRect, false, false);
 		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical)
 		{
 			Event e = Event.current;
@@ -399,55 +307,25 @@ namespace UnityEngine
 			return scrollPosition;
 		}
 		public static void EndScrollView() => EndGroup();
-		public static void EndScrollView(bool handleScrollWheel) => EndGroup();
 
 		public static void Label(Rect position, string text) => Label(position, new GUIContent(text), skin.label);
 		public static void Label(Rect position, Texture image) => Label(position, new GUIContent(image), skin.label);
-		public static void Label(Rect position, GUIContent content) => Label(position, content, skin.label);
 		public static void Label(Rect position, string text, GUIStyle style) => Label(position, new GUIContent(text), style);
-		public static void Label(Rect position, Texture image, GUIStyle style) => Label(position, new GUIContent(image), style);
 		public static void Label(Rect position, GUIContent content, GUIStyle style) => Record("Label", position, content?.text, content?.image);
 
 		public static void DrawTexture(Rect position, Texture image) => Record("Texture", position, null, image);
-		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) => Record("Texture", position, null, image);
-		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) => Record("Texture", position, null, image);
-		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend, float imageAspect) => Record("Texture", position, null, image);
-		public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) => Record("Texture", position, null, image);
-		public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords, bool alphaBlend) => Record("Texture", position, null, image);
 
-		public static void Box(Rect position, string text) => Box(position, new GUIContent(text), skin.box);
-		public static void Box(Rect position, Texture image) => Box(position, new GUIContent(image), skin.box);
-		public static void Box(Rect position, GUIContent content) => Box(position, content, skin.box);
 		public static void Box(Rect position, string text, GUIStyle style) => Box(position, new GUIContent(text), style);
 		public static void Box(Rect position, Texture image, GUIStyle style) => Box(position, new GUIContent(image), style);
 		public static void Box(Rect position, GUIContent content, GUIStyle style) => Record("Box", position, content?.text, content?.image ?? style?.normal.background);
 
-		public static bool Button(Rect position, string text) => Button(position, new GUIContent(text), skin.button);
-		public static bool Button(Rect position, Texture image) => Button(position, new GUIContent(image), skin.button);
-		public static bool Button(Rect position, GUIContent content) => Button(position, content, skin.button);
 		public static bool Button(Rect position, string text, GUIStyle style) => Button(position, new GUIContent(text), style);
-		public static bool Button(Rect position, Texture image, GUIStyle style) => Button(position, new GUIContent(image), style);
 		public static bool Button(Rect position, GUIContent content, GUIStyle style)
 		{
 			Record("Button", position, content?.text, content?.image ?? style?.normal.background);
 			return Clicked(position);
 		}
 
-		public static bool RepeatButton(Rect position, string text) => RepeatButton(position, new GUIContent(text), skin.button);
-		public static bool RepeatButton(Rect position, Texture image) => RepeatButton(position, new GUIContent(image), skin.button);
-		public static bool RepeatButton(Rect position, string text, GUIStyle style) => RepeatButton(position, new GUIContent(text), style);
-		public static bool RepeatButton(Rect position, Texture image, GUIStyle style) => RepeatButton(position, new GUIContent(image), style);
-		public static bool RepeatButton(Rect position, GUIContent content, GUIStyle style)
-		{
-			Record("Button", position, content?.text, content?.image ?? style?.normal.background);
-			Event e = Event.current;
-			return enabled && (e.type == EventType.MouseDown || e.type == EventType.MouseDrag) && Hit(position, e._screen);
-		}
-
-		public static bool Toggle(Rect position, bool value, string text) => Toggle(position, value, new GUIContent(text), skin.toggle);
-		public static bool Toggle(Rect position, bool value, Texture image) => Toggle(position, value, new GUIContent(image), skin.toggle);
-		public static bool Toggle(Rect position, bool value, GUIContent content) => Toggle(position, value, content, skin.toggle);
-		public static bool Toggle(Rect position, bool value, string text, GUIStyle style) => Toggle(position, value, new GUIContent(text), style);
 		public static bool Toggle(Rect position, bool value, Texture image, GUIStyle style) => Toggle(position, value, new GUIContent(image), style);
 		public static bool Toggle(Rect position, bool value, GUIContent content, GUIStyle style)
 		{
@@ -456,8 +334,6 @@ namespace UnityEngine
 		}
 
 		public static string TextField(Rect position, string text) => TextField(position, text, -1, skin.textField);
-		public static string TextField(Rect position, string text, int maxLength) => TextField(position, text, maxLength, skin.textField);
-		public static string TextField(Rect position, string text, GUIStyle style) => TextField(position, text, -1, style);
 		public static string TextField(Rect position, string text, int maxLength, GUIStyle style)
 		{
 			Record("TextField", position, text, style?.normal.background);
@@ -474,9 +350,7 @@ namespace UnityEngine
 			return text;
 		}
 
-		public static float VerticalSlider(Rect position, float value, float topValue, float bottomValue) => Slider(position, value, topValue, bottomValue, true);
 		public static float VerticalSlider(Rect position, float value, float topValue, float bottomValue, GUIStyle slider, GUIStyle thumb) => Slider(position, value, topValue, bottomValue, true);
-		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) => Slider(position, value, leftValue, rightValue, false);
 		static float Slider(Rect position, float value, float start, float end, bool vertical)
 		{
 			Record("Slider", position, null, null);

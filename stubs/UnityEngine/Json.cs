@@ -18,14 +18,6 @@ namespace UnityEngine
 			Fill(objectToOverwrite, doc.RootElement);
 		}
 
-		public static T FromJson<T>(string json) where T : new()
-		{
-			T o = new T();
-			object boxed = o;
-			FromJsonOverwrite(json, boxed);
-			return (T)boxed;
-		}
-
 		static void Fill(object target, JsonElement e)
 		{
 			Type t = target.GetType();

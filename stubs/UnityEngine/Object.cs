@@ -7,9 +7,8 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 4, NotEditable = 8, HideAndDontSave = 13 }
+	public enum HideFlags { None = 0, HideInHierarchy = 1 }
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-	public enum Space { World, Self }
 
 	public class Object
 	{
@@ -42,9 +41,7 @@ namespace UnityEngine
 			Runtime.ScheduleDestroy(obj, t);
 		}
 		public static void DestroyObject(Object obj) => Destroy(obj, 0f);
-		public static void DestroyObject(Object obj, float t) => Destroy(obj, t);
 		public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Runtime.DestroyNow(obj); }
-		public static void DestroyImmediate(Object obj, bool allowAssets) => DestroyImmediate(obj);
 
 		public static void DontDestroyOnLoad(Object target)
 		{
@@ -52,7 +49,6 @@ namespace UnityEngine
 			if (go) go.transform.root.gameObject._dontDestroyOnLoad = true;
 		}
 
-		public static Object Instantiate(Object original) => Runtime.Instantiate(original, null, null);
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Runtime.Instantiate(original, position, rotation);
 		public static T Instantiate<T>(T original) where T : Object => (T)Runtime.Instantiate(original, null, null);
 
@@ -63,15 +59,12 @@ namespace UnityEngine
 			if (typeof(GameObject).IsAssignableFrom(type)) return Runtime.Live.Where(g => g.activeInHierarchy).ToArray();
 			return Runtime.Live.Where(g => g.activeInHierarchy).SelectMany(g => g._components).Where(c => type.IsInstanceOfType(c) && !c._destroyed).ToArray();
 		}
-		public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
 
 		internal virtual void OnDestroyed() { }
 	}
 
 	public class ScriptableObject : Object
 	{
-		public static T CreateInstance<T>() where T : ScriptableObject, new() => new T();
-		public static ScriptableObject CreateInstance(Type t) => (ScriptableObject)Activator.CreateInstance(t, true);
 	}
 
 	public sealed class GameObject : Object
@@ -96,11 +89,7 @@ namespace UnityEngine
 		public Transform transform => _transform;
 		public int layer { get; set; }
 		public string tag { get; set; } = "Untagged";
-		public bool isStatic { get; set; }
-		public GameObject gameObject => this;
-		public bool CompareTag(string t) => tag == t;
 
-		public bool activeSelf => _activeSelf;
 		public bool activeInHierarchy => _activeSelf && !_destroyed && (_transform.parent == null || _transform.parent.gameObject.activeInHierarchy);
 		public bool active { get => activeInHierarchy; set => SetActive(value); }
 		public void SetActive(bool value)
@@ -132,20 +121,14 @@ namespace UnityEngine
 			Runtime.ComponentAdded(c);
 			return c;
 		}
-		public Component AddComponent(string className) => AddComponent(Runtime.FindType(className));
 
 		public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
 		public Component GetComponent(Type type) => _components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c._destroyed);
-		public Component GetComponent(string type) => _components.FirstOrDefault(c => c.GetType().Name == type && !c._destroyed);
 		public T[] GetComponents<T>() => _components.Where(c => c is T && !c._destroyed).Cast<T>().ToArray();
-		public Component[] GetComponents(Type type) => _components.Where(c => type.IsInstanceOfType(c) && !c._destroyed).ToArray();
 		public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
-		public Component GetComponentInChildren(Type type) => GetComponentsInChildren(type).FirstOrDefault();
 		public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 		public T[] GetComponentsInChildren<T>(bool includeInactive) =>
 			Subtree().Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).ToArray();
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) =>
-			Subtree().Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.GetComponents(type)).ToArray();
 		public T GetComponentInParent<T>()
 		{
 			for (Transform t = _transform; t != null; t = t.parent)
@@ -156,9 +139,7 @@ namespace UnityEngine
 			return default;
 		}
 
-		public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
 		public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-		public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
 			bool found = false;
@@ -178,12 +159,6 @@ namespace UnityEngine
 			if (!found && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) => SendMessageUpwards(methodName, null, options);
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			foreach (GameObject g in Subtree().ToList())
-				g.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-		}
 
 		public static GameObject Find(string name)
 		{
@@ -201,17 +176,8 @@ namespace UnityEngine
 		}
 		public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
 		public static GameObject FindGameObjectWithTag(string tag) => Runtime.Live.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
-		public static GameObject[] FindGameObjectsWithTag(string tag) => Runtime.Live.Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
 
 		public Animation animation => GetComponent<Animation>();
-		public AudioSource audio => GetComponent<AudioSource>();
-		public Camera camera => GetComponent<Camera>();
-		public Rigidbody rigidbody => GetComponent<Rigidbody>();
-		public Collider collider => GetComponent<Collider>();
-		public Renderer renderer => GetComponent<Renderer>();
-		public GUITexture guiTexture => GetComponent<GUITexture>();
-		public GUIText guiText => GetComponent<GUIText>();
-		public ParticleEmitter particleEmitter => GetComponent<ParticleEmitter>();
 	}
 
 	public class Component : Object
@@ -220,38 +186,21 @@ namespace UnityEngine
 		public GameObject gameObject => _gameObject;
 		public Transform transform => _gameObject?.transform;
 		public override string name { get => _gameObject != null ? _gameObject.name : base.name; set { if (_gameObject != null) _gameObject.name = value; else base.name = value; } }
-		public string tag { get => _gameObject.tag; set => _gameObject.tag = value; }
-		public bool CompareTag(string t) => _gameObject.tag == t;
 
 		public T GetComponent<T>() => _gameObject.GetComponent<T>();
-		public Component GetComponent(Type type) => _gameObject.GetComponent(type);
-		public Component GetComponent(string type) => _gameObject.GetComponent(type);
-		public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
-		public Component[] GetComponents(Type type) => _gameObject.GetComponents(type);
 		public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>();
-		public Component GetComponentInChildren(Type type) => _gameObject.GetComponentInChildren(type);
 		public T[] GetComponentsInChildren<T>() => _gameObject.GetComponentsInChildren<T>();
-		public T[] GetComponentsInChildren<T>(bool includeInactive) => _gameObject.GetComponentsInChildren<T>(includeInactive);
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => _gameObject.GetComponentsInChildren(type, includeInactive);
 		public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
 
-		public void SendMessage(string methodName) => _gameObject.SendMessage(methodName);
-		public void SendMessage(string methodName, object value) => _gameObject.SendMessage(methodName, value);
-		public void SendMessage(string methodName, SendMessageOptions options) => _gameObject.SendMessage(methodName, options);
 		public void SendMessage(string methodName, object value, SendMessageOptions options) => _gameObject.SendMessage(methodName, value, options);
 		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => _gameObject.SendMessageUpwards(methodName, value, options);
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) => _gameObject.SendMessageUpwards(methodName, options);
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => _gameObject.BroadcastMessage(methodName, value, options);
 
 		public Animation animation => GetComponent<Animation>();
 		public AudioSource audio => GetComponent<AudioSource>();
 		public Camera camera => GetComponent<Camera>();
 		public Rigidbody rigidbody => GetComponent<Rigidbody>();
 		public Collider collider => GetComponent<Collider>();
-		public Renderer renderer => GetComponent<Renderer>();
 		public GUITexture guiTexture => GetComponent<GUITexture>();
-		public GUIText guiText => GetComponent<GUIText>();
-		public ParticleEmitter particleEmitter => GetComponent<ParticleEmitter>();
 	}
 
 	public class Behaviour : Component
@@ -268,37 +217,24 @@ namespace UnityEngine
 					Runtime.Call(mb, value ? "OnEnable" : "OnDisable", null, false);
 			}
 		}
-		public bool isActiveAndEnabled => _enabled && _gameObject.activeInHierarchy;
 	}
 
 	public class MonoBehaviour : Behaviour
 	{
-		internal bool _awoken, _started, _startQueued;
+		internal bool _awoken, _started;
 		public bool useGUILayout { get; set; } = true;
 
-		public static void print(object message) => Debug.Log(message);
-
-		public Coroutine StartCoroutine(IEnumerator routine) => Runtime.StartCoroutine(this, routine, null);
-		public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
+		public Coroutine StartCoroutine(IEnumerator routine) => Runtime.StartCoroutine(this, routine);
 		public Coroutine StartCoroutine(string methodName, object value)
 		{
 			MethodInfo m = Runtime.FindMethod(GetType(), methodName, value != null ? 1 : 0) ?? Runtime.FindMethod(GetType(), methodName, 1);
 			if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
 			object r = m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null);
-			return r is IEnumerator e ? Runtime.StartCoroutine(this, e, methodName) : null;
+			return r is IEnumerator e ? Runtime.StartCoroutine(this, e) : null;
 		}
-		public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
-		public void StopCoroutine(string methodName) => Runtime.StopCoroutines(this, c => c.MethodName == methodName);
-		public void StopCoroutine(IEnumerator routine) => Runtime.StopCoroutines(this, c => c.Root == routine);
-		public void StopCoroutine(Coroutine routine) => Runtime.StopCoroutines(this, c => c == routine);
-		public void StopAllCoroutines() => Runtime.StopCoroutines(this, c => true);
 
 		public void Invoke(string methodName, float time) => Runtime.AddInvoke(this, methodName, time, -1);
-		public void InvokeRepeating(string methodName, float time, float repeatRate) => Runtime.AddInvoke(this, methodName, time, repeatRate);
-		public void CancelInvoke() => Runtime.CancelInvoke(this, null);
 		public void CancelInvoke(string methodName) => Runtime.CancelInvoke(this, methodName);
-		public bool IsInvoking(string methodName) => Runtime.IsInvoking(this, methodName);
-		public bool IsInvoking() => Runtime.IsInvoking(this, null);
 	}
 
 	public class Transform : Component, IEnumerable
@@ -312,7 +248,6 @@ namespace UnityEngine
 		public Vector3 localPosition { get => _localPosition; set => _localPosition = value; }
 		public Quaternion localRotation { get => _localRotation; set => _localRotation = value; }
 		public Vector3 localScale { get => _localScale; set => _localScale = value; }
-		public Vector3 localEulerAngles { get => _localRotation.eulerAngles; set => _localRotation = Quaternion.Euler(value); }
 
 		public Matrix4x4 localToWorldMatrix
 		{
@@ -342,40 +277,9 @@ namespace UnityEngine
 		public Vector3 up => rotation * Vector3.up;
 
 		public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
-		public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
 		public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
-		public Vector3 TransformDirection(Vector3 d) => rotation * d;
-		public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-
-		public void Translate(Vector3 t, Space space = Space.Self) => position += space == Space.Self ? TransformDirection(t) : t;
-		public void Translate(float x, float y, float z, Space space = Space.Self) => Translate(new Vector3(x, y, z), space);
-		public void Rotate(Vector3 euler, Space space = Space.Self)
-		{
-			Quaternion q = Quaternion.Euler(euler);
-			if (space == Space.Self) _localRotation = _localRotation * q; else rotation = q * rotation;
-		}
-		public void Rotate(float x, float y, float z, Space space = Space.Self) => Rotate(new Vector3(x, y, z), space);
-		public void Rotate(Vector3 axis, float angle, Space space = Space.Self)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			if (space == Space.Self) _localRotation = _localRotation * q; else rotation = q * rotation;
-		}
-		public void RotateAround(Vector3 point, Vector3 axis, float angle)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			position = point + q * (position - point);
-			rotation = q * rotation;
-		}
-		public void LookAt(Transform target) => LookAt(target.position);
-		public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-		{
-			Vector3 d = worldPosition - position;
-			if (d.sqrMagnitude > 1e-9f) rotation = Quaternion.LookRotation(d, worldUp);
-		}
 
 		public Transform parent { get => _parent; set => SetParent(value, true); }
-		public void SetParent(Transform p) => SetParent(p, true);
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			Vector3 wp = position; Quaternion wr = rotation;
@@ -385,11 +289,8 @@ namespace UnityEngine
 			if (worldPositionStays) { position = wp; rotation = wr; }
 		}
 		public Transform root { get { Transform t = this; while (t._parent != null) t = t._parent; return t; } }
-		public int childCount => _children.Count;
 		public int GetChildCount() => _children.Count;
 		public Transform GetChild(int i) => _children[i];
-		public void DetachChildren() { foreach (Transform c in _children.ToList()) c.parent = null; }
-		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t._parent) if (t == p) return true; return false; }
 		public Transform Find(string name)
 		{
 			Transform cur = this;
@@ -400,18 +301,13 @@ namespace UnityEngine
 			}
 			return cur;
 		}
-		public Transform FindChild(string name) => Find(name);
 		public IEnumerator GetEnumerator() => _children.ToList().GetEnumerator();
 	}
 
 	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
 	[AttributeUsage(AttributeTargets.Method)] public sealed class ContextMenu : Attribute { public ContextMenu(string name) { } }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent(Type t) { } }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string t) { } }
 
 	public class YieldInstruction { }
 	public sealed class WaitForSeconds : YieldInstruction
@@ -420,12 +316,9 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { _seconds = seconds; }
 	}
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour Owner;
-		internal IEnumerator Root;
-		internal string MethodName;
 		internal readonly Stack<IEnumerator> Stack = new Stack<IEnumerator>();
 		internal object Waiting;
 		internal float WakeTime;
@@ -436,8 +329,5 @@ namespace UnityEngine
 	{
 		internal bool _done = true;
 		public bool isDone => _done;
-		public float progress => _done ? 1f : 0f;
-		public int priority { get; set; }
-		public bool allowSceneActivation { get; set; } = true;
 	}
 }

@@ -95,7 +95,7 @@ namespace UnityEngine
 		}
 	}
 
-	public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+	public enum WrapMode { Default = 0, Loop = 2, PingPong = 4, ClampForever = 8 }
 
 	public class AnimationEvent
 	{
@@ -112,7 +112,6 @@ namespace UnityEngine
 		public float length = 1f;
 		public WrapMode wrapMode;
 		public AnimationEvent[] events = new AnimationEvent[0];
-		public void AddEvent(AnimationEvent e) => events = events.Append(e).ToArray();
 	}
 
 	public class AnimationState
@@ -153,14 +152,6 @@ namespace UnityEngine
 
 		public AnimationState this[string name] => States.TryGetValue(name, out AnimationState s) ? s : null;
 		public bool isPlaying => States.Values.Any(s => s.enabled);
-		public bool IsPlaying(string name) => this[name]?.enabled == true;
-
-		public void AddClip(AnimationClip c, string newName)
-		{
-			if (c.name != newName) { c = (AnimationClip)Instantiate(c); c.name = newName; }
-			clips = clips.Append(c).ToArray();
-			_states = null;
-		}
 
 		public bool Play() => clip != null && Play(clip.name);
 		public bool Play(string name)
@@ -175,7 +166,6 @@ namespace UnityEngine
 			return true;
 		}
 		public void Stop() { foreach (AnimationState s in States.Values) s.enabled = false; }
-		public void Stop(string name) { if (this[name] != null) this[name].enabled = false; }
 
 		internal void Tick(float dt)
 		{
@@ -251,9 +241,6 @@ namespace UnityEngine
 	{
 		public readonly Collider collider;
 		public Collision(Collider other) { collider = other; }
-		public Rigidbody rigidbody => collider.attachedRigidbody;
-		public Transform transform => collider.transform;
-		public GameObject gameObject => collider.gameObject;
 	}
 
 	public struct RaycastHit
@@ -261,17 +248,14 @@ namespace UnityEngine
 		public Vector3 point;
 		public float distance;
 		public Collider collider;
-		public Transform transform => collider != null ? collider.transform : null;
 	}
 
 	public struct LayerMask
 	{
 		static readonly string[] _names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "", "", "", "Bullets", "Chests" };
 		public int value;
-		public static implicit operator int(LayerMask m) => m.value;
 		public static implicit operator LayerMask(int v) => new LayerMask { value = v };
 		public static int NameToLayer(string name) => Array.IndexOf(_names, name) is int i && i >= 0 && name != "" ? i : -1;
-		public static string LayerToName(int layer) => layer >= 0 && layer < _names.Length ? _names[layer] : "";
 	}
 
 	public static class Physics
@@ -282,7 +266,6 @@ namespace UnityEngine
 
 		public static bool GetIgnoreLayerCollision(int layer1, int layer2) =>
 			layer1 >= 0 && layer1 < 32 && layer2 >= 0 && layer2 < 32 && _ignore[layer1, layer2];
-		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) => _ignore[layer1, layer2] = _ignore[layer2, layer1] = ignore;
 
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{
@@ -314,7 +297,7 @@ namespace UnityEngine
 		public float time = 1f;
 	}
 
-	public enum ParticleRenderMode { Billboard = 0, Stretch = 3, SortedBillboard = 2, HorizontalBillboard = 4, VerticalBillboard = 5 }
+	public enum ParticleRenderMode { Billboard = 0, SortedBillboard = 2, HorizontalBillboard = 4, VerticalBillboard = 5 }
 
 	// Particles are not simulated: an emitter holds whether it emits and has no live particles.
 	public partial class ParticleEmitter
