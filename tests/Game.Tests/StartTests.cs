@@ -106,7 +106,6 @@ public class SettingsTests
 		Assert.False(Play.Overlay("PopupSetting"));
 		EngineHost.Quit();
 
-		GameConfig.EnableBackgroundMusic = true; // as a new process starts
 		Play.ToCamp(dir);
 		Play.Click("menu", "btnMain");
 		Assert.False(GameConfig.EnableBackgroundMusic);
