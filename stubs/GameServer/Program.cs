@@ -150,7 +150,15 @@ static class Program
 			ReadResource(src, "itemmallboxgroup2014", true, "itemmallBoxGroupData");
 			ReadResource(src, "achievement", false, "achievementQuest");
 			if (Tables.TryGetValue("itemmallData", out JsonElement mall))
-				Tables["itemmallData"] = JsonSerializer.SerializeToElement(mall.EnumerateArray().Take(1).Concat(_builtIn.GetProperty("itemmall").EnumerateArray()).Concat(mall.EnumerateArray().Skip(1)));
+			{
+				// A real-money row (costPay) also carries its billing code, paycode (here its id), which the China Mobile and
+				// Unicom VAC payments send to their billing (GUIShangChengStateHandler.requestOrderProduct, orderProductResult).
+				List<string[]> rows = mall.EnumerateArray().Take(1).Concat(_builtIn.GetProperty("itemmall").EnumerateArray()).Concat(mall.EnumerateArray().Skip(1))
+					.Select(r => r.EnumerateArray().Select(v => v.ToString()).ToArray()).ToList();
+				int costPay = Array.IndexOf(rows[0], "costPay");
+				Tables["itemmallData"] = JsonSerializer.SerializeToElement(rows.Select((r, i) => i == 0 ? r.Append("paycode").ToArray()
+					: r.Length > costPay && float.Parse(r[costPay], CultureInfo.InvariantCulture) > 0 ? r.Append(r[0]).ToArray() : r));
+			}
 		}
 		foreach (string key in new[] { "dayLoginGiftList", "payDayLoginGiftList" })
 			Tables[key] = _builtIn.GetProperty(key);

@@ -1,5 +1,5 @@
-// Stand-in for the Qihoo 360 sign-in and billing plugin (Unity360Plugin). There is no 360 account or billing here:
-// sign-in answers no authorization code and a payment ends cancelled, unless a test sets answerPaid.
+// Stand-in for the Qihoo 360 sign-in and billing plugin (Unity360Plugin). Signing in is not paying: login() answers an
+// authorization code. There is no 360 billing here: a payment ends cancelled, unless a test sets answerPaid.
 using UnityEngine;
 
 public static class Unity360Plugin
@@ -13,7 +13,7 @@ public static class Unity360Plugin
 
 	public static void login()
 	{
-		Unity360PluginMsgManager.onAuthorizationCode(answerPaid ? "360-authorization-code" : string.Empty);
+		Unity360PluginMsgManager.onAuthorizationCode("360-authorization-code");
 	}
 
 	public static void pay(string itemmallId, string accessToken, string username, string qihooUserId, string orderGuid, string productName,

@@ -42,14 +42,19 @@ public static partial class Player
 	static readonly Dictionary<string, (FieldInfo Field, object Value)> Built = typeof(GameConfig).GetFields(BindingFlags.Public | BindingFlags.Static)
 		.Where(f => !f.IsLiteral).ToDictionary(f => f.Name, f => (f, f.GetValue(null)));
 
-	// Sets a GameConfig field from "NAME=VALUE"; false for an unknown name or a value of another type.
+	// Sets a GameConfig field from "NAME=VALUE"; false for an unknown name, a value of another type, a number that names no
+	// member of the field's enum, or elvivexPayMethod=MMBILLING, which selects ItemmallPayPurchased (LanriLio.Awake): a
+	// purchase that always succeeds, so no setting may choose it.
 	public static bool Set(string setting)
 	{
 		string[] nv = setting.Split('=', 2);
 		if (nv.Length < 2 || !Built.TryGetValue(nv[0], out var built)) return false;
 		Type t = built.Field.FieldType;
-		try { built.Field.SetValue(null, t.IsEnum ? Enum.Parse(t, nv[1]) : Convert.ChangeType(nv[1], t)); }
+		object value;
+		try { value = t.IsEnum ? Enum.Parse(t, nv[1]) : Convert.ChangeType(nv[1], t); }
 		catch (Exception e) when (e is FormatException || e is ArgumentException || e is InvalidCastException || e is OverflowException) { return false; }
+		if (t.IsEnum && !Enum.IsDefined(t, value) || value is GameConfig.ELVIVEXPayMethod.MMBILLING) return false;
+		built.Field.SetValue(null, value);
 		return true;
 	}
 

@@ -54,6 +54,34 @@ public class BuildSettingsTests : IClassFixture<GameServerProcess>
 		Assert.Equal(user, Inventory.mainInstance.playerName);
 	}
 
+	// A real-money order of the shop through each pay method of the build reaches its billing or the server and ends unpaid:
+	// nothing granted, no error, the waiting popup gone, the camp reachable.
+	[Theory]
+	[InlineData("PAY_CM", "order CMPay False")]
+	[InlineData("PAY_360", "order 360Pay False")]
+	[InlineData("PAY_VAC", "UnicomVACPlugin.purchase threekingdom.goldcoin60")]
+	[InlineData("PAY_GAMEVIEW_MOL", "MFaceUI.OnOrderDetail threekingdom.goldcoin60")]
+	public void EachPayMethodEndsARealMoneyOrderUnpaidAndTheShopStaysUsable(string payMethod, string reached)
+	{
+		Online.ToCamp(_url, "pay" + Guid.NewGuid().ToString("N"), "androidPayMethod=" + payMethod);
+		Inventory inv = Inventory.mainInstance;
+		int gold = inv.goldcoin, cash = inv.cash;
+		GameConnection.orderProductEvent += (ok, method, product, name, guid, usd, rmb) => Play.Log.Add("order " + method + " " + ok);
+		GameConnection.order360ProductEvent += (ok, method, product, order) => Play.Log.Add("order " + method + " " + ok);
+		Play.Click("menu", "btnShangCheng");
+		Online.Until(() => !GUIMain.Instance._freezeGUI);
+		Play.Click("shangChengRad", "radShop");
+		Play.Click("shangChengScroll", "btnBuy", 0);
+		Online.Until(() => Play.Log.Any(l => l.StartsWith(reached)));
+		Online.Until(() => ItemMallManager.Instance.IsIdle());
+		EngineHost.Frames(30);
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.DoesNotContain(TextResLang.get(GameConfig.TextResGroupEnum.Popup, 58), Play.Texts);
+		Assert.Equal((gold, cash), (inv.goldcoin, inv.cash));
+		Play.Click("menu", "btnMain");
+		Assert.IsType<GUIMainStateHandler>(Play.State);
+	}
+
 	// Nothing in the game calls GameCenter: called here as a signed-in caller would, through its commands.
 	[Fact]
 	public void GameCenterKeepsWhatIsReportedAndAnExpiredTokenAsksForALogin()

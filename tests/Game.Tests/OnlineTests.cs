@@ -58,8 +58,9 @@ static class Online
 		Play.Click("bypassListA", "btnYes");
 	}
 
-	// A new player who has had the prologue and every lesson (set through the game's commands), in the camp.
-	public static void ToCamp(string url, string user)
+	// A new player who has had the prologue and every lesson (set through the game's commands), in the camp (started
+	// with the build's settings).
+	public static void ToCamp(string url, string user, params string[] settings)
 	{
 		Login(url, user);
 		Until(() => Application.loadedLevelName == "cs1-scene");
@@ -69,7 +70,7 @@ static class Online
 		for (Inventory.TutorLesson l = 0; l < Inventory.TutorLesson.COUNT; l++)
 			GameConnectionEvent.Instance.excuteCmd(new GameSetTutorFlagCmd { _tutorLesson = l });
 		Until(() => done);
-		Login(url, user);
+		Login(url, user, settings);
 		bool answered = false;
 		GameConnectionEvent.Instance.resultStateEvent += state => answered = true;
 		Until(() => Play.State is GUIMainStateHandler && answered && !GUIMain.Instance._freezeGUI);
