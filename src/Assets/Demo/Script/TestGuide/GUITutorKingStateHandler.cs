@@ -92,7 +92,7 @@ public class GUITutorKingStateHandler:GUITutorBaseHandler
 			}
 		} else if (_tutorState == (int)TutorState.BACK) {
 			if (_tutorSubStep == (int)GUITutorConst.TutorSubStep.SUB_STEP_0) {
-				GUI.BeginGroup (_kingDetail._groupRect);
+				GUI.BeginGroup (_kingA._groupRect);
 				GUIMain.Instance.drawGUIComponent (_kingA, 0, _btnBack);
 				drawBlinkTexture (_btnBack._rect, texDummyButton);
 				GUI.EndGroup ();
