@@ -130,7 +130,7 @@ public class GUIVIPGiftStateHandler : GUIStateHandler, PopupHandler
 			int vipLevel = inventory.vip;
 			int vipGiftCount = inventory.vipGiftCount;
 			
-			if(vipLevel > 0 && _vipGiftObjList.Count > vipLevel)
+			if(vipLevel > 0 && _vipGiftObjList.Count >= vipLevel)
 			{
 				if(componentName == "startDate")
 				{
