@@ -75,6 +75,7 @@ public class UnitPlayer : UnitControllerBase {
     }
     public void Update()
     {
+        if (battleMain == null) return;
         var charInfo = unitComponent.unitAttribComponent.getCharInfo();
         var meleeAttack = unitComponent.meleeWeaponMotion != null &&
             unitComponent.meleeWeaponMotion.normalAttackSeq.Length > 0;
