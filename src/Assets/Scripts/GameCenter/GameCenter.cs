@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class GameCenter : MonoBehaviour
 {
@@ -298,9 +299,9 @@ public class GameCenter : MonoBehaviour
 		form.AddField("username", LoginAccount.UserName);
 		form.AddField("token", LoginAccount.Token);
 		form.AddField("achIdentifier", achIdentifier);
-		form.AddField("percentage", percentage.ToString());
+		form.AddField("percentage", percentage.ToString(CultureInfo.InvariantCulture));
 		_transactionId++;
-		string checksumString = _transactionId + LoginAccount.UserName + achIdentifier + percentage.ToString();
+		string checksumString = _transactionId + LoginAccount.UserName + achIdentifier + percentage.ToString(CultureInfo.InvariantCulture);
 		string checksum = Hash.rsaEncrypt(Hash.md5(checksumString), PublicKeyGenerator.GetPublicKey());
 		form.AddField("transactionId", _transactionId.ToString());
 		form.AddField("checksum", checksum);
@@ -323,7 +324,7 @@ public class GameCenter : MonoBehaviour
 			if (statusObject != null && statusObject.str == "ok")
 			{
 				JSONObject percentageObject = jsonObject.GetField ("statusCode");
-				OnReportAchievement(true, float.Parse(percentageObject.str));
+				OnReportAchievement(true, float.Parse(percentageObject.str, CultureInfo.InvariantCulture));
 
 			}
 			else
@@ -565,7 +566,7 @@ public class GameCenter : MonoBehaviour
 					for (int i=0;i<achListObject.list.Count;i++)
 					{
 						string identifer = achListObject[i].GetField("identifier").str;
-						percentage = float.Parse(achListObject[i].GetField("percentage").str);
+						percentage = float.Parse(achListObject[i].GetField("percentage").str, CultureInfo.InvariantCulture);
 						_playerAchievementList.Add(identifer, percentage);
 					}
 					result = true;
