@@ -12,6 +12,7 @@ public class UnitPreviewer : MonoBehaviour
 	CharAttrib _charAttrib;
 	Vector3 _position;
 	bool _loading;
+	CharAttrib _pendingCharAttrib;
 
 	void Awake()
 	{
@@ -30,9 +31,14 @@ public class UnitPreviewer : MonoBehaviour
 	public void setPendingCharAttrib(CharAttrib charAttrib, Transform parent, Vector3 position)
 	{
 		_position = position;
+		_pendingCharAttrib = charAttrib;
 		if (charAttrib != _charAttrib)
 		{
 			StartCoroutine(loadCharAttrib(charAttrib));
+		}
+		else
+		{
+			_loading = false;
 		}
 	}
 
@@ -55,6 +61,14 @@ public class UnitPreviewer : MonoBehaviour
 		else if (charAttrib.isLoadResSuccess())
 		{
 			charAttrib.addLoadResRefCount();
+		}
+		if (_pendingCharAttrib != charAttrib)
+		{
+			if (charAttrib.isLoadResSuccess())
+			{
+				charAttrib.freeRes();
+			}
+			yield break;
 		}
 		if (_charAttrib != null)
 		{
