@@ -329,7 +329,7 @@ public class GUIMain : MonoBehaviour {
 			GUI.DrawTexture(fullScreenRect, component._texture2DList[0]);
 			
 			GUI.matrix = tmpMatrix;
-			GUI.BeginGroup(drawRect);
+			GUI.BeginGroup(componentGroup._groupRect);
 			break;
 			
 		case GUIComponent.ComponentType.FULL_SCREEN_WIDTH_TEXTURE:
@@ -347,7 +347,7 @@ public class GUIMain : MonoBehaviour {
 			GUI.DrawTexture(widthScreenRect, component._texture2DList[0]);
 			
 			GUI.matrix = tmpMatrix2;
-			GUI.BeginGroup(drawRect);
+			GUI.BeginGroup(componentGroup._groupRect);
 			break;
 			
 		case GUIComponent.ComponentType.FULL_SCREEN_HEIGHT_TEXTURE:
@@ -357,14 +357,15 @@ public class GUIMain : MonoBehaviour {
 			GUI.matrix = Matrix4x4.identity;
 			
 			Rect heightScreenRect = drawRect;
-			heightScreenRect.x = heightScreenRect.x + _offset.x;
+			heightScreenRect.x = heightScreenRect.x * _scale.x + _offset.x;
 			heightScreenRect.y = 0;
+			heightScreenRect.width = heightScreenRect.width * _scale.x;
 			heightScreenRect.height = Screen.height;
 			
 			GUI.DrawTexture(heightScreenRect, component._texture2DList[0]);
 			
 			GUI.matrix = tmpMatrix3;
-			GUI.BeginGroup(drawRect);
+			GUI.BeginGroup(componentGroup._groupRect);
 			break;
 		case GUIComponent.ComponentType.SCALABLE_TEXTURE:
 			drawScaleTexture(drawRect, component._texture2DList[0]);
@@ -374,7 +375,7 @@ public class GUIMain : MonoBehaviour {
 			_guiStyle.active.background = component._texture2DList[1];
 			
 			if (component._disabled) {
-				if (component._texture2DList[2] == null) {
+				if (component._texture2DList.Length < 3 || component._texture2DList[2] == null) {
 					_guiStyle.normal.background = _guiStyle.active.background;
 				} else {
 					_guiStyle.normal.background = component._texture2DList[2];
