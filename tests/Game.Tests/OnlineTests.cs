@@ -142,6 +142,20 @@ public class OnlineTests : IClassFixture<GameServerProcess>
 		Online.UntilPopup(35, Inventory.salaryTable[inv.rank]);
 	}
 
+	// The main screen's day login button opens the gift screen on its own tab, where the server gives day 1's 500 cash.
+	[Fact]
+	public void DayLoginButtonOpensTheDayLoginGiftWhichTheServerGives()
+	{
+		Online.ToCamp(_url, "daylogin" + Guid.NewGuid().ToString("N"));
+		Inventory inv = Inventory.mainInstance;
+		int cash = inv.cash;
+		Play.Click("mainA", "btnDayLogin");
+		Online.Until(() => !GameConnectionEvent.Instance.isExcutingCmd());
+		Play.Click("giftLogin", "btnGetGift");
+		Online.Until(() => inv.gotDayLoginGiftCount == 1);
+		Assert.Equal(cash + 500, inv.cash);
+	}
+
 	[Fact]
 	public void FirstStageIsWonByTurningWithTheMovePadAndTheServerKeepsItsReward()
 	{

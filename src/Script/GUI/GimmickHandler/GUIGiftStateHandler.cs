@@ -167,7 +167,7 @@ public class GUIGiftStateHandler : GUIStateHandler, PopupHandler
 			{
 				_radLogin._visible = enterStateStringParam._stringParam == "DayLogin";
 				_radCharge._visible = enterStateStringParam._stringParam == "PayDayLogin";
-				_selectedMode = Mode.PAY_DAY_LOGIN_GIFT;
+				_selectedMode = ((!_radLogin._visible) ? Mode.PAY_DAY_LOGIN_GIFT : Mode.DAY_LOGIN_GIFT);
 				_giftOptionBtnGroup._selectedComponentIndex = ((!_radLogin._visible) ? 1 : 0);
 			}
 			else if (enterStateStringParam._stringParam == "LevelGift")
