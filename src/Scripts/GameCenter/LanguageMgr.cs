@@ -44,8 +44,9 @@ public class LanguageMgr : MonoBehaviour
 
 	void Awake()
 	{
-		if (_instance != null)
+		if (_instance != null && _instance != this)
 		{
+			Destroy(gameObject);
 			return;
 		}
 		
