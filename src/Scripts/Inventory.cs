@@ -1075,6 +1075,7 @@ public class Inventory : MonoBehaviour, ISaveSerializable
             {
                 return addInvItemNewSlot(newInvItemData);
             }
+            return false;
         }
         int qty = newInvItemData.qty;
         IEnumerator<InvItemData> ie = findItemData(newInvItemData.itemInfo).GetEnumerator();
@@ -1128,8 +1129,9 @@ public class Inventory : MonoBehaviour, ISaveSerializable
         {
             InvItemData newInvItemData = InvItemData.createItemData(itemInfo, itemQty, itemQuality);
             addInvItemNewSlot(newInvItemData);
+            remainingQty = 0;
         }
-        return itemQty;
+        return itemQty - remainingQty;
     }
 
     public bool isItemExist(int itemId)
@@ -1578,7 +1580,7 @@ public class Inventory : MonoBehaviour, ISaveSerializable
                 {
                     resetAvailabelForAll &= stageProgress.resetStageAvailableTime <= DateTime.Now;
                     didQuickPlay |= stageProgress.quickPlayCount > 0;
-                    reset |= (resetAvailabelForAll && didQuickPlay);
+                    reset = (resetAvailabelForAll && didQuickPlay);
                 }
                 else if (pass == 1 && reset) // do
                 {
