@@ -680,6 +680,8 @@ public class GUITutorUpLevelStateHandler : GUITutorBaseHandler
 			   _tutorState == (int)TutorState.JI_SI &&
 			   _tutorSubStep == 5)
 			{
+				_radHighCuiLian._disabled = false;
+				
 				GUITutorStateHandler.Instance.finishedTutorMode(
 					GUITutorStateHandler.TutorFlag.UP_LEVEL, true);
 			}
