@@ -607,7 +607,7 @@ public class OfflineManager : MonoBehaviour {
 				} else if (tempGiftList[_index]._fame > 0) {
 					inventory.addQuantityResource(Inventory.QuantityResourceEnum.FAME, tempGiftList[_index]._fame);
 				} else if (tempGiftList[_index]._exp > 0) {
-					inventory.addQuantityResource(Inventory.QuantityResourceEnum.FAME, tempGiftList[_index]._exp);
+					inventory.addQuantityResource(Inventory.QuantityResourceEnum.EXP, tempGiftList[_index]._exp);
 				} else if (tempGiftList[_index]._goldcoin > 0) {
 					inventory.addQuantityResource(Inventory.QuantityResourceEnum.GOLDCOIN, tempGiftList[_index]._goldcoin);
 				} else if (tempGiftList[_index]._itemCharSupporterInfo._isItem) {
