@@ -140,6 +140,23 @@ public class BattleTests : System.IDisposable
 		Assert.Equal(3, Npcs().Count);
 	}
 
+	// A member without a skill (as the HUD's default skill button allows) fights on with the skill button off.
+	[Fact]
+	public void AMemberWithoutASkillFightsWithTheSkillButtonOff()
+	{
+		StartStage(Play.NewSaveDir());
+		CharInfo info = Battle.PlayerUnit.unitAttribComponent.getCharInfo();
+		SkillInfo[] skills = info.skillAttacks;
+		info.skillAttacks = new SkillInfo[0];
+		try
+		{
+			Play.Until(() => { if (Battle.State == S.RUNNING) Player.Run("click btnAttack"); return Battle.State == S.WINNING; });
+			Assert.False(Battle.skillButton.enabled);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+		finally { info.skillAttacks = skills; }
+	}
+
 	[Fact]
 	public void WhenTheWholeTeamIsDeadTheUnpaidReviveIsRefusedAndTheStageIsLost()
 	{

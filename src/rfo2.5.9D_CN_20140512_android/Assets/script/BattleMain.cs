@@ -674,7 +674,9 @@ public class BattleMain : MonoBehaviour
                 skillButton.SetEnable (newBool);
             }
             
-            float skillCooldownSec = playerUnit.unitAttribComponent.getRemainUseSkillTime (0, playerUnitCharAttrib.charInfo.skillAttacks[0]);
+            float skillCooldownSec = (playerUnitCharAttrib.charInfo.skillAttacks.Length > 0)
+                    ? playerUnit.unitAttribComponent.getRemainUseSkillTime (0, playerUnitCharAttrib.charInfo.skillAttacks[0])
+                    : 0;
             int skillCooldownTime = (skillCooldownSec > 0)
                     ? Mathf.FloorToInt (skillCooldownSec)
                     : -1;
@@ -1649,6 +1651,7 @@ public class BattleMain : MonoBehaviour
 		foreach (CharAttrib charAttrib in charAttribToFree) {
 			charAttrib.freeRes();
 		}
+		charAttribToFree.Clear ();
 	}
 	
 	public bool switchPlayer (int teamMemberIndex)
@@ -2550,7 +2553,8 @@ public class BattleMain : MonoBehaviour
 	
 	private bool canUsePlayerSkill ()
 	{
-		return (playerUnit != null && playerUnit.unitAttribComponent.canPaySkillCost (
+		return (playerUnit != null && playerUnitCharAttrib.charInfo.skillAttacks.Length > 0 &&
+				playerUnit.unitAttribComponent.canPaySkillCost (
 				0, playerUnitCharAttrib.charInfo.skillAttacks[0]));
 	}
 	
