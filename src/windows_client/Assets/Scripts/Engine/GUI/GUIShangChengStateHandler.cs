@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 public class GUIShangChengStateHandler : GUIStateHandler, PopupHandler {
@@ -1654,7 +1655,7 @@ public class GUIShangChengStateHandler : GUIStateHandler, PopupHandler {
                 if(itemmallSlot._itemmallData._productIdentifier == productIdentifier) {
                     string orderGuid = itemmallSlot._itemmallData._paycode.ToString();
                     string price = Regex.Match(itemmallSlot._itemmallData._costDisplay, @"[\d\.]+").Value;
-                    orderProductResult(true, payMethod, productIdentifier, itemmallSlot._itemmallData._name, orderGuid, 0.0f, float.Parse(price));
+                    orderProductResult(true, payMethod, productIdentifier, itemmallSlot._itemmallData._name, orderGuid, 0.0f, float.Parse(price, CultureInfo.InvariantCulture));
                     break;
                 }
             }
