@@ -29,7 +29,7 @@ public class GUIBuZhengStateHandler : GUIStateHandler {
     private GuiTextureFont _itemQtyTextureFont = null;
     
 	public override void init(){
-		_charIconHandler = (GUICharIconHandler) attachComponentTo<GUICharIconHandler>(this.gameObject);
+		_charIconHandler = attachComponentTo<GUICharIconHandler>(this.gameObject);
 		_equipTypeGroup = GUIMain.Instance.getGUIComponentGroup("buZhengRadEquip");
 		_equipSupporterGroup = GUIMain.Instance.getGUIComponentGroup("buZhengRadEquipSupporter");
 		
@@ -42,7 +42,7 @@ public class GUIBuZhengStateHandler : GUIStateHandler {
 		
 		_charCashGold = GUIMain.Instance.getGUIComponentGroup("charCashGold");
 
-        GUIMainEventHandler scriptEngine = (GUIMainEventHandler) this.gameObject.GetComponent<GUIMainEventHandler>();
+        GUIMainEventHandler scriptEngine = this.gameObject.GetComponent<GUIMainEventHandler>();
         _unitPreviewer = scriptEngine._unitPreviewer[0];
         
         _itemQtyTextureFont = scriptEngine.getGUITextureFont("fontItemQty");
@@ -103,7 +103,7 @@ public class GUIBuZhengStateHandler : GUIStateHandler {
 			    componentName == "radKuiJia" || componentName == "radTuiJia" ||
 			    componentName == "radShiPin" )
 			{
-                GUIStateHandler guiStateHandler = (GUIStateHandler)attachComponentTo<GUIZhuangBeiStateHandler>(this.gameObject);
+                GUIStateHandler guiStateHandler = attachComponentTo<GUIZhuangBeiStateHandler>(this.gameObject);
                 if( guiStateHandler != null )
                 {
                     EnterStateZhuangBeiParam param = new EnterStateZhuangBeiParam();
@@ -119,7 +119,7 @@ public class GUIBuZhengStateHandler : GUIStateHandler {
 			// equip supporter item
 			if( componentName == "radSupporterWuQi" || componentName == "radSupporterFaBao" )
 			{
-                GUIStateHandler guiStateHandler = (GUIStateHandler)attachComponentTo<GUIZhuangBeiStateHandler>(this.gameObject);
+                GUIStateHandler guiStateHandler = attachComponentTo<GUIZhuangBeiStateHandler>(this.gameObject);
                 if( guiStateHandler != null )
                 {
                     EnterStateZhuangBeiParam param = new EnterStateZhuangBeiParam();
@@ -140,7 +140,7 @@ public class GUIBuZhengStateHandler : GUIStateHandler {
 			} 
 			else if( componentName == "btnChangeChar" )
 			{
-                GUIStateHandler guiStateHandler = (GUIStateHandler)attachComponentTo<GUIZhuangBeiStateHandler>(this.gameObject);
+                GUIStateHandler guiStateHandler = attachComponentTo<GUIZhuangBeiStateHandler>(this.gameObject);
                 if( guiStateHandler != null )
                 {
                     EnterStateZhuangBeiParam param = new EnterStateZhuangBeiParam();
@@ -157,7 +157,7 @@ public class GUIBuZhengStateHandler : GUIStateHandler {
 			}
 			else if( componentName == "btnItem1" || componentName == "btnItem2" || componentName == "btnItem3" )
 			{
-                GUIStateHandler guiStateHandler = (GUIStateHandler)attachComponentTo<GUIZhuangBeiStateHandler>(this.gameObject);
+                GUIStateHandler guiStateHandler = attachComponentTo<GUIZhuangBeiStateHandler>(this.gameObject);
                 if( guiStateHandler != null )
                 {
                     EnterStateZhuangBeiParam param = new EnterStateZhuangBeiParam();
@@ -219,18 +219,18 @@ public class GUIBuZhengStateHandler : GUIStateHandler {
 		{
 			if( componentName == "cardFrontBg" )
 			{
-				GUI.DrawTexture(rect, (Texture2D) component._texture2DList[1]);
+				GUI.DrawTexture(rect, component._texture2DList[1]);
 				return true;
 			}
 			else if( componentName == "cardBackBg" )
 			{
-				GUI.DrawTexture(rect, (Texture2D) component._texture2DList[1]);
+				GUI.DrawTexture(rect, component._texture2DList[1]);
 				return true;
 			}
 			else if( componentName == "modelBg" )
 			{
 				if( _displayModel )
-					GUI.DrawTexture(rect, (Texture2D) component._texture2DList[1]);
+					GUI.DrawTexture(rect, component._texture2DList[1]);
 				return true;
 			}
 			else if( componentName == "cardFront" )
@@ -276,7 +276,7 @@ public class GUIBuZhengStateHandler : GUIStateHandler {
 						for( int i = 0; i < CharAttrib.EQUIP_SLOT_SUBCLASS.Length; i++ ) 
 						{
 							if( _equipItemTexture[i] == null ) {
-								GUI.DrawTexture(rect, (Texture2D) component._texture2DList[0]);
+								GUI.DrawTexture(rect, component._texture2DList[0]);
 							}
 							rect.y += 98;
 						}
@@ -286,7 +286,7 @@ public class GUIBuZhengStateHandler : GUIStateHandler {
 						for( int i = 0; i < SupporterAttrib.EQUIP_SLOT_SUBCLASS.Length; i++ ) 
 						{
 							if( _equipItemTexture[i] == null ) {
-								GUI.DrawTexture(rect, (Texture2D) component._texture2DList[0]);
+								GUI.DrawTexture(rect, component._texture2DList[0]);
 							}
 							rect.y += 98;
 						}				
@@ -299,30 +299,30 @@ public class GUIBuZhengStateHandler : GUIStateHandler {
 		{
 			if( componentName == "btnHeadIcon1" )
 			{
-				GUI.DrawTexture(rect, (Texture2D) component._texture2DList[0]);
+				GUI.DrawTexture(rect, component._texture2DList[0]);
 				if( _charIconHandler.drawHeadIcon(component, 0) && _selectedCardIndex == 0)
-					GUI.DrawTexture(rect, (Texture2D) component._texture2DList[1]);
+					GUI.DrawTexture(rect, component._texture2DList[1]);
 				return true;
 			}
 			else if( componentName == "btnHeadIcon2" )
 			{
-				GUI.DrawTexture(rect, (Texture2D) component._texture2DList[0]);
+				GUI.DrawTexture(rect, component._texture2DList[0]);
 				if( _charIconHandler.drawHeadIcon(component, 1) && _selectedCardIndex == 1)
-					GUI.DrawTexture(rect, (Texture2D) component._texture2DList[1]);
+					GUI.DrawTexture(rect, component._texture2DList[1]);
 				return true;
 			}
 			else if( componentName == "btnHeadIcon3" )
 			{
-				GUI.DrawTexture(rect, (Texture2D) component._texture2DList[0]);
+				GUI.DrawTexture(rect, component._texture2DList[0]);
 				if( _charIconHandler.drawHeadIcon(component, 2) && _selectedCardIndex == 2)
-					GUI.DrawTexture(rect, (Texture2D) component._texture2DList[1]);
+					GUI.DrawTexture(rect, component._texture2DList[1]);
 				return true;
 			}
 			else if( componentName == "btnHeadIcon4" )
 			{
-				GUI.DrawTexture(rect, (Texture2D) component._texture2DList[0]);
+				GUI.DrawTexture(rect, component._texture2DList[0]);
 				if( _charIconHandler.drawHeadIcon(component, 3) && _selectedCardIndex == 3)
-					GUI.DrawTexture(rect, (Texture2D) component._texture2DList[1]);
+					GUI.DrawTexture(rect, component._texture2DList[1]);
 				return true;
 			}
 		}				
@@ -374,7 +374,7 @@ public class GUIBuZhengStateHandler : GUIStateHandler {
 					if( _iconTexture[0] ) {
 						rect.x += 3.0f; rect.y += 4.0f; rect.width -= 10.0f; rect.height -= 10.0f;
 					}
-					GUI.DrawTexture(rect, (Texture2D) _equipItemTexture[0]);
+					GUI.DrawTexture(rect, _equipItemTexture[0]);
 					return true;
 				}
 				return false;
@@ -386,7 +386,7 @@ public class GUIBuZhengStateHandler : GUIStateHandler {
 					if( _iconTexture[1] ) {
 						rect.x += 3.0f; rect.y += 4.0f; rect.width -= 10.0f; rect.height -= 10.0f;
 					}
-					GUI.DrawTexture(rect, (Texture2D) _equipItemTexture[1]);
+					GUI.DrawTexture(rect, _equipItemTexture[1]);
 					return true;
 				}
 				return false;
@@ -398,7 +398,7 @@ public class GUIBuZhengStateHandler : GUIStateHandler {
 					if( _iconTexture[2] ) {
 						rect.x += 3.0f; rect.y += 4.0f; rect.width -= 10.0f; rect.height -= 10.0f;
 					}
-					GUI.DrawTexture(rect, (Texture2D) _equipItemTexture[2]);
+					GUI.DrawTexture(rect, _equipItemTexture[2]);
 					return true;
 				}
 				return false;
@@ -410,7 +410,7 @@ public class GUIBuZhengStateHandler : GUIStateHandler {
 					if( _iconTexture[3] ) {
 						rect.x += 3.0f; rect.y += 4.0f; rect.width -= 10.0f; rect.height -= 10.0f;
 					}
-					GUI.DrawTexture(rect, (Texture2D) _equipItemTexture[3]);
+					GUI.DrawTexture(rect, _equipItemTexture[3]);
 					return true;
 				}
 				return false;
@@ -422,7 +422,7 @@ public class GUIBuZhengStateHandler : GUIStateHandler {
 					if( _iconTexture[4] ) {
 						rect.x += 3.0f; rect.y += 4.0f; rect.width -= 10.0f; rect.height -= 10.0f;
 					}
-					GUI.DrawTexture(rect, (Texture2D) _equipItemTexture[4]);
+					GUI.DrawTexture(rect, _equipItemTexture[4]);
 					return true;
 				}
 				return false;
@@ -437,7 +437,7 @@ public class GUIBuZhengStateHandler : GUIStateHandler {
 					if( _iconTexture[0] ) {
 						rect.x += 3.0f; rect.y += 4.0f; rect.width -= 10.0f; rect.height -= 10.0f;
 					}
-					GUI.DrawTexture(rect, (Texture2D) _equipItemTexture[0]);
+					GUI.DrawTexture(rect, _equipItemTexture[0]);
 					return true;
 				}
 				return false;
@@ -449,7 +449,7 @@ public class GUIBuZhengStateHandler : GUIStateHandler {
 					if( _iconTexture[1] ) {
 						rect.x += 3.0f; rect.y += 4.0f; rect.width -= 10.0f; rect.height -= 10.0f;
 					}
-					GUI.DrawTexture(rect, (Texture2D) _equipItemTexture[1]);
+					GUI.DrawTexture(rect, _equipItemTexture[1]);
 					return true;
 				}
 				return false;

@@ -45,7 +45,7 @@ public class GUIBypassListStateHandler : GUIStateHandler {
         {
         	if( componentName == "btnCancel" )
         	{
-				GUIStateHandler guiStateHandler = (GUIStateHandler) attachComponentTo<GUIStartPageStateHandler>(this.gameObject);
+				GUIStateHandler guiStateHandler = attachComponentTo<GUIStartPageStateHandler>(this.gameObject);
 				GUIStartPageEventHandler.Instance.updateState(guiStateHandler, null);
 				return true;
         	}
@@ -102,7 +102,7 @@ public class GUIBypassListStateHandler : GUIStateHandler {
 			}
 			else if( componentName == "selected" ) {
 				if( _selectedComponentIndex == listItemIndex ) {
-                    GUI.Label(rect, (Texture2D) component._texture2DList[0]);
+                    GUI.Label(rect, component._texture2DList[0]);
                 }
                 return true;
 			}

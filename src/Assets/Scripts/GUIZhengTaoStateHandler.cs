@@ -295,14 +295,14 @@ public class GUIZhengTaoStateHandler : GUIStateHandler , PopupHandler {
 				// stage set selection
 				if(compName=="select1" || compName=="select2"){
 					if(_displayStageInfo[listItemIndex]==_selectedStageInfo){
-						GUI.DrawTexture(rect, (Texture)component._texture2DList[0]);
+						GUI.DrawTexture(rect, component._texture2DList[0]);
 					}
 					return true;
 				// stage set bg
 				}else if(compName=="stageSetBg"){
 					Color oldColor = GUI.color;
 					GUI.color = oldColor * _stageSetBgColor[_hardMode];
-					GUI.DrawTexture(rect, (Texture)component._texture2DList[0]);
+					GUI.DrawTexture(rect, component._texture2DList[0]);
 					GUI.color = oldColor;
 					
 				// stage set fg
@@ -315,7 +315,7 @@ public class GUIZhengTaoStateHandler : GUIStateHandler , PopupHandler {
 						if(passResult <= 0){
 							GUI.color = oldColor * Color.gray;
 						}
-						GUI.DrawTexture(rect, (Texture)component._texture2DList[stageInfo.mapNameId-1]);
+						GUI.DrawTexture(rect, component._texture2DList[stageInfo.mapNameId-1]);
 						GUI.color = oldColor;
 					}
 				// index
@@ -366,7 +366,7 @@ public class GUIZhengTaoStateHandler : GUIStateHandler , PopupHandler {
 					passResult = Inventory.mainInstance.isStageRequirementPass(_selectedStageInfo);
 				}
 				if(passResult==1){
-					GUI.DrawTexture(rect, (Texture)component._texture2DList[1]);
+					GUI.DrawTexture(rect, component._texture2DList[1]);
 					Color oldColor = GUI.color;
 					if(GameConfig.OnlineMode==false && GUITutorStateHandler.Instance.enableTutor())
 					{
@@ -398,7 +398,7 @@ public class GUIZhengTaoStateHandler : GUIStateHandler , PopupHandler {
 			// energy bar
 			}else if(compName=="zhengTaoBar"){
 				rect.width=GuiProgressBar.safeDiv(Inventory.mainInstance.battleEnergy, Inventory.mainInstance.BattleEnergyMax) * rect.width;
-				GUI.DrawTexture(rect, (Texture)component._texture2DList[0]);
+				GUI.DrawTexture(rect, component._texture2DList[0]);
 				return true;
 			}else if(compName=="zhengTaoBarNum"){
 				GUI.Label(rect, Inventory.mainInstance.battleEnergy.ToString() + "/" + Inventory.mainInstance.BattleEnergyMax.ToString());
@@ -512,7 +512,7 @@ public class GUIZhengTaoStateHandler : GUIStateHandler , PopupHandler {
 				scaleMat[0,1]=_stageBgSlope;
 				scaleMat[0,3]=-_stageBgSlope*component._rect.y;
 				GUI.matrix = oldMat * scaleMat;
-				GUI.DrawTexture(rect, (Texture)component._texture2DList[1]);
+				GUI.DrawTexture(rect, component._texture2DList[1]);
 				GUI.matrix = oldMat;
 				return true;
 			}

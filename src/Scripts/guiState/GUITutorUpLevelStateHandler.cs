@@ -695,7 +695,7 @@ public class GUITutorUpLevelStateHandler : GUITutorBaseHandler
 		GUITutorStateHandler.Instance.finishedTutorMode(
 			GUITutorStateHandler.TutorFlag.UP_LEVEL, true);
 
-		GUIStateHandler guiStateHandler = (GUIStateHandler)
+		GUIStateHandler guiStateHandler =
 			GUIStateHandler.attachComponentTo<GUIQiangFaStateHandler>(gameObject);
 		
 		if(guiStateHandler != null) {

@@ -35,7 +35,7 @@ public class GUIEggPoolStateHandler : GUIStateHandler
 
     public override void init()
     {
-        _charIconHandler = (GUICharIconHandler)GUIStateHandler.attachComponentTo<GUICharIconHandler>(this.gameObject);
+        _charIconHandler = GUIStateHandler.attachComponentTo<GUICharIconHandler>(this.gameObject);
     }
 
     public override void enterState(EnterStateParam param)
@@ -120,12 +120,12 @@ public class GUIEggPoolStateHandler : GUIStateHandler
             {
                 if (_backToStateHandler == "ShangCheng")
                 {
-                    GUIShangChengStateHandler gUIShangChengStateHandler = (GUIShangChengStateHandler)GUIStateHandler.attachComponentTo<GUIShangChengStateHandler>(this.gameObject);
+                    GUIShangChengStateHandler gUIShangChengStateHandler = GUIStateHandler.attachComponentTo<GUIShangChengStateHandler>(this.gameObject);
                     GUIMainEventHandler.Instance.updateState(gUIShangChengStateHandler, null);
                 }
                 else if (_backToStateHandler == "Ally")
                 {
-                    GUIAllyStateHandler gUIAllyStateHandler = (GUIAllyStateHandler)GUIStateHandler.attachComponentTo<GUIAllyStateHandler>(this.gameObject);
+                    GUIAllyStateHandler gUIAllyStateHandler = GUIStateHandler.attachComponentTo<GUIAllyStateHandler>(this.gameObject);
                     GUIMainEventHandler.Instance.updateState(gUIAllyStateHandler, null);
                 }
 
@@ -181,10 +181,10 @@ public class GUIEggPoolStateHandler : GUIStateHandler
             {
                 if (_maxScrollY > 0.001f)
                 {
-                    rect.y += (int)Mathf.Max(0.0f, (_scrollPos.y / _maxScrollY) * 419 - ((Texture)component._texture2DList[0]).height);
+                    rect.y += (int)Mathf.Max(0.0f, (_scrollPos.y / _maxScrollY) * 419 - component._texture2DList[0].height);
                 }
 
-                GUI.DrawTexture(rect, (Texture)component._texture2DList[0]);
+                GUI.DrawTexture(rect, component._texture2DList[0]);
                 return true;
             }
         }
@@ -219,7 +219,7 @@ public class GUIEggPoolStateHandler : GUIStateHandler
 
                         if (index < _itemCharSupporterInfoList.Count)
                         {
-                            GUI.DrawTexture(headIconRect, (Texture)component._texture2DList[1]);
+                            GUI.DrawTexture(headIconRect, component._texture2DList[1]);
 
                             Rect charIconRect = headIconRect;
                             charIconRect.x += 3;
@@ -227,13 +227,13 @@ public class GUIEggPoolStateHandler : GUIStateHandler
                             charIconRect.width = 62;
                             charIconRect.height = 62;
 
-                            GUI.DrawTexture(charIconRect, (Texture)_itemCharSupporterInfoList[index].getDisplayIcon());
+                            GUI.DrawTexture(charIconRect, _itemCharSupporterInfoList[index].getDisplayIcon());
 
-                            GUI.DrawTexture(headIconRect, (Texture)component._texture2DList[2]);
+                            GUI.DrawTexture(headIconRect, component._texture2DList[2]);
 
                             if (_selectedItemCharSupporterInfo == _itemCharSupporterInfoList[index])
                             {
-                                GUI.DrawTexture(headIconRect, (Texture)component._texture2DList[3]);
+                                GUI.DrawTexture(headIconRect, component._texture2DList[3]);
                             }
 
                             if (GUIMain.Instance.drawDummyButton(headIconRect))
@@ -243,7 +243,7 @@ public class GUIEggPoolStateHandler : GUIStateHandler
                         }
                         else
                         {
-                            GUI.DrawTexture(headIconRect, (Texture)component._texture2DList[1]);
+                            GUI.DrawTexture(headIconRect, component._texture2DList[1]);
                         }
 
                         headIconRect.x += iconSize;

@@ -78,7 +78,7 @@ public class GUIZenvaliaLogoStateHandler : GUIStateHandler
             if (componentName == "loadingProgressFg")
             {
                 rect.width = loadingProgress * rect.width;
-                GUI.DrawTexture(rect, (Texture)component._texture2DList[0]);
+                GUI.DrawTexture(rect, component._texture2DList[0]);
                 return true;
             }
             else if (componentName == "loginBg")
@@ -91,7 +91,7 @@ public class GUIZenvaliaLogoStateHandler : GUIStateHandler
                 newRect.x = newRect.y = 0;
                 newRect.width = Screen.width;
                 newRect.height = Screen.height;
-                GUI.DrawTexture(newRect, (Texture)component._texture2DList[0]);
+                GUI.DrawTexture(newRect, component._texture2DList[0]);
                 GUI.matrix = svMat;
                 GUI.BeginGroup(rect);
                 return true;

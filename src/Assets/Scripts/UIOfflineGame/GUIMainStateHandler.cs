@@ -600,7 +600,7 @@ public class GUIMainStateHandler : GUIStateHandler,PopupHandler
                             Vector2 charSize = GUIMain._upperLeftLabel.CalcSize(content);
                             content.text = partList[j + 3];
                             drawSize = GUIMain._upperLeftLabel.CalcSize(content);
-                            GUI.Label(drawRect, new string('_', (int)((float)drawSize.x/(float)charSize.x + 0.5f)), GUIMain._upperLeftLabel);
+                            GUI.Label(drawRect, new string('_', (int)(drawSize.x/charSize.x + 0.5f)), GUIMain._upperLeftLabel);
                             GUIMain._upperLeftLabel.normal.textColor = Color.red;
                             GUI.Label(drawRect, partList[j + 3], GUIMain._upperLeftLabel);
                             Rect btnRect = drawRect;

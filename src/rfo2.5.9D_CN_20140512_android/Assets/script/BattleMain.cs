@@ -2279,7 +2279,7 @@ public class BattleMain : MonoBehaviour
 
 	private void onTeamMemberButton (GuiButton memberButton)
 	{
-		int teamMemberIndex = (int)memberButton.buttonCustomId;
+		int teamMemberIndex = memberButton.buttonCustomId;
 		Unit teamMember = playerTeam [teamMemberIndex];
 		if (this.state == InterfaceState.RUNNING && memberButton.GetButtonPress () &&
 				!teamMember.unitAttribComponent.IsDead && teamMember != playerUnit) {
@@ -2330,7 +2330,7 @@ public class BattleMain : MonoBehaviour
 
 	private void onItemButton (GuiButton itemButton)
 	{
-		int customId = (int)itemButton.buttonCustomId;
+		int customId = itemButton.buttonCustomId;
 		ItemGroup itemGroup = bagItemGroups [customId];
 		if (this.state == InterfaceState.RUNNING && itemGroup.itemId != 0 && itemButton.GetButtonPress () &&
 				playerUnit != null && !playerUnit.unitAttribComponent.IsDead) {

@@ -105,7 +105,7 @@ public class GUITutorBuyItemmallStateHandler:GUITutorBaseHandler
 			} else if (_tutorSubStep == (int)GUITutorConst.TutorSubStep.SUB_STEP_2
 			          || _tutorSubStep == (int)GUITutorConst.TutorSubStep.SUB_STEP_3
 			          || _tutorSubStep == (int)GUITutorConst.TutorSubStep.SUB_STEP_4) {
-				GUIShangChengStateHandler shangChengStateHandler = (GUIShangChengStateHandler)GUIShangChengStateHandler.attachComponentTo<GUIShangChengStateHandler> (gameObject);
+				GUIShangChengStateHandler shangChengStateHandler = GUIShangChengStateHandler.attachComponentTo<GUIShangChengStateHandler> (gameObject);
 				if (shangChengStateHandler != null) {
 					int itemIndex = shangChengStateHandler.findItemmallSlotIndex (4001);
 					if (itemIndex != -1) {

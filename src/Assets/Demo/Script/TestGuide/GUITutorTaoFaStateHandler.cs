@@ -162,7 +162,7 @@ public class GUITutorTaoFaStateHandler:GUITutorBaseHandler
 				Rect dummyTextLable = new Rect (200, 200, 400, 120);
                 drawTips(dummyTextLable, Lang.get(GameConfig.TextResGroupEnum.GuiTutor, 42), texDummyBackground);
 			} else if (_tutorSubStep == (int)GUITutorConst.TutorSubStep.SUB_STEP_4) {
-				GUIZhengTaoStateHandler zhengTaoStateHandler = (GUIZhengTaoStateHandler)GUIZhengTaoStateHandler.attachComponentTo<GUIZhengTaoStateHandler> (gameObject);
+				GUIZhengTaoStateHandler zhengTaoStateHandler = GUIZhengTaoStateHandler.attachComponentTo<GUIZhengTaoStateHandler> (gameObject);
 				zhengTaoStateHandler.autoStageSelect (401, true);
 				 _stageIndexSelected = zhengTaoStateHandler.getSelectedStageId () != 402 ? 0 : 1;
 				nextTutorSubStep ();

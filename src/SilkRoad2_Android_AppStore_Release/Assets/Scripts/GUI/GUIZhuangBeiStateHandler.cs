@@ -86,7 +86,7 @@ public class GUIZhuangBeiStateHandler :GUIStateHandler
 		_defaultEquipedGroupX = _equipedGroup._groupRect.x;
 		_defaultScrollListX = _scrollList._groupRect.x;
 		
-		_charIconHandler = (GUICharIconHandler)GUIStateHandler.attachComponentTo<GUICharIconHandler>(gameObject);
+		_charIconHandler = GUIStateHandler.attachComponentTo<GUICharIconHandler>(gameObject);
 		
 		_equipedItemCharSupporterInfo = new ItemCharSupporterInfo();
 		
@@ -239,7 +239,7 @@ public class GUIZhuangBeiStateHandler :GUIStateHandler
 		{
 			if (name == "btnBack")
 			{
-				GUIStateHandler guiStateHandler = (GUIStateHandler)GUIStateHandler.attachComponentTo<GUIBuZhengStateHandler>(gameObject);
+				GUIStateHandler guiStateHandler = GUIStateHandler.attachComponentTo<GUIBuZhengStateHandler>(gameObject);
 				GUIMainEventHandler.Instance.updateState(guiStateHandler, null);
 				return true;
 			}
@@ -369,7 +369,7 @@ public class GUIZhuangBeiStateHandler :GUIStateHandler
 					
 					if (!GameConfig.OnlineMode)
 					{
-						GUIStateHandler guiStateHandler = (GUIStateHandler)GUIStateHandler.attachComponentTo<GUIBuZhengStateHandler>(gameObject);
+						GUIStateHandler guiStateHandler = GUIStateHandler.attachComponentTo<GUIBuZhengStateHandler>(gameObject);
 						GUIMainEventHandler.Instance.updateState(guiStateHandler, null);
 						return true;
 					}
@@ -380,7 +380,7 @@ public class GUIZhuangBeiStateHandler :GUIStateHandler
 					
 					if (!GameConfig.OnlineMode)
 					{
-						GUIStateHandler guiStateHandler = (GUIStateHandler)GUIStateHandler.attachComponentTo<GUIBuZhengStateHandler>(gameObject);
+						GUIStateHandler guiStateHandler = GUIStateHandler.attachComponentTo<GUIBuZhengStateHandler>(gameObject);
 						GUIMainEventHandler.Instance.updateState(guiStateHandler, null);
 						return true;
 					}

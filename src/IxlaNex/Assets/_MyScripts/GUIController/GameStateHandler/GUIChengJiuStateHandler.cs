@@ -336,7 +336,7 @@ public class GUIChengJiuStateHandler : GUIStateHandler
 				{
 					if (_maxScrollY > 0.001f)
 					{
-						position.y += (int)Mathf.Max(0f, _scrollPos.y / _maxScrollY * 360f - (float)component._texture2DList[0].height);
+						position.y += (int)Mathf.Max(0f, _scrollPos.y / _maxScrollY * 360f - component._texture2DList[0].height);
 					}
 					GUI.DrawTexture(position, component._texture2DList[0]);
 					return true;
@@ -348,7 +348,7 @@ public class GUIChengJiuStateHandler : GUIStateHandler
 				int num2 = 4;
 				int num3 = 80;
 				int num4 = 80;
-				int b = Mathf.CeilToInt((float)_displayItemCharSupporterInfoList.Count * 1f / (float)num);
+				int b = Mathf.CeilToInt(_displayItemCharSupporterInfoList.Count * 1f / num);
 				int num5 = Mathf.Max(num2, b);
 				Rect viewRect = position;
 				viewRect.height = num5 * num4;
@@ -409,8 +409,8 @@ public class GUIChengJiuStateHandler : GUIStateHandler
 		}
 		if (_selectedMode == Mode.QUEST && groupName == "chengJiuScroll")
 		{
-			position.x += (float)listItemIndex * componentGroup._listItemDetail._nextItemDeltaX;
-			position.y += (float)listItemIndex * componentGroup._listItemDetail._nextItemDeltaY;
+			position.x += listItemIndex * componentGroup._listItemDetail._nextItemDeltaX;
+			position.y += listItemIndex * componentGroup._listItemDetail._nextItemDeltaY;
 			ListAchievementQuestData listAchievementQuestData = _achievementQuestDataList[listItemIndex];
 			if (name == "item")
 			{
