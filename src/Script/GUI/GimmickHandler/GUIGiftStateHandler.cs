@@ -272,185 +272,185 @@ public class GUIGiftStateHandler : GUIStateHandler, PopupHandler
 			}
 			if (name == "day")
 			{
-				Rect rect2 = rect;
+				Rect tempRect = rect;
 				for (int i = 0; i < 2; i++)
 				{
 					for (int j = 0; j < 7; j++)
 					{
-						GUI.Label(rect2, string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, 59), i * 7 + (j + 1)), GUIMain._middleCenterLabel);
-						rect2.x += 106f;
+						GUI.Label(tempRect, string.Format(TextResLang.get(GameConfig.TextResGroupEnum.Extra, 59), i * 7 + (j + 1)), GUIMain._middleCenterLabel);
+						tempRect.x += 106f;
 					}
-					rect2.x = rect.x;
-					rect2.y += 140f;
+					tempRect.x = rect.x;
+					tempRect.y += 140f;
 				}
 				return true;
 			}
 			if (name == "icon")
 			{
-				Rect rect3 = rect;
-				for (int k = 0; k < 2; k++)
+				Rect tempRect = rect;
+				for (int i = 0; i < 2; i++)
 				{
-					for (int l = 0; l < 7; l++)
+					for (int j = 0; j < 7; j++)
 					{
-						int num = k * 7 + (l + 1);
-						if (GUIMain.Instance.drawDummyButton(rect3))
+						int day = i * 7 + (j + 1);
+						if (GUIMain.Instance.drawDummyButton(tempRect))
 						{
-							if (_selectDay == num)
+							if (_selectDay == day)
 							{
-								if (_displayDayLoginGiftList.Count >= num && _displayDayLoginGiftList[num - 1]._itemCharSupporterInfo != null)
+								if (_displayDayLoginGiftList.Count >= day && _displayDayLoginGiftList[day - 1]._itemCharSupporterInfo != null)
 								{
-									GUIPopupCardStateHandler.Instance.display(_displayDayLoginGiftList[num - 1]._itemCharSupporterInfo, false);
+									GUIPopupCardStateHandler.Instance.display(_displayDayLoginGiftList[day - 1]._itemCharSupporterInfo, false);
 								}
 							}
 							else
 							{
-								_selectDay = num;
+								_selectDay = day;
 							}
 						}
-						GUI.DrawTexture(rect3, component._texture2DList[0]);
-						if (_displayDayLoginGiftList.Count >= num)
+						GUI.DrawTexture(tempRect, component._texture2DList[0]);
+						if (_displayDayLoginGiftList.Count >= day)
 						{
-							GUI.BeginGroup(rect3);
-							Rect rect4 = rect3;
-							rect4.x = 2f;
-							rect4.y = 2f;
-							rect4.width = 62f;
-							rect4.height = 62f;
-							ListItemCharSupporterResourceInfo listItemCharSupporterResourceInfo = _displayDayLoginGiftList[num - 1];
+							GUI.BeginGroup(tempRect);
+							Rect tempRect1 = tempRect;
+							tempRect1.x = 2f;
+							tempRect1.y = 2f;
+							tempRect1.width = 62f;
+							tempRect1.height = 62f;
+							ListItemCharSupporterResourceInfo listItemCharSupporterResourceInfo = _displayDayLoginGiftList[day - 1];
 							if (listItemCharSupporterResourceInfo._itemCharSupporterInfo != null)
 							{
-								GUI.DrawTexture(rect4, listItemCharSupporterResourceInfo._itemCharSupporterInfo.getDisplayIcon());
-								Rect position = rect4;
+								GUI.DrawTexture(tempRect1, listItemCharSupporterResourceInfo._itemCharSupporterInfo.getDisplayIcon());
+								Rect rareRect = tempRect1;
 								if (listItemCharSupporterResourceInfo._itemCharSupporterInfo.canDisplayQuality())
 								{
-									position.x = 0f;
-									position.y = 47f;
-									position.width = 27f;
-									position.height = 24f;
+									rareRect.x = 0f;
+									rareRect.y = 47f;
+									rareRect.width = 27f;
+									rareRect.height = 24f;
 									for (int m = 0; m <= listItemCharSupporterResourceInfo._itemCharSupporterInfo.getQuality(); m++)
 									{
-										position.x = m * 11;
-										GUI.DrawTexture(position, component._texture2DList[6]);
+										rareRect.x = m * 11;
+										GUI.DrawTexture(rareRect, component._texture2DList[6]);
 									}
 								}
 								if (listItemCharSupporterResourceInfo._itemCharSupporterInfo.canDisplayRare())
 								{
-									position.x = 25f;
-									position.y = 0f;
-									position.width = 48f;
-									position.height = 28f;
-									int num2 = listItemCharSupporterResourceInfo._itemCharSupporterInfo.getRare();
-									GUI.DrawTexture(position, component._texture2DList[7 + num2]);
+									rareRect.x = 25f;
+									rareRect.y = 0f;
+									rareRect.width = 48f;
+									rareRect.height = 28f;
+									int rare = listItemCharSupporterResourceInfo._itemCharSupporterInfo.getRare();
+									GUI.DrawTexture(rareRect, component._texture2DList[7 + rare]);
 								}
 							}
 							else if (listItemCharSupporterResourceInfo._cash > 0)
 							{
-								rect4.x = 22f;
-								rect4.y = 14f;
-								rect4.width = 24f;
-								rect4.height = 24f;
-								GUI.DrawTexture(rect4, component._texture2DList[3]);
+								tempRect1.x = 22f;
+								tempRect1.y = 14f;
+								tempRect1.width = 24f;
+								tempRect1.height = 24f;
+								GUI.DrawTexture(tempRect1, component._texture2DList[3]);
 							}
 							else if (listItemCharSupporterResourceInfo._fame > 0)
 							{
-								rect4.x = 8f;
-								rect4.y = 11f;
-								rect4.width = 52f;
-								rect4.height = 30f;
-								GUI.DrawTexture(rect4, component._texture2DList[5]);
+								tempRect1.x = 8f;
+								tempRect1.y = 11f;
+								tempRect1.width = 52f;
+								tempRect1.height = 30f;
+								GUI.DrawTexture(tempRect1, component._texture2DList[5]);
 							}
 							else if (listItemCharSupporterResourceInfo._goldcoin > 0)
 							{
-								rect4.x = 19f;
-								rect4.y = 15f;
-								rect4.width = 31f;
-								rect4.height = 22f;
-								GUI.DrawTexture(rect4, component._texture2DList[2]);
+								tempRect1.x = 19f;
+								tempRect1.y = 15f;
+								tempRect1.width = 31f;
+								tempRect1.height = 22f;
+								GUI.DrawTexture(tempRect1, component._texture2DList[2]);
 							}
 							else if (listItemCharSupporterResourceInfo._exp > 0)
 							{
-								rect4.x = 8f;
-								rect4.y = 11f;
-								rect4.width = 52f;
-								rect4.height = 35f;
-								GUI.DrawTexture(rect4, component._texture2DList[4]);
+								tempRect1.x = 8f;
+								tempRect1.y = 11f;
+								tempRect1.width = 52f;
+								tempRect1.height = 35f;
+								GUI.DrawTexture(tempRect1, component._texture2DList[4]);
 							}
 							if (listItemCharSupporterResourceInfo._qty > 1)
 							{
-								rect4.x = 0f;
-								rect4.y = 44f;
-								rect4.width = 65f;
-								rect4.height = 26f;
-								_guiTextureFont.drawString(rect4, listItemCharSupporterResourceInfo._qty.ToString(), 1f, 1f, TextAnchor.MiddleCenter);
+								tempRect1.x = 0f;
+								tempRect1.y = 44f;
+								tempRect1.width = 65f;
+								tempRect1.height = 26f;
+								_guiTextureFont.drawString(tempRect1, listItemCharSupporterResourceInfo._qty.ToString(), 1f, 1f, TextAnchor.MiddleCenter);
 							}
 							GUI.EndGroup();
 						}
-						if (num == _selectDay)
+						if (day == _selectDay)
 						{
-							GUI.DrawTexture(rect3, component._texture2DList[1]);
+							GUI.DrawTexture(tempRect, component._texture2DList[1]);
 						}
-						rect3.x += 106f;
+						tempRect.x += 106f;
 					}
-					rect3.x = rect.x;
-					rect3.y += 140f;
+					tempRect.x = rect.x;
+					tempRect.y += 140f;
 				}
 				return true;
 			}
 			if (name == "arrow")
 			{
-				Rect rect5 = rect;
-				bool flag = false;
-				for (int n = 0; n < 2; n++)
+				Rect tempRect = rect;
+				bool done = false;
+				for (int i = 0; i < 2; i++)
 				{
-					for (int num3 = 0; num3 < 6; num3++)
+					for (int j = 0; j < 6; j++)
 					{
-						int num4 = n * 7 + (num3 + 1);
-						if ((_selectedMode == Mode.DAY_LOGIN_GIFT && num4 < Inventory.mainInstance.gotDayLoginGiftCount + Inventory.mainInstance.canGotDayLoginGiftFlag) || (_selectedMode == Mode.PAY_DAY_LOGIN_GIFT && num4 < Inventory.mainInstance.gotPayDayLoginGiftCount + Inventory.mainInstance.canGotPayDayLoginGiftFlag))
+						int day = i * 7 + (j + 1);
+						if ((_selectedMode == Mode.DAY_LOGIN_GIFT && day < Inventory.mainInstance.gotDayLoginGiftCount + Inventory.mainInstance.canGotDayLoginGiftFlag) || (_selectedMode == Mode.PAY_DAY_LOGIN_GIFT && day < Inventory.mainInstance.gotPayDayLoginGiftCount + Inventory.mainInstance.canGotPayDayLoginGiftFlag))
 						{
-							GUI.DrawTexture(rect5, component._texture2DList[1]);
+							GUI.DrawTexture(tempRect, component._texture2DList[1]);
 						}
 						else
 						{
-							flag = true;
+							done = true;
 							break;
 						}
-						rect5.x += 106f;
+						tempRect.x += 106f;
 					}
-					if (flag)
+					if (done)
 					{
 						break;
 					}
-					rect5.x = rect.x;
-					rect5.y += 140f;
+					tempRect.x = rect.x;
+					tempRect.y += 140f;
 				}
 				return true;
 			}
 			if (name == "tick")
 			{
-				Rect rect6 = rect;
-				bool flag2 = false;
-				for (int num5 = 0; num5 < 2; num5++)
+				Rect tempRect = rect;
+				bool done = false;
+				for (int i = 0; i < 2; i++)
 				{
-					for (int num6 = 0; num6 < 7; num6++)
+					for (int j = 0; j < 7; j++)
 					{
-						int num7 = num5 * 7 + (num6 + 1);
-						if ((_selectedMode == Mode.DAY_LOGIN_GIFT && num7 <= Inventory.mainInstance.gotDayLoginGiftCount) || (_selectedMode == Mode.PAY_DAY_LOGIN_GIFT && num7 <= Inventory.mainInstance.gotPayDayLoginGiftCount))
+						int day = i * 7 + (j + 1);
+						if ((_selectedMode == Mode.DAY_LOGIN_GIFT && day <= Inventory.mainInstance.gotDayLoginGiftCount) || (_selectedMode == Mode.PAY_DAY_LOGIN_GIFT && day <= Inventory.mainInstance.gotPayDayLoginGiftCount))
 						{
-							GUI.DrawTexture(rect6, component._texture2DList[1]);
+							GUI.DrawTexture(tempRect, component._texture2DList[1]);
 						}
 						else
 						{
-							flag2 = true;
+							done = true;
 							break;
 						}
-						rect6.x += 106f;
+						tempRect.x += 106f;
 					}
-					if (flag2)
+					if (done)
 					{
 						break;
 					}
-					rect6.x = rect.x;
-					rect6.y += 140f;
+					tempRect.x = rect.x;
+					tempRect.y += 140f;
 				}
 				return true;
 			}
