@@ -41,41 +41,41 @@ public class GUIChengJiuStateHandler : GUIStateHandler
 	{
 		public int Compare(ListItemCharSupporterInfo v1, ListItemCharSupporterInfo v2)
 		{
-			int num = 0;
-			int num2 = 0;
-			num = v1.getType();
-			num2 = v2.getType();
-			if (num != num2)
+			int value1 = 0;
+			int value2 = 0;
+			value1 = v1.getType();
+			value2 = v2.getType();
+			if (value1 != value2)
 			{
-				return num - num2;
+				return value1 - value2;
 			}
-			num = v1.getNameId();
-			num2 = v2.getNameId();
-			if (num != num2)
+			value1 = v1.getNameId();
+			value2 = v2.getNameId();
+			if (value1 != value2)
 			{
-				return num - num2;
+				return value1 - value2;
 			}
 			if (v1.canDisplayRare() && v2.canDisplayRare())
 			{
-				num = v1.getRare();
-				num2 = v2.getRare();
-				if (num != num2)
+				value1 = v1.getRare();
+				value2 = v2.getRare();
+				if (value1 != value2)
 				{
-					return num - num2;
+					return value1 - value2;
 				}
 			}
 			if (v1.canDisplayQuality() && v2.canDisplayQuality())
 			{
-				num = v1.getQuality();
-				num2 = v2.getQuality();
-				if (num != num2)
+				value1 = v1.getQuality();
+				value2 = v2.getQuality();
+				if (value1 != value2)
 				{
-					return num - num2;
+					return value1 - value2;
 				}
 			}
-			num = v1.getId();
-			num2 = v2.getId();
-			return num - num2;
+			value1 = v1.getId();
+			value2 = v2.getId();
+			return value1 - value2;
 		}
 	}
 
@@ -83,20 +83,20 @@ public class GUIChengJiuStateHandler : GUIStateHandler
 	{
 		public int Compare(ListItemCharSupporterInfo v1, ListItemCharSupporterInfo v2)
 		{
-			int num = 0;
-			int num2 = 0;
+			int value1 = 0;
+			int value2 = 0;
 			if (v1.canDisplayQuality() && v2.canDisplayQuality())
 			{
-				num = v1.getQuality();
-				num2 = v2.getQuality();
-				if (num != num2)
+				value1 = v1.getQuality();
+				value2 = v2.getQuality();
+				if (value1 != value2)
 				{
-					return num - num2;
+					return value1 - value2;
 				}
 			}
-			num = v1.getNameId();
-			num2 = v2.getNameId();
-			return num - num2;
+			value1 = v1.getNameId();
+			value2 = v2.getNameId();
+			return value1 - value2;
 		}
 	}
 
@@ -104,20 +104,20 @@ public class GUIChengJiuStateHandler : GUIStateHandler
 	{
 		public int Compare(ListItemCharSupporterInfo v1, ListItemCharSupporterInfo v2)
 		{
-			int num = 0;
-			int num2 = 0;
+			int value1 = 0;
+			int value2 = 0;
 			if (v1.canDisplayRare() && v2.canDisplayRare())
 			{
-				num = v1.getRare();
-				num2 = v2.getRare();
-				if (num != num2)
+				value1 = v1.getRare();
+				value2 = v2.getRare();
+				if (value1 != value2)
 				{
-					return num - num2;
+					return value1 - value2;
 				}
 			}
-			num = v1.getNameId();
-			num2 = v2.getNameId();
-			return num - num2;
+			value1 = v1.getNameId();
+			value2 = v2.getNameId();
+			return value1 - value2;
 		}
 	}
 
@@ -127,33 +127,33 @@ public class GUIChengJiuStateHandler : GUIStateHandler
 		{
 			GameAchievementQuestData.Data questData = v1._questData;
 			GameAchievementQuestData.Data questData2 = v2._questData;
-			int num = (questData._counter >= questData._reqCounter && questData._gotReward == 0) ? 1 : 0;
-			int num2 = (questData2._counter >= questData2._reqCounter && questData2._gotReward == 0) ? 1 : 0;
-			if (num != num2)
+			int value1 = (questData._counter >= questData._reqCounter && questData._gotReward == 0) ? 1 : 0;
+			int value2 = (questData2._counter >= questData2._reqCounter && questData2._gotReward == 0) ? 1 : 0;
+			if (value1 != value2)
 			{
-				return num2 - num;
+				return value2 - value1;
 			}
-			num = ((questData._counter >= questData._reqCounter && questData._gotReward == 1) ? 1 : 0);
-			num2 = ((questData2._counter >= questData2._reqCounter && questData2._gotReward == 1) ? 1 : 0);
-			if (num != num2)
+			value1 = ((questData._counter >= questData._reqCounter && questData._gotReward == 1) ? 1 : 0);
+			value2 = ((questData2._counter >= questData2._reqCounter && questData2._gotReward == 1) ? 1 : 0);
+			if (value1 != value2)
 			{
-				return num - num2;
+				return value1 - value2;
 			}
-			num = ((questData._counter > 0) ? 1 : 0);
-			num2 = ((questData2._counter > 0) ? 1 : 0);
-			if (num != num2)
+			value1 = ((questData._counter > 0) ? 1 : 0);
+			value2 = ((questData2._counter > 0) ? 1 : 0);
+			if (value1 != value2)
 			{
-				return num2 - num;
+				return value2 - value1;
 			}
-			num = questData._sortOrder;
-			num2 = questData2._sortOrder;
-			if (num != num2)
+			value1 = questData._sortOrder;
+			value2 = questData2._sortOrder;
+			if (value1 != value2)
 			{
-				return num - num2;
+				return value1 - value2;
 			}
-			num = questData._id;
-			num2 = questData2._id;
-			return num - num2;
+			value1 = questData._id;
+			value2 = questData2._id;
+			return value1 - value2;
 		}
 	}
 
@@ -344,46 +344,46 @@ public class GUIChengJiuStateHandler : GUIStateHandler
 			}
 			else if (groupName == "chengJiuBScrollView" && name == "icon")
 			{
-				int num = 10;
-				int num2 = 4;
-				int num3 = 80;
-				int num4 = 80;
-				int b = Mathf.CeilToInt(_displayItemCharSupporterInfoList.Count * 1f / num);
-				int num5 = Mathf.Max(num2, b);
+				int columns = 10;
+				int minRows = 4;
+				int cellWidth = 80;
+				int cellHeight = 80;
+				int itemRows = Mathf.CeilToInt(_displayItemCharSupporterInfoList.Count * 1f / columns);
+				int rows = Mathf.Max(minRows, itemRows);
 				Rect viewRect = position;
-				viewRect.height = num5 * num4;
+				viewRect.height = rows * cellHeight;
 				_maxScrollY = viewRect.height - componentGroup._groupRect.height;
 				componentGroup._listItemDetail._scrolledY = Mathf.Clamp(componentGroup._listItemDetail._scrolledY, 0f, _maxScrollY);
 				_scrollPos.x = 0f;
 				_scrollPos.y = componentGroup._listItemDetail._scrolledY;
 				_scrollPos = GUI.BeginScrollView(position, _scrollPos, viewRect, true, true);
-				Rect position2 = position;
-				position2.width = 72f;
-				position2.height = 70f;
-				Rect position3 = position2;
-				position3.x += 3f;
-				position3.y += 3f;
-				position3.width = 62f;
-				position3.height = 62f;
-				for (int i = 0; i < num5; i++)
+				Rect cellRect = position;
+				cellRect.width = 72f;
+				cellRect.height = 70f;
+				Rect iconRect = cellRect;
+				iconRect.x += 3f;
+				iconRect.y += 3f;
+				iconRect.width = 62f;
+				iconRect.height = 62f;
+				for (int i = 0; i < rows; i++)
 				{
-					for (int j = 0; j < num; j++)
+					for (int j = 0; j < columns; j++)
 					{
-						GUI.DrawTexture(position2, component._texture2DList[1]);
-						int num6 = i * num + j;
-						if (_displayItemCharSupporterInfoList.Count > num6)
+						GUI.DrawTexture(cellRect, component._texture2DList[1]);
+						int index = i * columns + j;
+						if (_displayItemCharSupporterInfoList.Count > index)
 						{
-							ListItemCharSupporterInfo listItemCharSupporterInfo = _displayItemCharSupporterInfoList[num6];
-							GUI.DrawTexture(position3, _displayItemCharSupporterInfoList[num6].getDisplayIcon());
+							ListItemCharSupporterInfo listItemCharSupporterInfo = _displayItemCharSupporterInfoList[index];
+							GUI.DrawTexture(iconRect, _displayItemCharSupporterInfoList[index].getDisplayIcon());
 							if (!listItemCharSupporterInfo._owned)
 							{
-								GUI.DrawTexture(position3, component._texture2DList[3]);
+								GUI.DrawTexture(iconRect, component._texture2DList[3]);
 							}
 							if (_selectedListItemCharSupporterInfo == listItemCharSupporterInfo)
 							{
-								GUI.DrawTexture(position2, component._texture2DList[4]);
+								GUI.DrawTexture(cellRect, component._texture2DList[4]);
 							}
-							if (listItemCharSupporterInfo._owned && !GUIMain.Instance.isDraging(componentGroup) && GUIMain.Instance.drawDummyButton(position2))
+							if (listItemCharSupporterInfo._owned && !GUIMain.Instance.isDraging(componentGroup) && GUIMain.Instance.drawDummyButton(cellRect))
 							{
 								if (_selectedListItemCharSupporterInfo != listItemCharSupporterInfo)
 								{
@@ -395,13 +395,13 @@ public class GUIChengJiuStateHandler : GUIStateHandler
 								}
 							}
 						}
-						position2.x += num3;
-						position3.x += num3;
+						cellRect.x += cellWidth;
+						iconRect.x += cellWidth;
 					}
-					position2.x = position.x;
-					position2.y += num4;
-					position3.x = position2.x + 2f;
-					position3.y += num4;
+					cellRect.x = position.x;
+					cellRect.y += cellHeight;
+					iconRect.x = cellRect.x + 2f;
+					iconRect.y += cellHeight;
 				}
 				GUI.EndScrollView();
 				return true;
@@ -435,10 +435,10 @@ public class GUIChengJiuStateHandler : GUIStateHandler
 			}
 			if (name == "progressBar")
 			{
-				Rect position4 = position;
-				float num7 = GuiProgressBar.safeDiv(listAchievementQuestData._questData._counter, listAchievementQuestData._questData._reqCounter);
-				position4.width = num7 * position.width;
-				GUI.BeginGroup(position4);
+				Rect barRect = position;
+				float progress = GuiProgressBar.safeDiv(listAchievementQuestData._questData._counter, listAchievementQuestData._questData._reqCounter);
+				barRect.width = progress * position.width;
+				GUI.BeginGroup(barRect);
 				position.x = (position.y = 0f);
 				GUI.DrawTexture(position, component._texture2DList[0]);
 				GUI.EndGroup();
@@ -446,8 +446,8 @@ public class GUIChengJiuStateHandler : GUIStateHandler
 			}
 			if (name == "progressNum")
 			{
-				int num8 = (int)(GuiProgressBar.safeDiv(listAchievementQuestData._questData._counter, listAchievementQuestData._questData._reqCounter) * 100f);
-				GUI.Label(position, num8 + "%");
+				int percent = (int)(GuiProgressBar.safeDiv(listAchievementQuestData._questData._counter, listAchievementQuestData._questData._reqCounter) * 100f);
+				GUI.Label(position, percent + "%");
 				return true;
 			}
 			if (name == "desc")
@@ -457,8 +457,8 @@ public class GUIChengJiuStateHandler : GUIStateHandler
 			}
 			if (name == "reward")
 			{
-				string text = "{0}:{1} ";
-				int[] array = new int[6]
+				string format = "{0}:{1} ";
+				int[] rewards = new int[6]
 				{
 					listAchievementQuestData._questData._rewardPoint,
 					listAchievementQuestData._questData._rewardGoldcoin,
@@ -467,13 +467,13 @@ public class GUIChengJiuStateHandler : GUIStateHandler
 					listAchievementQuestData._questData._rewardExp,
 					listAchievementQuestData._questData._rewardBagSize
 				};
-				int[] array2 = new int[6] { 13, 9, 8, 4, 7, 12 };
-				string text2 = string.Empty;
-				for (int i = 0; i < array.Length; i++)
+				int[] rewardAttributeIds = new int[6] { 13, 9, 8, 4, 7, 12 };
+				string rewardText = string.Empty;
+				for (int i = 0; i < rewards.Length; i++)
 				{
-					if (array[i] > 0)
+					if (rewards[i] > 0)
 					{
-						text2 += string.Format(text, TextResLang.get(GameConfig.TextResGroupEnum.Attribute, array2[i]), array[i]);
+						rewardText += string.Format(format, TextResLang.get(GameConfig.TextResGroupEnum.Attribute, rewardAttributeIds[i]), rewards[i]);
 					}
 				}
 				if (listAchievementQuestData._itemCharSupporterInfo != null)
@@ -481,17 +481,17 @@ public class GUIChengJiuStateHandler : GUIStateHandler
 					switch (listAchievementQuestData._itemCharSupporterInfo.getType())
 					{
 					case 0:
-						text2 += string.Format(text, TextResLang.get(GameConfig.TextResGroupEnum.ItemClass, (int)listAchievementQuestData._itemCharSupporterInfo.ItemData.itemInfo.itemClass), listAchievementQuestData._itemCharSupporterInfo.getDisplayName(TextResLang.textResInstance));
+						rewardText += string.Format(format, TextResLang.get(GameConfig.TextResGroupEnum.ItemClass, (int)listAchievementQuestData._itemCharSupporterInfo.ItemData.itemInfo.itemClass), listAchievementQuestData._itemCharSupporterInfo.getDisplayName(TextResLang.textResInstance));
 						break;
 					case 1:
-						text2 += string.Format(text, TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 20), listAchievementQuestData._itemCharSupporterInfo.getDisplayName(TextResLang.textResInstance));
+						rewardText += string.Format(format, TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 20), listAchievementQuestData._itemCharSupporterInfo.getDisplayName(TextResLang.textResInstance));
 						break;
 					case 2:
-						text2 += string.Format(text, TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 70), listAchievementQuestData._itemCharSupporterInfo.getDisplayName(TextResLang.textResInstance));
+						rewardText += string.Format(format, TextResLang.get(GameConfig.TextResGroupEnum.Attribute, 70), listAchievementQuestData._itemCharSupporterInfo.getDisplayName(TextResLang.textResInstance));
 						break;
 					}
 				}
-				GUI.Label(position, text2, GUIMain._middleLeftLabel);
+				GUI.Label(position, rewardText, GUIMain._middleLeftLabel);
 				return true;
 			}
 			if (name == "btnGainItem")
@@ -543,22 +543,22 @@ public class GUIChengJiuStateHandler : GUIStateHandler
 				{
 					continue;
 				}
-				bool flag = false;
+				bool owned = false;
 				if (!GameConfig.OnlineMode)
 				{
 					AchievementOwnCharSupporter achievementOwnCharSupporter = Inventory.mainInstance.getAchievementOwnCharSupporter(1, charInfo.charInfoId);
-					flag = achievementOwnCharSupporter._counter > 0;
+					owned = achievementOwnCharSupporter._counter > 0;
 				}
 				else
 				{
 					GameAchievementOwnCharSupporterData.Data ownedData = getOwnedData(gameAchievementOwnCharSupporterData, true, charInfo.charInfoId);
-					flag = ownedData != null;
+					owned = ownedData != null;
 				}
 				CharAttrib charAttrib = CharAttrib.createCharAttrib(charInfo, charInfo.defaultQuality);
 				ListItemCharSupporterInfo listItemCharSupporterInfo = new ListItemCharSupporterInfo
 				{
 					CharAttrib = charAttrib,
-					_owned = flag
+					_owned = owned
 				};
 				_ownedItemCharSupporterInfoList.Add(listItemCharSupporterInfo);
 			}
@@ -569,24 +569,24 @@ public class GUIChengJiuStateHandler : GUIStateHandler
 				{
 					continue;
 				}
-				bool flag2 = false;
+				bool owned = false;
 				if (!GameConfig.OnlineMode)
 				{
 					AchievementOwnCharSupporter achievementOwnCharSupporter = Inventory.mainInstance.getAchievementOwnCharSupporter(2, supporterInfo.charInfoId);
-					flag2 = achievementOwnCharSupporter._counter > 0;
+					owned = achievementOwnCharSupporter._counter > 0;
 				}
 				else
 				{
-					GameAchievementOwnCharSupporterData.Data ownedData2 = getOwnedData(gameAchievementOwnCharSupporterData, false, supporterInfo.charInfoId);
-					flag2 = ownedData2 != null;
+					GameAchievementOwnCharSupporterData.Data ownedData = getOwnedData(gameAchievementOwnCharSupporterData, false, supporterInfo.charInfoId);
+					owned = ownedData != null;
 				}
 				SupporterAttrib supporterAttrib = SupporterAttrib.createSupporterAttrib(supporterInfo, supporterInfo.defaultQuality);
-				ListItemCharSupporterInfo listItemCharSupporterInfo2 = new ListItemCharSupporterInfo
+				ListItemCharSupporterInfo listItemCharSupporterInfo = new ListItemCharSupporterInfo
 				{
 					SupporterAttrib = supporterAttrib,
-					_owned = flag2
+					_owned = owned
 				};
-				_ownedItemCharSupporterInfoList.Add(listItemCharSupporterInfo2);
+				_ownedItemCharSupporterInfoList.Add(listItemCharSupporterInfo);
 			}
 		}
 		_achievementQuestDataList.Clear();
@@ -787,8 +787,8 @@ public class GUIChengJiuStateHandler : GUIStateHandler
 			{
 				continue;
 			}
-			string text = TextResLang.get(GameConfig.TextResGroupEnum.Popup, 123) + "\n";
-			string text2 = TextResLang.get(GameConfig.TextResGroupEnum.Popup, 124) + "\n";
+			string message = TextResLang.get(GameConfig.TextResGroupEnum.Popup, 123) + "\n";
+			string lineFormat = TextResLang.get(GameConfig.TextResGroupEnum.Popup, 124) + "\n";
 			GameAchievementQuestData.Data questData = achievementQuestData._questData;
 			if (questData._rewardPoint > 0)
 			{
@@ -796,19 +796,19 @@ public class GUIChengJiuStateHandler : GUIStateHandler
 			}
 			if (achievementQuestData._itemCharSupporterInfo != null)
 			{
-				text += string.Format(text2, achievementQuestData._itemCharSupporterInfo.getDisplayName(TextResLang.textResInstance), questData._qty);
+				message += string.Format(lineFormat, achievementQuestData._itemCharSupporterInfo.getDisplayName(TextResLang.textResInstance), questData._qty);
 			}
-			int[] array = new int[6] { questData._rewardPoint, questData._rewardBagSize, questData._rewardGoldcoin, questData._rewardCash, questData._rewardFame, questData._rewardExp };
-			int[] array2 = new int[6] { 13, 12, 9, 8, 4, 7 };
-			for (int i = 0; i < array.Length; i++)
+			int[] rewards = new int[6] { questData._rewardPoint, questData._rewardBagSize, questData._rewardGoldcoin, questData._rewardCash, questData._rewardFame, questData._rewardExp };
+			int[] rewardAttributeIds = new int[6] { 13, 12, 9, 8, 4, 7 };
+			for (int i = 0; i < rewards.Length; i++)
 			{
-				if (array[i] > 0)
+				if (rewards[i] > 0)
 				{
-					text += string.Format(text2, TextResLang.get(GameConfig.TextResGroupEnum.Attribute, array2[i]), array[i]);
+					message += string.Format(lineFormat, TextResLang.get(GameConfig.TextResGroupEnum.Attribute, rewardAttributeIds[i]), rewards[i]);
 				}
 			}
 			questData._gotReward = 1;
-			PopupInfo popupInfo2 = PopupInfo.Create(null, "achievementReward", text, PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1f);
+			PopupInfo popupInfo2 = PopupInfo.Create(null, "achievementReward", message, PopupType.MANUAL_CANCEL, PopupButtonType.OK, PopupButtonType.NONE, 1f);
 			GUIPopupStateHandler.Instance.addPopup(popupInfo2);
 			break;
 		}
