@@ -120,13 +120,13 @@ public class GUIEggPoolStateHandler : GUIStateHandler
             {
                 if (_backToStateHandler == "ShangCheng")
                 {
-                    GUIShangChengStateHandler gUIShangChengStateHandler = GUIStateHandler.attachComponentTo<GUIShangChengStateHandler>(this.gameObject);
-                    GUIMainEventHandler.Instance.updateState(gUIShangChengStateHandler, null);
+                    GUIShangChengStateHandler shangChengStateHandler = GUIStateHandler.attachComponentTo<GUIShangChengStateHandler>(this.gameObject);
+                    GUIMainEventHandler.Instance.updateState(shangChengStateHandler, null);
                 }
                 else if (_backToStateHandler == "Ally")
                 {
-                    GUIAllyStateHandler gUIAllyStateHandler = GUIStateHandler.attachComponentTo<GUIAllyStateHandler>(this.gameObject);
-                    GUIMainEventHandler.Instance.updateState(gUIAllyStateHandler, null);
+                    GUIAllyStateHandler allyStateHandler = GUIStateHandler.attachComponentTo<GUIAllyStateHandler>(this.gameObject);
+                    GUIMainEventHandler.Instance.updateState(allyStateHandler, null);
                 }
 
                 return true;

@@ -498,10 +498,10 @@ public class GUIChengJiuStateHandler : GUIStateHandler
 			{
 				if (listAchievementQuestData._questData._counter >= listAchievementQuestData._questData._reqCounter && listAchievementQuestData._questData._gotReward == 0)
 				{
-					GUIStyle gUIStyle = GUIMain.Instance.getGUIStyle();
-					gUIStyle.normal.background = component._texture2DList[0];
-					gUIStyle.active.background = component._texture2DList[1];
-					if (GUI.Button(position, string.Empty, gUIStyle))
+					GUIStyle skinStyle = GUIMain.Instance.getGUIStyle();
+					skinStyle.normal.background = component._texture2DList[0];
+					skinStyle.active.background = component._texture2DList[1];
+					if (GUI.Button(position, string.Empty, skinStyle))
 					{
 						GUIMain.Instance.onButtonPressed(componentGroup, listItemIndex, component);
 					}
